@@ -1,0 +1,39 @@
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
+using Cysaren.Properties;
+
+namespace Cysaren.Diagnostics
+{
+	/// <summary>
+	/// <see cref="EventLogEntryType"/> localizer object converter.
+	/// </summary>
+	public class EventLogEntryTypeLocalizationConverter : TypeConverter
+	{
+		// returns localized value
+		/// <summary>
+		/// Converts the given value object to the specified type, using the specified context and culture information.
+		/// </summary>
+		/// <param name="context">An <see cref="ITypeDescriptorContext"/> that provides a format context.</param>
+		/// <param name="culture">A <see cref="CultureInfo"/>. If null is passed, the current culture is assumed.</param>
+		/// <param name="value">The object to convert.</param>
+		/// <returns>An object that represents the converted value.</returns>
+		public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+		{
+			// Only Information, Error and Warning get localized text; the audit types and non-enum
+			// values go to the base converter.
+			if (value is EventLogEntryType)
+			{
+				switch ((EventLogEntryType)value)
+				{
+					case EventLogEntryType.Information: return Resources.LogEntryTypeInformation;
+					case EventLogEntryType.Error: return Resources.LogEntryTypeError;
+					case EventLogEntryType.Warning: return Resources.LogEntryTypeWarning;
+				}
+			}
+			// The base TypeConverter cannot convert these, so unhandled values raise
+			// NotSupportedException instead of being shown raw.
+			return base.ConvertFrom(context, culture, value);
+		}
+	}
+}

@@ -1,0 +1,91 @@
+using Jam.ComponentModel;
+using Jam.Windows;
+
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace Jam.Net
+{
+    /// <summary>
+    /// Runs one background search at a time; callers arriving during a search share its result
+    /// instead of starting another.
+    /// </summary>
+    public class EnumeratingThread
+    {
+        public EventHandler AfterEnumerating { get; set; }
+        public EventHandler BeforeEnumerating { get; set; }
+
+        private List<FinishedEnumeratingDelegate> pFinishedEnumeratingDelegates()
+        {
+            return mFinishedEnumeratingDelegates;
+        }
+
+        private void pFinishedEnumeratingDelegates(List<FinishedEnumeratingDelegate> e)
+        {
+            mFinishedEnumeratingDelegates = e;
+        }
+
+        public void SpawnThread(FinishedEnumeratingDelegate pFinishDelegate)
+        {
+            // A new search starts only when no search is flagged running and no earlier thread is
+            // still alive; otherwise the caller is just queued.
+            if (mThreadAlive == false && (mEnumeratingThread == null || mEnumeratingThread.IsAlive == false))
+            {
+                // Must run before the Add below, because it replaces the callback list with a new
+                // empty one.
+                InitializeThread();
+                pFinishedEnumeratingDelegates().Add(pFinishDelegate);
+
+                ParameterizedThreadStart pEnumerating = NetworkBrowser.EnumerateNetworkComputers;
+                ThreadParameter tp = new ThreadParameter();
+                // The thread reports to TaskFinished, which fans the list out to every queued
+                // caller.
+                tp.FinishedEnumeratingDelegate = new FinishedEnumeratingDelegate(TaskFinished);
+
+                mEnumeratingThread = new Thread(pEnumerating);
+                mEnumeratingThread.Start(tp);
+            }
+            else
+                pFinishedEnumeratingDelegates().Add(pFinishDelegate);
+        }
+
+        private void InitializeThread()
+        {
+            mThreadAlive = true;
+            BeforeEnumerating?.Invoke(this, null);
+
+            pFinishedEnumeratingDelegates(new List<FinishedEnumeratingDelegate>());
+        }
+
+        private void TaskFinished(SortableBindingList<string> paths)
+        {
+            if (pFinishedEnumeratingDelegates() != null)
+            {
+                foreach (FinishedEnumeratingDelegate d in pFinishedEnumeratingDelegates())
+                    d(paths);
+            }
+
+            // Clearing happens after all callbacks run, so each queued caller gets the list
+            // exactly once.
+            pFinishedEnumeratingDelegates().Clear();
+            // Reset before AfterEnumerating so a handler there can start a new search.
+            mThreadAlive = false;
+
+            AfterEnumerating?.Invoke(this, null);
+        }
+
+        #region Private members
+
+        private Thread mEnumeratingThread;
+        private bool mThreadAlive;
+        private List<FinishedEnumeratingDelegate> mFinishedEnumeratingDelegates;
+
+        #endregion // Private members
+    }
+
+    public class ThreadParameter
+    {
+        public FinishedEnumeratingDelegate FinishedEnumeratingDelegate { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Jam
+{
+    /// <summary>
+    /// Unknown is 0, so an unset or default value reads as no known product type.
+    /// </summary>
+    public enum ProductType
+    {
+        Unknown = 0,
+        Evaluate,
+        Freeware,
+        Full
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Linq;
+using Jam.ExtensionMethods;
+
+
+namespace Jam.Validation
+{
+    public class MultiIPAddressValidator : IPAddressValidator
+    {
+        /// <summary>
+        /// Accepts a list of addresses separated by ';' or ','; an empty or null list counts as
+        /// valid.
+        /// </summary>
+        public override ValidationResult Validate(string pValue)
+        {
+            if (pValue.IsNullOrEmpty())
+                return new ValidationResult(true);
+
+            var validationResults = pValue.Split(new []{';', ','}, StringSplitOptions.RemoveEmptyEntries)
+                                           .Select(v => base.Validate(v.Trim())).ToList();
+
+            if (validationResults.All(r => r.IsValid))
+                return new ValidationResult(true);
+
+            // Every failing entry's message is reported, one per line.
+            return new ValidationResult(false, validationResults.Where(vr => !vr.IsValid).Select(vr => vr.Message).ToString(Environment.NewLine));
+        }
+    }
+}

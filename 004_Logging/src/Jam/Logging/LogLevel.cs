@@ -1,0 +1,15 @@
+namespace Jam.Logging
+{
+    public enum LogLevel
+    {
+        Debug = 100,
+        Detailed = 200,
+        Info = 300,
+        Warn = 400,
+        Warning = Warn,
+        Error = 500,
+        Fatal = 550,
+        Off = 600,
+        Silent = Off
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Diagnostics;
+
+namespace Jam.Logging
+{
+	using DebugLogger;
+
+	public static class LogManager
+	{
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private static ILoggerFactory q = new DebugLoggerFactory();
+
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private static readonly ILog r = GetLogger(nameof(LogManager));
+
+		public static ILoggerFactory LoggerFactory
+		{
+			get => q;
+			set => q = value;
+		}
+
+		public static ILog DefaultLogger => r;
+
+		public static ILog GetLogger<T>()
+		{
+			return GetLogger(typeof(T));
+		}
+
+		public static ILog GetLogger(string pName)
+		{
+			return LoggerFactory.GetLogger(pName);
+		}
+
+		public static ILog GetLogger(Type pType)
+		{
+			return LoggerFactory.GetLogger(pType);
+		}
+	}
+}
