@@ -10,13 +10,13 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using Cysaren.ExtensionMethods;
-using Cysaren.IO;
-using Cysaren.License;
-using Cysaren.Net;
-using Cysaren.Reflection;
+using Jam.ExtensionMethods;
+using Jam.IO;
+using Jam.License;
+using Jam.Net;
+using Jam.Reflection;
 
-namespace Cysaren
+namespace Jam
 {
     /// <summary>
     /// Checks for the availability of updates and keys, downloads and installs them and can show information about changes.

@@ -7,8 +7,7 @@ using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Description;
 using Jam.IO;
 using Jam.Utils;
-using Jam.BrineFen;
-using Jam.IO.Logging;
+using static Jam.BrineFen;
 
 namespace Jam.ServiceModel
 {

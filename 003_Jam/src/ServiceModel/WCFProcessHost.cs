@@ -9,9 +9,8 @@ using Jam.Diagnostics;
 using Jam.IO;
 using System.Net.Security;
 using System.Threading;
-using Jam.BrineFen;
+using static Jam.BrineFen;
 using Jam.Logging;
-using Jam.IO.Logging;
 
 namespace Jam.ServiceModel
 {

@@ -1,4 +1,4 @@
-namespace Cysaren.Interop
+namespace Jam.Interop
 {
   using System;
   using System.Diagnostics;
@@ -10,7 +10,7 @@ namespace Cysaren.Interop
   using System.Windows;
   using System.Windows.Markup;
   using System.Windows.Threading;
-  using Cysaren.Interop.Properties;
+  using Jam.Interop.Properties;
 
   #region Interface: IBrineFenCOMObject
 
@@ -467,4 +467,4 @@ namespace Cysaren.Interop
   } //BrineFenCOMObject
 
   #endregion
-} //namespace Cysaren.Interop
+} //namespace Jam.Interop

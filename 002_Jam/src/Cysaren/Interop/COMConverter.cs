@@ -1,4 +1,4 @@
-namespace Cysaren.Interop
+namespace Jam.Interop
 {
   using System;
 

@@ -1,8 +1,8 @@
-namespace Cysaren.Interop
+namespace Jam.Interop
 {
   using System;
   using System.Runtime.InteropServices;
-  using Cysaren.Win32Wrapper;
+  using Jam.Win32Wrapper;
 
   /// <summary>
   /// The EM_ constants are exception mask bits for the CRT _controlfp control word.

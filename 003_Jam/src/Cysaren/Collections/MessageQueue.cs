@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Threading;
-using Cysaren.Diagnostics;
-using Cysaren.ExtensionMethods;
-using Cysaren.Reflection;
-using Cysaren.Properties;
+using Jam.Diagnostics;
+using Jam.ExtensionMethods;
+using Jam.Reflection;
+using Jam.Properties;
 
-namespace Cysaren.Collections
+namespace Jam.Collections
 {
     /// <summary>
     /// Provides a queue for objects whose operation has failed.

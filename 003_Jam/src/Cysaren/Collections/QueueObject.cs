@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Serialization;
 
-namespace Cysaren.Collections
+namespace Jam.Collections
 {
     /// <summary>
     /// Encapsulates objects to be queued

@@ -5,9 +5,9 @@ using System.IO;
 using System.Windows.Forms;
 using System.Collections.Specialized;
 using System.Xml;
-using Cysaren.Reflection;
+using Jam.Reflection;
 
-namespace Cysaren.Configuration {
+namespace Jam.Configuration {
     public static class SettingsSwitcher {
 
         private const string SETTINGS_FILE_ENDING = ".org";

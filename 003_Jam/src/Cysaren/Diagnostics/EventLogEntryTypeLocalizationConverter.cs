@@ -1,9 +1,9 @@
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
-using Cysaren.Properties;
+using Jam.Properties;
 
-namespace Cysaren.Diagnostics
+namespace Jam.Diagnostics
 {
 	/// <summary>
 	/// <see cref="EventLogEntryType"/> localizer object converter.

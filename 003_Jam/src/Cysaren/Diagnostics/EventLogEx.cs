@@ -4,14 +4,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
-using Cysaren.Net;
-using Cysaren.Utils;
+using Jam.Net;
+using Jam.Utils;
 using Microsoft.Win32;
 
-using Cysaren.Diagnostics;
+using Jam.Diagnostics;
 using System.Management;
 
-namespace Cysaren.Diagnostics
+namespace Jam.Diagnostics
 {
     /// <summary>
     /// 

@@ -1,6 +1,6 @@
 using System;
 
-namespace Cysaren.Diagnostics
+namespace Jam.Diagnostics
 {
 	/// <summary>
 	/// Filterable property descriptor. This class cannot be inherited.

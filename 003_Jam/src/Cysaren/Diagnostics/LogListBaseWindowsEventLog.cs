@@ -1,9 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
-using Cysaren.Utils;
+using Jam.Utils;
 
-namespace Cysaren.Diagnostics
+namespace Jam.Diagnostics
 {
     [Serializable]
     [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]

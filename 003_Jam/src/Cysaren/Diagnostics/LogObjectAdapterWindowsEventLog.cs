@@ -3,11 +3,11 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Xml.Serialization;
-using Cysaren.ComponentModel;
-using Cysaren.Properties;
-using Cysaren.Utils;
+using Jam.ComponentModel;
+using Jam.Properties;
+using Jam.Utils;
 
-namespace Cysaren.Diagnostics
+namespace Jam.Diagnostics
 {
 	/// <summary>
 	/// Windows event log object.

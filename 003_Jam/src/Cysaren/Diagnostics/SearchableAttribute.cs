@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace Cysaren.Diagnostics
+namespace Jam.Diagnostics
 {
 	/// <summary>
 	/// Marks a property as Searchable.

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows;
-using Cysaren.Windows;
+using Jam.Windows;
 
-namespace Cysaren.IO
+namespace Jam.IO
 {
     /// <summary>
     /// Creates COM objects straight from a DLL's DllGetClassObject export, without registry

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Security;
 
-namespace Cysaren.IO
+namespace Jam.IO
 {
     /// <summary>
     /// Encapsulates a COM IStream with .NET capabilities.

@@ -3,10 +3,10 @@
 
 using System;
 using System.Globalization;
-using Cysaren.License;
-using Cysaren.Security;
+using Jam.License;
+using Jam.Security;
 
-namespace Cysaren.License
+namespace Jam.License
 {
     /// <summary>
     /// Exposes the Armadillo protection state through the shared license interfaces; most

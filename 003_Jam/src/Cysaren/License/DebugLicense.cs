@@ -3,7 +3,7 @@
 
 using System;
 
-namespace Cysaren.License
+namespace Jam.License
 {
     /// <summary>
     /// Fixed license values for debug builds; every property can be overwritten, and Validate

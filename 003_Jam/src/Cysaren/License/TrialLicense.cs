@@ -2,10 +2,10 @@
 #nullable disable
 
 using System;
-using Cysaren.BrineFen;
-using Cysaren.License;
+using static Jam.BrineFen;
+using Jam.License;
 
-namespace Cysaren.License
+namespace Jam.License
 {
     /// <summary>
     /// Trial-mode license with fixed values. FeatureFlags is read from the registry, and Validate

@@ -2,9 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using Cysaren.ExtensionMethods;
+using Jam.ExtensionMethods;
 
-namespace Cysaren.Observables
+namespace Jam.Observables
 {
   public class ObservableDictionary<TKey, TValue> : IDictionary<TKey, TValue>, INotifyCollectionChanged
   {

@@ -1,4 +1,4 @@
-namespace Cysaren.Properties {
+namespace Jam.Properties {
     using System;
     
     
@@ -27,7 +27,7 @@ namespace Cysaren.Properties {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if ((resourceMan == null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Cysaren.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Jam.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

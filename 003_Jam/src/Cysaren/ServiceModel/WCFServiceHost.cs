@@ -1,8 +1,8 @@
-namespace Cysaren.ServiceModel
+namespace Jam.ServiceModel
 {
 #region Using Directives
 
-using Cysaren.ExtensionMethods;
+using Jam.ExtensionMethods;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -11,8 +11,8 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 
-using Cysaren.IO;
-using InvalidArgumentException = Cysaren.InvalidArgumentException;
+using Jam.IO;
+using InvalidArgumentException = Jam.InvalidArgumentException;
 
 #endregion // Using Directives
 

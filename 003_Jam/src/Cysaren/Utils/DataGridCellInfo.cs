@@ -1,6 +1,6 @@
 using System.Drawing;
 
-namespace Cysaren.Utils
+namespace Jam.Utils
 {
 	/// <summary>
 	/// Contains cell attribute.

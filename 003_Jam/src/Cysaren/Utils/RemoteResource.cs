@@ -8,7 +8,7 @@ using System.Reflection;
 using System.Resources;
 using System.Runtime.CompilerServices;
 
-namespace Cysaren.Utils
+namespace Jam.Utils
 {
 	/// <summary>
 	/// Looks up strings and bitmaps in the resource managers of registered assemblies, checking
@@ -21,7 +21,7 @@ namespace Cysaren.Utils
 		}
 		public static RemoteResource Default => defaultInstance;
 
-		[DefaultValue("Cysaren.Properties.Resources")]
+		[DefaultValue("Jam.Properties.Resources")]
 		public string StringResourceBasename
 		{
 			get => stringResourceBasename;
@@ -429,11 +429,11 @@ namespace Cysaren.Utils
 		private readonly Dictionary<Assembly, AssemblyResourceHandler> resourceHandlers =
 			new Dictionary<Assembly, AssemblyResourceHandler>();
 
-		private string stringResourceBasename = "Cysaren.Properties.Resources";
+		private string stringResourceBasename = "Jam.Properties.Resources";
 
 		private Assembly remoteAssembly;
 
-		private const string DefaultResourceBasename = "Cysaren.Properties.Resources";
+		private const string DefaultResourceBasename = "Jam.Properties.Resources";
 
 		private static readonly RemoteResource defaultInstance = new RemoteResource();
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace Cysaren.Utils
+namespace Jam.Utils
 {
 	/// <summary>
 	/// Inherited = false: derived classes do not pick up the base class's resource class.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Cysaren.Utils
+namespace Jam.Utils
 {
 	[AttributeUsage(
 		AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Field)]

@@ -1,6 +1,6 @@
 using System;
 
-namespace Cysaren.Utils
+namespace Jam.Utils
 {
 	/// <summary>
 	/// All three names are optional named arguments; any left unset stays null.

@@ -1,11 +1,11 @@
-using Cysaren.ExtensionMethods;
+using Jam.ExtensionMethods;
 using System;
 using System.Collections;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.Text;
 
-namespace Cysaren.Utils
+namespace Jam.Utils
 {
   [Serializable]
   public class StringCollectionEx : StringCollection

@@ -19,7 +19,7 @@ using Jam.IO;
 using System.Threading;
 using Jam.Forms.CheckForUpdate;
 using System.Windows.Forms;
-using BrineFen;
+using static Jam.BrineFen;
 using System.ServiceModel;
 using Jam.ExtensionMethods;
 using Jam.ServiceModel;

@@ -8,14 +8,14 @@ using System.ComponentModel.Design;
 using System.Windows.Forms;
 using ShellBrowser;
 
-using Cysaren.Forms.CheckForUpdate;
-using Cysaren.Forms.UserForms;
-using Cysaren.IO;
-using Cysaren.Security;
+using Jam.Forms.CheckForUpdate;
+using Jam.Forms.UserForms;
+using Jam.IO;
+using Jam.Security;
 
-using Cysaren.Properties;
+using Jam.Properties;
 
-namespace Cysaren.Forms.UserControls
+namespace Jam.Forms.UserControls
 {
     /// <summary>
     /// This user control is used in the about dialog
@@ -408,7 +408,7 @@ namespace Cysaren.Forms.UserControls
             // pictureBox1
             // 
             resources.ApplyResources(this.pictureBox1, "pictureBox1");
-            this.pictureBox1.Image = global::Cysaren.Properties.Resources.CYSAREN_Logo_AboutDialog;
+            this.pictureBox1.Image = global::Jam.Properties.Resources.CYSAREN_Logo_AboutDialog;
             this.pictureBox1.Name = "pictureBox1";
             this.pictureBox1.TabStop = false;
             // 

@@ -12,17 +12,17 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Management;
-using Cysaren.ExtensionMethods;
-using Cysaren.Forms.ProgressControls;
-using Cysaren.Net;
-using Cysaren.Net.WMI;
-using Cysaren.Properties;
-using Cysaren.Reflection;
-using Cysaren.ErrorReporting;
+using Jam.ExtensionMethods;
+using Jam.Forms.ProgressControls;
+using Jam.Net;
+using Jam.Net.WMI;
+using Jam.Properties;
+using Jam.Reflection;
+using Jam.ErrorReporting;
 
 #pragma warning disable 1591
 
-namespace Cysaren.Forms.UserControls
+namespace Jam.Forms.UserControls
 {
 	[Obsolete("Take ownership and move to own or Cysaren.Forms assembly. (17.04.2015)")]
 	public class RemoteInstallerControl : UserControl
@@ -242,7 +242,7 @@ namespace Cysaren.Forms.UserControls
 			try
 			{
 				// get product name from installer file
-				m_ProductName = FileVersionInfo.GetVersionInfo(Cysaren.IO.Files.GetAssemblyRelativePath(InstallerPath)).ProductName.TrimEnd();
+				m_ProductName = FileVersionInfo.GetVersionInfo(Jam.IO.Files.GetAssemblyRelativePath(InstallerPath)).ProductName.TrimEnd();
 
 				// initialize control
 				ReflectionUtils.SetObjectWithSubObjectToControl(progressPanel, progressPanel.ProgressBar, "Value", 0);
@@ -258,7 +258,7 @@ namespace Cysaren.Forms.UserControls
 			}
 			catch (FileNotFoundException e)
 			{
-				MessageBox.Show(Cysaren.Properties.Resources.CouldNotFindInstaller.FormatString(e.Message),
+				MessageBox.Show(Jam.Properties.Resources.CouldNotFindInstaller.FormatString(e.Message),
 					Resources.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			catch (Exception e)
@@ -281,7 +281,7 @@ namespace Cysaren.Forms.UserControls
 				}
 
 				// Check if installer file has a value
-				localInstaller = Cysaren.IO.Files.GetAssemblyRelativePath(InstallerPath);
+				localInstaller = Jam.IO.Files.GetAssemblyRelativePath(InstallerPath);
 				if (string.IsNullOrEmpty(localInstaller))
 				{
 					MessageBox.Show(Resources.InstallerFileNotFound, Resources.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -327,7 +327,7 @@ namespace Cysaren.Forms.UserControls
 						// Copy installer-file to machine
 						File.Copy(localInstaller, remoteInstaller, true);
 						// Start remote installation
-						int returnValue = Cysaren.Net.WMI.Process.StartProcess("\"" + remoteInstaller +
+						int returnValue = Jam.Net.WMI.Process.StartProcess("\"" + remoteInstaller +
 							"\" /VERYSILENT /LOG=\"" +
 							Path.Combine(destinationPath, m_ProductName.Replace(" ", string.Empty) + ".log") + "\"");
 
@@ -422,7 +422,7 @@ namespace Cysaren.Forms.UserControls
 					break;
 				}
 				MethodInvoker showProgress = null;
-				string message = Cysaren.Properties.Resources.CheckingIfProgramIsInstalledOnHost0.FormatString(item.Text);
+				string message = Jam.Properties.Resources.CheckingIfProgramIsInstalledOnHost0.FormatString(item.Text);
 				if (progressPanel.InvokeRequired)
 				{
 					showProgress = () => progressPanel.LabelStatusMessage.Text = message;
@@ -441,7 +441,7 @@ namespace Cysaren.Forms.UserControls
 				}
 				catch (FileNotFoundException e2)
 				{
-					MessageBox.Show(Cysaren.Properties.Resources.CouldNotFindInstaller.FormatString(e2.Message),
+					MessageBox.Show(Jam.Properties.Resources.CouldNotFindInstaller.FormatString(e2.Message),
 						Resources.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					ReflectionUtils.SetObjectToControl(this.progressPanel, "Visible", false);
 				}
@@ -547,7 +547,7 @@ namespace Cysaren.Forms.UserControls
 			if (!string.IsNullOrEmpty(installedProductVersion))
 			{
 				Version currentVersion = new Version(installedProductVersion);
-				Version remoteVersion = new Version(FileVersionInfo.GetVersionInfo(Cysaren.IO.Files.GetAssemblyRelativePath(InstallerPath)).FileVersion);
+				Version remoteVersion = new Version(FileVersionInfo.GetVersionInfo(Jam.IO.Files.GetAssemblyRelativePath(InstallerPath)).FileVersion);
 
 				if (remoteVersion.CompareTo(currentVersion) != 0)
 				{
@@ -576,14 +576,14 @@ namespace Cysaren.Forms.UserControls
 		{
 			if (string.IsNullOrEmpty(pre.RequiredValue))
 			{
-				if (Cysaren.Net.WMI.Registry.CheckIfKeyExists(pItem.Text, pre.RegPath))
+				if (Jam.Net.WMI.Registry.CheckIfKeyExists(pItem.Text, pre.RegPath))
 				{
 					return true;
 				}
 			}
 			else
 			{
-				string currentValue = Cysaren.Net.WMI.Registry.GetStringValue(pItem.Text, pre.RegPath, pre.RegKey);
+				string currentValue = Jam.Net.WMI.Registry.GetStringValue(pItem.Text, pre.RegPath, pre.RegKey);
 				if (!string.IsNullOrEmpty(currentValue))
 				{
 					if (currentValue.Equals(pre.RequiredValue))
@@ -599,7 +599,7 @@ namespace Cysaren.Forms.UserControls
 			}
 			else
 			{
-				HandleItemError(pItem, String.Format(Cysaren.Properties.Resources.PrerequisiteNotInstalled, pre.PrerequisiteName));
+				HandleItemError(pItem, String.Format(Jam.Properties.Resources.PrerequisiteNotInstalled, pre.PrerequisiteName));
 			}
 			return false;
 		}

@@ -6,10 +6,10 @@ using System.Drawing.Drawing2D;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Windows.Forms;
-using Cysaren.ExtensionMethods;
-using Cysaren.Properties;
+using Jam.ExtensionMethods;
+using Jam.Properties;
 
-namespace Cysaren.Forms.UserForms
+namespace Jam.Forms.UserForms
 {
   //=============================================================================
   //=============================================================================

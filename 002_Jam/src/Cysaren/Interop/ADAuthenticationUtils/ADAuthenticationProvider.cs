@@ -1,10 +1,10 @@
-namespace Cysaren.Interop.ADAuthenticationUtils
+namespace Jam.Interop.ADAuthenticationUtils
 {
   using System;
   using System.Runtime.InteropServices;
   using System.Windows;
   using Microsoft.IdentityModel.Clients.ActiveDirectory;
-  using Cysaren.Win32Wrapper;
+  using Jam.Win32Wrapper;
 
   #region Interface: IADAuthenticationProvider
 

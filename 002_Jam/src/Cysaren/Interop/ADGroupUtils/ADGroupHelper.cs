@@ -1,4 +1,4 @@
-namespace Cysaren.Interop.ADGroupUtils
+namespace Jam.Interop.ADGroupUtils
 {
   using System;
   using System.Collections.Generic;
@@ -18,7 +18,7 @@ namespace Cysaren.Interop.ADGroupUtils
     /// </summary>
     /// <param name="pUpn">The username</param>
     /// <returns></returns>
-    Cysaren.Interop.IStringEnumerator GetGroupsOfAdUser(string pUpn);
+    Jam.Interop.IStringEnumerator GetGroupsOfAdUser(string pUpn);
   }
 
   #endregion
@@ -67,4 +67,4 @@ namespace Cysaren.Interop.ADGroupUtils
 
   #endregion
 
-} //namespace Cysaren.Interop.ADGroupUtils
+} //namespace Jam.Interop.ADGroupUtils

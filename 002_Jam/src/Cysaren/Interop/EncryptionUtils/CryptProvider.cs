@@ -1,7 +1,7 @@
-namespace Cysaren.Interop.EncryptionUtils
+namespace Jam.Interop.EncryptionUtils
 {
   using System.Runtime.InteropServices;
-  using Cysaren.ExtensionMethods;
+  using Jam.ExtensionMethods;
 
   #region Interface: ICryptProvider
 

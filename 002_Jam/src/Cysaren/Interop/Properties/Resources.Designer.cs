@@ -1,4 +1,4 @@
-namespace Cysaren.Interop.Properties
+namespace Jam.Interop.Properties
 {
   using System.CodeDom.Compiler;
   using System.Diagnostics.CodeAnalysis;
@@ -32,7 +32,7 @@ namespace Cysaren.Interop.Properties
     {
       if ((resourceMan == null))
       {
-        resourceMan = new ResourceManager("Cysaren.Interop.Properties.Resources", typeof (Resources).Assembly);
+        resourceMan = new ResourceManager("Jam.Interop.Properties.Resources", typeof (Resources).Assembly);
       }
 
       return resourceMan;

@@ -1,4 +1,4 @@
-namespace Cysaren.Interop.UI
+namespace Jam.Interop.UI
 {
   using System;
   using System.Drawing;
@@ -8,7 +8,7 @@ namespace Cysaren.Interop.UI
   using System.Windows.Forms;
   using System.Windows.Forms.Integration;
   using System.Windows.Markup;
-  using Cysaren.Interop;
+  using Jam.Interop;
 
   #region COMUserControlBase 
 

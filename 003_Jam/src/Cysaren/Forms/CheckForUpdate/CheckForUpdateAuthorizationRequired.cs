@@ -1,11 +1,11 @@
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace Cysaren.Forms.CheckForUpdate
+namespace Jam.Forms.CheckForUpdate
   {
   using ExtensionMethods;
-     using Cysaren.Security;
-     using BrineFen;
+     using Jam.Security;
+     using static Jam.BrineFen;
 
   public class CheckForUpdateAuthorizationRequired : Form
     {
@@ -27,7 +27,7 @@ namespace Cysaren.Forms.CheckForUpdate
       InitializeComponent();
       // Must follow InitializeComponent: applying the "$this" resources there sets Text, which
       // would replace this title.
-      Text = Cysaren.Properties.Resources.CheckForUpdate_0V1.FormatString(CoreObject.Product, CoreObject.VersionShort);
+      Text = Jam.Properties.Resources.CheckForUpdate_0V1.FormatString(CoreObject.Product, CoreObject.VersionShort);
       imageLabel.Image = SystemIcons.Information.ToBitmap();
       usernameInputLabel.Text = Armadillo.Instance.EmbeddedUserIDAsString();
       }

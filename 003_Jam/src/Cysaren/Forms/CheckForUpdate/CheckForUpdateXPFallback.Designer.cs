@@ -1,4 +1,4 @@
-namespace Cysaren.Forms.CheckForUpdate
+namespace Jam.Forms.CheckForUpdate
 {
 	partial class CheckForUpdateXPFallback
 	{

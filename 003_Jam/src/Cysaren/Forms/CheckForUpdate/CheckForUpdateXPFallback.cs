@@ -1,4 +1,4 @@
-namespace Cysaren.Forms.CheckForUpdate
+namespace Jam.Forms.CheckForUpdate
 {
 	using System;
 	using System.Data;
@@ -9,12 +9,12 @@ namespace Cysaren.Forms.CheckForUpdate
 	using System.Threading;
 	using System.Windows.Forms;
 
-	using Cysaren.ExtensionMethods;
-	using Cysaren.Net;
-	using Cysaren.Properties;
-	using Cysaren.Security;
+	using Jam.ExtensionMethods;
+	using Jam.Net;
+	using Jam.Properties;
+	using Jam.Security;
 
-	using BrineFen;
+	using static Jam.BrineFen;
 
 	/// <summary>
 	/// Zeigt einen Dialog um festzustellen, ob ein appropriate Update verfügbar ist.

@@ -4,10 +4,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cysaren.Utils;
+using Jam.Utils;
 using LumiSoft.Net.Mail;
 
-namespace Cysaren.Net.Mail
+namespace Jam.Net.Mail
 {
     /// <summary>
     /// Holds the addresses, subject and bodies of one message together with the LumiSoft

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace Cysaren.Net.Mail
+namespace Jam.Net.Mail
 {
 	/// <summary>
 	/// Every use raises a compiler warning pointing to the newer delivery exception.

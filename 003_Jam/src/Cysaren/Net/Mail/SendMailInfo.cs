@@ -5,10 +5,10 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Security;
-using Cysaren.Utils;
+using Jam.Utils;
 using LumiSoft.Net.Mail;
 
-namespace Cysaren.Net.Mail
+namespace Jam.Net.Mail
 {
     /// <summary>
     /// SMTP connection settings plus the message to send. The envelope sender and recipient are

@@ -1,0 +1,21 @@
+using System;
+using System.Diagnostics;
+using Jam.Logging;
+
+namespace Example
+{
+    // Does what a host program does with the library.
+    internal static class Program
+    {
+        private static int Main()
+        {
+            // The logger of a Debug build of Jam.dll writes through System.Diagnostics.Debug.
+            Trace.Listeners.Add(new ConsoleTraceListener());
+
+            ILog lLog = LogManager.GetLogger("Example");
+            lLog.Warn("The example host has started.");
+            lLog.Error("An error line, written through the default logger factory.");
+            return 0;
+        }
+    }
+}
