@@ -404,7 +404,7 @@ namespace Jam.Diagnostics
 							// 63000 characters.
 							if (GrabContents().Length > 62500)
 							{
-								Write($"{Properties.Resources.LogToEvtLogError}trimming彡ata", EventLogEntryType.Error);
+								Write($"{Properties.Resources.LogToEvtLogError}trimming data", EventLogEntryType.Error);
 								Write(EventMessage.Length > 63000 ? EventMessage.Substring(0, 63000) : EventMessage, pType);
 							}
 							else

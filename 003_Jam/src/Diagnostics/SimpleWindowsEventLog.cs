@@ -44,6 +44,18 @@ namespace Jam.Diagnostics
 			set	{   WindowsEventLogData.AlternativeName = value; }
 		}
 
+		///<summary>
+		///Default source for log entries: the source of the event log in use, else the log name.
+		///</summary>
+		public static string DefaultSource
+		{
+			get
+			{
+				string vSource = WindowsEventLog != null ? WindowsEventLog.Source : null;
+				return string.IsNullOrEmpty(vSource) ? Name : vSource;
+			}
+		}
+
 		public static bool DebugMode
 		{
 			get

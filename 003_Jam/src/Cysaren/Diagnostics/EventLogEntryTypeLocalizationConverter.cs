@@ -17,8 +17,9 @@ namespace Jam.Diagnostics
 		/// <param name="context">An <see cref="ITypeDescriptorContext"/> that provides a format context.</param>
 		/// <param name="culture">A <see cref="CultureInfo"/>. If null is passed, the current culture is assumed.</param>
 		/// <param name="value">The object to convert.</param>
+		/// <param name="destinationType">The type to convert the value to.</param>
 		/// <returns>An object that represents the converted value.</returns>
-		public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+		public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, System.Type destinationType)
 		{
 			// Only Information, Error and Warning get localized text; the audit types and non-enum
 			// values go to the base converter.
@@ -26,14 +27,13 @@ namespace Jam.Diagnostics
 			{
 				switch ((EventLogEntryType)value)
 				{
-					case EventLogEntryType.Information: return Resources.LogEntryTypeInformation;
-					case EventLogEntryType.Error: return Resources.LogEntryTypeError;
-					case EventLogEntryType.Warning: return Resources.LogEntryTypeWarning;
+					case EventLogEntryType.Information: return Resources.Information;
+					case EventLogEntryType.Error: return Resources.Error;
+					case EventLogEntryType.Warning: return Resources.Warning;
 				}
 			}
-			// The base TypeConverter cannot convert these, so unhandled values raise
-			// NotSupportedException instead of being shown raw.
-			return base.ConvertFrom(context, culture, value);
+			// The base TypeConverter shows the audit types by their enum names.
+			return base.ConvertTo(context, culture, value, destinationType);
 		}
 	}
 }

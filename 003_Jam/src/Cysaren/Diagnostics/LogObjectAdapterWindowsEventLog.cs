@@ -51,7 +51,7 @@ namespace Jam.Diagnostics
 		/// </summary>
 		/// <value>The log message.</value>
 		[LocalizedDescription(typeof(LogObjectAdapterWindowsEventLog), "LogMessage")]
-		[ResourceDisplayName("ESTMailMessageMessage")]
+		[ResourceDisplayName("ESTMailMessageLogMessage")]
 		public string LogMessage
 		{
 			get

@@ -25,9 +25,9 @@ namespace Jam.Diagnostics.Logging.WindowsEventLog
       // most recent entry first.
       using (EventLogReader eventLogReader = new EventLogReader(new EventLogQuery(SimpleWindowsEventLog.WindowsEventLog.Log, PathType.LogName, queryString) { ReverseDirection = true }))
       {
-        // The selector reads only the Data property, so GetPropertyValues returns a one-item list
+        // The selector reads only the event's binary data, so GetPropertyValues returns a one-item list
         // that is read at index 0.
-        using (EventLogPropertySelector properties = new EventLogPropertySelector(new[] { SimpleWindowsEventLog.WindowsEventLog.Data, }))
+        using (EventLogPropertySelector properties = new EventLogPropertySelector(new[] { "Event/EventData/Binary", }))
         {
           StringBuilder resultBuilder = new StringBuilder();
           EventRecord eventRecord = eventLogReader.ReadEvent();

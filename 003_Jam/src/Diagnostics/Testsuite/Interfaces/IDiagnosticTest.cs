@@ -2,7 +2,7 @@ using System;
 
 namespace Jam.Diagnostics.Testsuite.Interfaces
 {
-    public interface IDiagnosticTest
+    public interface IDiagnosticTest : IDiagnosticExecutable
     {
         #region public members
 

@@ -18,8 +18,8 @@ namespace Jam.Diagnostics.Testsuite.Tests.FileSystem {
             : base(pFilePath) {
             // These literals override nothing set by the base and are not localized, unlike the
             // resource messages.
-            this.Name = @"File Exists";
-            this.Description = @"Checks whether a file exists";
+            this.Name = @"File Access";
+            this.Description = @"Checks whether a file can be opened for reading";
         }
 
         /// <summary>

@@ -29,10 +29,10 @@ namespace Jam.Diagnostics.Testsuite.Tests.FileSystem {
                 throw new ArgumentNullException(nameof(pDriveName));
             }
 
-            // DriveInfo.Name ends in a backslash, e.g. "C:\", so "C:" is normalised to "C:\" to
-            // let the exact comparison in Execute match.
-            if (!pDriveName.EndsWith("\\", StringComparison.Ordinal)) {
-                pDriveName += "\\";
+            // DriveInfo.Name ends in the directory separator, e.g. "C:\" on Windows, so "C:" is
+            // normalised to "C:\" to let the exact comparison in Execute match.
+            if (!pDriveName.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal)) {
+                pDriveName += Path.DirectorySeparatorChar;
             }
 
             this.DriveName = pDriveName;

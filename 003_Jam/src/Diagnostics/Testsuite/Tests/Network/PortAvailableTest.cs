@@ -55,7 +55,7 @@ namespace Jam.Diagnostics.Testsuite.Tests.Network {
                 //
                 using (
                     Socket socket = new Socket(
-                        AddressFamily.InterNetwork,
+                        this.Host.AddressFamily,
                         SocketType.Stream,
                         ProtocolType.Tcp)
                         ) {

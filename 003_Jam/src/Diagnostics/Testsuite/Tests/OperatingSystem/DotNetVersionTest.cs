@@ -156,6 +156,12 @@ namespace Jam.Diagnostics.Testsuite.Tests.OperatingSystem
         /// </summary>
         private static string getNetVersionFromInt(int pVersion)
         {
+            if (pVersion >= 533320)
+                return "4.8.1";
+
+            if (pVersion >= 528040)
+                return "4.8";
+
             if (pVersion >= 394802)
                 return "4.7.2";
 

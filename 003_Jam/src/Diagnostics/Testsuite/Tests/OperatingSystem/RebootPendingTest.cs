@@ -43,9 +43,9 @@ namespace Jam.Diagnostics.Testsuite.Tests.OperatingSystem
 
             try
             {
-                // With this first argument as the key name, the return value is the key's default
-                // value. Null means it has no default value, or it does not exist.
-                object testValue = Registry.GetValue(@"HKEY_LOCAL_MACHINE", @"SYSTEM\CurrentControlSet\Control\Session Manager", null);
+                // Windows lists the files to replace at the next start in this value. Null means
+                // the value or the key does not exist.
+                object testValue = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Session Manager", "PendingFileRenameOperations", null);
 
                 if (testValue == null)
                 {
