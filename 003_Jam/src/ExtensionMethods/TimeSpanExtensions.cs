@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using Jam.Properties;
 using Jam.Utils;
+using TimeUnit = Jam.Text.TimeUnit;
 
 namespace Jam.ExtensionMethods {
     public static class TimeSpanExtensions {

@@ -53,7 +53,19 @@ namespace Jam.IO
         Emf = 137438953472,
         Tiff = 274877906944,
         Wmf = 549755813888,
-        Wav = 1099511627776
+        Wav = 1099511627776,
+
+        // Other names of the members above, as FileFilter uses them.
+        All = AllFiles,
+        All1 = Supported,
+        Email = Msg,
+        Bitmap = Bmp,
+        Sql = SQL,
+        Css = CSS,
+        Executable = Exe,
+        Doc = Word,
+        Ppt = PowerPoint,
+        Pub = Publisher
 
    
     }

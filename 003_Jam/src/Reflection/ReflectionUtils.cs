@@ -208,7 +208,7 @@ namespace Jam.Reflection
             return GetAttribute<T>(pCustomAttributeProvider, false);
         }
 
-        public static T GetAttribute<T>(ICustomAttributeProvider pCustomAttributeProvider, bool pInherited) where T : Attribute
+        public static T GetAttribute<T>(this ICustomAttributeProvider pCustomAttributeProvider, bool pInherited) where T : Attribute
         {
             var lp_Attributes = pCustomAttributeProvider.GetCustomAttributes(typeof(T), pInherited);
             if (lp_Attributes.Length > 0)
@@ -303,7 +303,7 @@ namespace Jam.Reflection
             return null;
         }
 
-        public static XmlSerializer GetXmlSerializer(System.Type pType)
+        public static XmlSerializer GetXmlSerializer(this System.Type pType)
         {
             return GetXmlSerializer(pType, null);
         }
@@ -360,7 +360,7 @@ namespace Jam.Reflection
             return SerializeAsXML(pItem, null);
         }
 
-        public static string SerializeAsXML(object pItem, List<System.Type> pExtraTypes)
+        public static string SerializeAsXML(this object pItem, List<System.Type> pExtraTypes)
         {
             var serializedObject = Utils.Converting.ObjectToByteArray(pItem, pExtraTypes != null ? pExtraTypes.ToArray() : null);
             return Encoding.UTF8.GetString(serializedObject);
