@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Caching;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Xml.Linq;
+using System.Xml.Schema;
+using Jam.ExtensionMethods;
+using Jam.IO;
+using Jam.Utils;
+using Xunit;
+
+namespace Jam.Tests
+{
+    public class ExtensionMethodsTests
+    {
+        private class Person { public string Name { get; set; } }
+
+        // A self-signed test certificate (CN=test), DER in Base64.
+        private const string TestCertificate = "MIIBczCCARmgAwIBAgIUFeDwZkJphXarGJ+8TiWWciOFeG4wCgYIKoZIzj0EAwIwDzENMAsGA1UEAwwEdGVzdDAeFw0yNjEyMTMyMjEwMTRaFw0zNjEyMTAyMjEwMTRaMA8xDTALBgNVBAMMBHRlc3QwWTATBgcqhkjOPQIBBggqhkjOPQMBBwNCAAQZ292OBLYfReoOLvON7JvQ95CQ5NEU30P+kKx6hugu+ZPGMEcKb+F/VVBk1+ORaFoHgwY0fjdGtp9JiEhI5J6Fo1MwUTAdBgNVHQ4EFgQUSC413q0pf4rY2swbBGlSZWxiVcEwHwYDVR0jBBgwFoAUSC413q0pf4rY2swbBGlSZWxiVcEwDwYDVR0TAQH/BAUwAwEB/zAKBggqhkjOPQQDAgNIADBFAiBiVgJ7t/c+CudlH02Nj0d99DyxGSap3f3XmpajQJDAFwIhAO68Nnttvdl2/JVyanB/MlhGW8UV2xvnuYkzCOyOFBkz";
+
+        // B1
+        [Fact]
+        public void StringHelpersSplitFormatTruncateAndSecure()
+        {
+            Assert.Equal("XML Parser", "XMLParser".SplitCamelCase());
+            Assert.Equal("a-1", "{0}-{1}".FormatString("a", 1));
+            Assert.Equal("ab", "abc".Truncate(2));
+            Assert.Equal("\"a\\\"b\"", "a\"b".ToLiteral());
+            Assert.Equal("geheim", "geheim".ToSecureString().ConvertToUnsecureString());
+        }
+
+        // B2
+        [Fact]
+        public void QuotedPrintableEncodesAndDecodes()
+        {
+            Assert.Equal("Gr=C3=BC=C3=9Fe", "Grüße".EncodeToQuotedPrintable());
+            Assert.Equal("Grüße", "Gr=C3=BC=C3=9Fe".DecodeFromQuotedPrintable());
+        }
+
+        [Fact]
+        public void QuotedPrintableBreaksLongLinesSoftlyAndKeepsHardBreaks()
+        {
+            var lText = string.Concat(Enumerable.Repeat("äbc=", 40)) + "\r\nEnde";
+            var lEncoded = lText.EncodeToQuotedPrintable();
+            Assert.All(lEncoded.Split(new[] { "\r\n" }, StringSplitOptions.None), pLine => Assert.True(pLine.Length <= 76));
+            Assert.Contains("=\r\n", lEncoded);
+            Assert.EndsWith("\r\nEnde", lEncoded);
+            Assert.Equal(lText, lEncoded.DecodeFromQuotedPrintable());
+        }
+
+        // B3
+        [Fact]
+        public void StringEncryptionRoundTrips()
+        {
+            Assert.Equal("ND1j/nXDkh0=", "hello".EncryptTripleDES());
+            Assert.Equal("hello", "ND1j/nXDkh0=".DecryptTripleDES());
+            Assert.Equal("hello", "hello".EncryptDES("12345678").DecryptDES("12345678"));
+            Assert.Throws<CryptographicException>(() => "hello".EncryptDES("1234"));
+            const string lKey = "0123456789abcdef0123456789abcdef";
+            Assert.Equal("hello", "hello".EncryptAES(lKey).DecryptAES(lKey));
+            Assert.Throws<ArgumentException>(() => "hello".EncryptAES("short"));
+        }
+
+        // B4
+        [Fact]
+        public void XmlAttributesAndElementsAreReadTyped()
+        {
+            var lSrv = XElement.Parse("<srv port=\"80\" bad=\"x\"><name>host</name><key>AQID</key><n>zz</n></srv>");
+            Assert.Equal(80, lSrv.GetValueFromMandatoryAttribute<int>("port"));
+            Assert.Equal("host", lSrv.GetValueFromMandatoryChildElement<string>("name"));
+            Assert.Equal(new byte[] { 1, 2, 3 }, lSrv.GetBase64ByteArrayValueFromMandatoryChildElement("key"));
+            var lMissing = Assert.Throws<XmlSchemaException>(() => lSrv.GetValueFromMandatoryAttribute<int>("missing"));
+            Assert.Contains("missing", lMissing.Message);
+        }
+
+        [Fact]
+        public void UnreadableXmlValuesGiveSchemaErrors()
+        {
+            var lSrv = XElement.Parse("<srv bad=\"x\"><n>zz</n></srv>");
+            var lBad = Assert.Throws<XmlSchemaException>(() => lSrv.GetValueFromMandatoryAttribute<int>("bad"));
+            Assert.Contains("'x'", lBad.Message);
+            Assert.Throws<XmlSchemaException>(() => lSrv.GetValueFromMandatoryChildElement<int>("n"));
+            Assert.Throws<XmlSchemaException>(() => lSrv.GetBase64ByteArrayValueFromMandatoryChildElement("n"));
+            Assert.False(lSrv.Element("n").TryGetValueFromElement(out int _));
+            Assert.Equal(7, lSrv.GetValueFromAttributeOrDefault("absent", 7));
+        }
+
+        // B8
+        [Fact]
+        public void CollectionHelpersGetOrAddMoveAndFlags()
+        {
+            var lDict = new Dictionary<string, int>();
+            Assert.Equal(3, lDict.GetOrAdd("abc", pKey => pKey.Length));
+            Assert.Equal(3, lDict.GetOrAdd("abc", pKey => 99));
+            var lList = new List<string> { "a", "b", "c", "d" };
+            lList.Move(0, 2);
+            Assert.Equal(new[] { "b", "c", "a", "d" }, lList);
+            Assert.Equal(new[] { AttributeTargets.Class, AttributeTargets.Method },
+                         (AttributeTargets.Class | AttributeTargets.Method).GetFlags<AttributeTargets>().ToArray());
+        }
+
+        // B9
+        [Fact]
+        public void TimeSpanAsWords()
+        {
+            Assert.Equal("1 Year, And, 1 Month", TimeSpan.FromDays(400).ToString(4));
+            Assert.Equal("2 Days", TimeSpan.FromDays(2).ToString(3));
+            Assert.Equal("1 d, 0 h, And, 5 min", new TimeSpan(1, 0, 5, 0).ToString(3, true, true));
+        }
+
+        // B11
+        [Fact]
+        public void ReflectionAndObjectHelpers()
+        {
+            System.Linq.Expressions.Expression<Func<Person, string>> lExpr = p => p.Name;
+            Assert.Equal("Name", lExpr.GetPropertyName());
+            Assert.Equal("1.2", new Version(1, 2, 0, 0).ToDisplayString());
+            var lCache = new MemoryCache("b11");
+            Assert.Equal("v", lCache.AddOrGetExisting("k", pKey => "v", DateTimeOffset.Now.AddMinutes(1)));
+            Assert.Equal("v", lCache.AddOrGetExisting("k", pKey => "other", DateTimeOffset.Now.AddMinutes(1)));
+            var lCert = new X509Certificate2(Convert.FromBase64String(TestCertificate));
+            // The separator to remove is a hidden string (""), so String.Replace throws.
+            Assert.Throws<ArgumentException>(() => lCert.GetCertHashSha256String());
+        }
+
+        // B15
+        [Fact]
+        public void EventDataHolders()
+        {
+            Assert.Equal(3, new IntEventArgs(3).Value);
+            Assert.Equal("x", new EventArgs<string>("x").ReferencedObject);
+        }
+
+        // B17
+        [Fact]
+        public void TypeTests()
+        {
+            Assert.True(typeof(List<int>).ImplementsInterface(typeof(IList<>)));
+            Assert.False(typeof(string).ImplementsInterface(typeof(IList<>)));
+            Assert.True(typeof(int).IsNumeric());
+            Assert.False(typeof(double).IsInteger());
+        }
+
+        // B19
+        [Fact]
+        public void ExtendedStringList()
+        {
+            var lList = new StringCollectionEx("a\r\n b \r\n");
+            Assert.Equal("a,b", lList.ToString(","));
+            var lNames = new StringCollectionEx(new[] { "alpha", "beta", "gamma" });
+            Assert.Equal("alpha", lNames.FindAll("ph", StringCollectionExPatternType.Contains).ToString(","));
+            lNames.Remove("al", StringCollectionExPatternType.StartsWith);
+            Assert.Equal("beta,gamma", lNames.ToString(","));
+        }
+
+        // B22
+        [Fact]
+        public void FileDialogFilterText()
+        {
+            Assert.Equal("Supported files|*.txt;*.csv;|Text files|*.txt|CSV files|*.csv",
+                         FileFilter.GetFilterString(FileFilters.Text | FileFilters.Csv));
+            Assert.Equal("Text files|*.txt|All files|*.*", FileFilter.GetFilterString(FileFilters.Text | FileFilters.All));
+        }
+    }
+}
