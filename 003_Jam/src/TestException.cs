@@ -14,7 +14,7 @@ namespace Jam
 		/// <summary>
 		/// The parameterless form uses a fixed message from the resources.
 		/// </summary>
-		public TestException() : base(Resources.TestException_TestException_This_is_a_JAM_Software_test_exception_) {}
+		public TestException() : base(Resources.TestException_TestException_This_is_a_CYSAREN_Software_test_exception_) {}
 		/// <summary>
 		/// Required so that instances survive serialisation, as the class is marked Serializable.
 		/// </summary>

@@ -210,7 +210,7 @@ namespace Jam.ErrorReporting
             {
                 // The fallback is stored back into the field, so after the first read appIcon is
                 // never null and the setter's change check compares against the logo.
-                this.appIcon = this.appIcon ?? Resources.JAM_Logo_150;
+                this.appIcon = this.appIcon ?? Resources.CYSAREN_Logo_150;
                 return this.appIcon;
             }
 

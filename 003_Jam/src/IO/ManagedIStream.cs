@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
+using jz = global::FxResources.Jam.Utils.Strings;
 
 namespace Jam.IO
 {

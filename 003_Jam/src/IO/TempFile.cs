@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Threading;
+using jz = global::FxResources.Jam.Utils.Strings;
 
 namespace Jam.IO
 {

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.NetworkInformation;
+using jz = global::FxResources.Jam.Utils.Strings;
 
 namespace Jam.Net
 {

@@ -150,7 +150,7 @@ namespace Jam.Reflection
 
         public static object DeserializeFromBinary(string pItem)
         {
-            using (MemoryStream ms_Mem = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(pItem)))
+            using (MemoryStream ms_Mem = new MemoryStream(Convert.FromBase64String(pItem)))
             {
                 var ln_Formatter = new BinaryFormatter(null, new StreamingContext(StreamingContextStates.Clone));
                 return ln_Formatter.Deserialize(ms_Mem);
@@ -350,7 +350,7 @@ namespace Jam.Reflection
             {
                 var ln_Formatter = new BinaryFormatter(null, new StreamingContext(StreamingContextStates.Clone));
                 ln_Formatter.Serialize(ms_Mem, pItem);
-                return Encoding.UTF8.GetString(ms_Mem.ToArray());
+                return Convert.ToBase64String(ms_Mem.ToArray());
 
             }
         }

@@ -6,6 +6,7 @@ using System.Reflection;
 using Jam.ExtensionMethods;
 using Jam.Logging;
 using Jam.Utils;
+using jz = global::FxResources.Jam.Utils.Strings;
 
 /// <summary>
 /// Resource Provider stores and provides strings and images used by the
