@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using Jam.ExtensionMethods;
+using Jam.Reflection;
+using Xunit;
+
+namespace Jam.Tests
+{
+    public class SharedHelpersTests : IDisposable
+    {
+        private readonly string mFolder = Path.Combine(Path.GetTempPath(), "JamSharedHelpers_" + Guid.NewGuid().ToString("N"));
+
+        public SharedHelpersTests()
+        {
+            Directory.CreateDirectory(mFolder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(mFolder, true);
+        }
+
+        private class ByReference : MarshalByRefObject
+        {
+        }
+
+        // B7: the tree is copied into the target parent; a second copy to the same place fails.
+        [Fact]
+        public void DirectoryCopyToCopiesTheTreeAndRefusesAnExistingTarget()
+        {
+            var lSource = Directory.CreateDirectory(Path.Combine(mFolder, "src"));
+            Directory.CreateDirectory(Path.Combine(lSource.FullName, "sub"));
+            File.WriteAllText(Path.Combine(lSource.FullName, "sub", "a.txt"), "A");
+            string lTarget = Path.Combine(mFolder, "dst");
+
+            DirectoryInfo lCopy = lSource.CopyTo(lTarget);
+
+            Assert.Equal(Path.Combine(lTarget, "src"), lCopy.FullName);
+            Assert.Equal("A", File.ReadAllText(Path.Combine(lCopy.FullName, "sub", "a.txt")));
+            Assert.Throws<IOException>(() => lSource.CopyTo(lTarget));
+        }
+
+        // B13: the Windows version checks say false on this machine.
+        [Fact]
+        public void OsVersionChecksAreFalseOffWindows()
+        {
+            Assert.False(Environment.OSVersion.IsVistaOrLater());
+            Assert.False(Environment.OSVersion.IsWindows7WindowsServer2008R2OrNewer());
+        }
+
+        // B14: the function runs in a throw-away domain; a by-reference result is refused.
+        [Fact]
+        public void AppDomainExecutorRunsTheFunctionAndRefusesByReferenceResults()
+        {
+            Assert.Equal(10, AppDomainExecutor.Execute(5, x => x * 2));
+            Assert.Throws<ArgumentException>(() => AppDomainExecutor.Execute(() => new ByReference()));
+        }
+
+        // B16: type, message and inner messages, without the hidden separators; TestException
+        // reads its text under the designer's key.
+        [Fact]
+        public void PrintableExceptionTextsHoldTypeAndMessages()
+        {
+            string lText = PrintableException.BuildString(new InvalidOperationException("outer", new TestException("inner")), true);
+
+            Assert.StartsWith("System.InvalidOperationExceptionouter", lText);
+            Assert.Contains("inner" + Environment.NewLine + "TestException", lText);
+            Assert.Equal("This is a CYSAREN Software test exception.", new TestException().Message);
+        }
+
+        // B18 follows StrCmpLogicalW (shlwapi); the null rules are decided before that call.
+        [Fact]
+        public void LogicalComparerOrdersNullFirst()
+        {
+            var lComparer = new LogicalComparer();
+
+            Assert.Equal(0, lComparer.Compare(null, null));
+            Assert.True(lComparer.Compare(null, "a") < 0);
+            Assert.True(lComparer.Compare("a", null) > 0);
+            Assert.False(lComparer.Equals("Folder8", "Folder10"));
+        }
+
+        // B21: mscorlib is an assembly; a native ELF file and a file too short for the PE offsets
+        // are not (neither throws).
+        [Fact]
+        public void IsAssemblyTellsManagedFromNativeAndShortFiles()
+        {
+            string lShort = Path.Combine(mFolder, "short.dll");
+            File.WriteAllBytes(lShort, new byte[] { 0x4D, 0x5A, 0, 0 });
+
+            Assert.True(AssemblyUtils.IsAssembly(typeof(object).Assembly.Location));
+            Assert.False(AssemblyUtils.IsAssembly("/proc/self/exe"));
+            Assert.False(AssemblyUtils.IsAssembly(lShort));
+        }
+    }
+}
