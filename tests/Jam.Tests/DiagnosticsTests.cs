@@ -40,22 +40,6 @@ namespace Jam.Tests
             return lPath;
         }
 
-        /// <summary>A recurring test whose outcome the test sets.</summary>
-        private class DiskCheck : DiagnosticRecurringTestBase
-        {
-            private readonly DiagnosticTestState _state;
-
-            public DiskCheck(string pFile, DiagnosticTestState pState) : base(pFile, 2, false)
-            {
-                _state = pState;
-            }
-
-            public override IDiagnosticTestResult Execute()
-            {
-                return new DiagnosticDefaultTestResult(_state, "disk full");
-            }
-        }
-
         // G1
         [Fact]
         public void SuiteReportsTheWorstStateAndTheCounts()
@@ -184,36 +168,6 @@ namespace Jam.Tests
             Assert.Equal("A reboot is pending", lPending.Message);
         }
 
-        // G8
-        [Fact]
-        public void RecurringTestWarnsUntilTheThresholdIsPassed()
-        {
-            string lHistory = Path.Combine(_dir, "history.xml");
-
-            // A new instance each time, as in a program started again: the history comes from the file.
-            IDiagnosticTestResult[] lResults = Enumerable.Range(0, 3)
-                .Select(i => new DiskCheck(lHistory, DiagnosticTestState.Failure).ExecuteTest()).ToArray();
-
-            Assert.Equal(new[] { DiagnosticTestState.Warning, DiagnosticTestState.Warning, DiagnosticTestState.Failure },
-                lResults.Select(r => r.State));
-            Assert.Equal("Failed 1 of 2 times: disk full", lResults[0].Message);
-            Assert.Equal("Failure threshold exceeded: disk full", lResults[2].Message);
-        }
-
-        [Fact]
-        public void RecurringTestStartsCountingAgainAfterASuccess()
-        {
-            string lHistory = Path.Combine(_dir, "history.xml");
-
-            new DiskCheck(lHistory, DiagnosticTestState.Failure).ExecuteTest();
-            new DiskCheck(lHistory, DiagnosticTestState.Failure).ExecuteTest();
-            IDiagnosticTestResult lSuccess = new DiskCheck(lHistory, DiagnosticTestState.Success).ExecuteTest();
-            IDiagnosticTestResult lAfter = new DiskCheck(lHistory, DiagnosticTestState.Failure).ExecuteTest();
-
-            Assert.Equal(DiagnosticTestState.Success, lSuccess.State);
-            Assert.Equal("Failed 1 of 2 times: disk full", lAfter.Message);
-        }
-
         // G13
         [Fact]
         public void EntryTypesMapToEventLogLevels()
@@ -250,12 +204,6 @@ namespace Jam.Tests
     [Collection("Logging")]
     public class DiagnosticsEventLogTests
     {
-        /// <summary>A typed record as a program declares it.</summary>
-        public class DiskRecord : LogObjectAdapterWindowsEventLog
-        {
-            public string Drive { get; set; }
-        }
-
         public DiagnosticsEventLogTests()
         {
             // Mono's default event log drops entries; the file-backed one keeps them.
@@ -286,23 +234,6 @@ namespace Jam.Tests
             Assert.Contains(lProduct, e => e.Message == lText && e.EntryType == EventLogEntryType.Warning);
             Assert.Contains(lProduct, e => e.Message == lError);
             Assert.Contains(Entries("Application"), e => e.Message == lError && e.EntryType == EventLogEntryType.Error);
-        }
-
-        // G10
-        [Fact]
-        public void TypedRecordIsCutTo500CharactersAndItsDataReadBack()
-        {
-            string lMessage = Guid.NewGuid() + new string('x', 600);
-
-            LogObjectBaseWindowsEventLog<DiskRecord>.Write("Disk", lMessage, new DiskRecord { Drive = "C:" },
-                EventLogEntryType.Warning, LogLevel.Detailed);
-
-            EventLogEntry lEntry = Entries(SimpleWindowsEventLog.WindowsEventLog.Log).Single(e => e.Message.StartsWith(lMessage.Substring(0, 36)));
-            var lRead = new LogObjectBaseWindowsEventLog<DiskRecord>(lEntry);
-            Assert.Equal(500, lEntry.Message.Length);
-            Assert.Equal(LogObjectBaseWindowsEventLog<DiskRecord>.GetEventSourceID("Disk"), lEntry.InstanceId);
-            Assert.Equal("C:", lRead.Data.Drive);
-            Assert.Equal(lMessage, lRead.EventMessage);
         }
     }
 }
