@@ -206,7 +206,14 @@ namespace Jam.Tests
     {
         public DiagnosticsEventLogTests()
         {
-            // Mono's default event log drops entries; the file-backed one keeps them.
+            UseFileBackedEventLog();
+        }
+
+        /// <summary>
+        /// Mono's default event log drops entries; the file-backed one keeps them. Set before the first use.
+        /// </summary>
+        internal static void UseFileBackedEventLog()
+        {
             if (Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE") == null)
                 Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE",
                     "local:" + Path.Combine(Path.GetTempPath(), "jam_eventlog_" + Process.GetCurrentProcess().Id));
@@ -214,7 +221,7 @@ namespace Jam.Tests
                 SimpleWindowsEventLog.Name = "MyApp";
         }
 
-        private static EventLogEntry[] Entries(string pLog)
+        internal static EventLogEntry[] Entries(string pLog)
         {
             using (var lLog = new EventLog(pLog))
                 return lLog.Entries.Cast<EventLogEntry>().ToArray();
