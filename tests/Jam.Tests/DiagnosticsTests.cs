@@ -130,6 +130,8 @@ namespace Jam.Tests
         [Fact]
         public void PortTestConnectsWithTheAddressFamilyOfTheHost()
         {
+            if (!Socket.OSSupportsIPv6)
+                return;
             var lListener = new TcpListener(IPAddress.IPv6Loopback, 0);
             lListener.Start();
             try
