@@ -12,6 +12,7 @@ using Jam.Win32Wrapper;
 using System.Diagnostics;
 using System.IO;
 using Jam.Diagnostics.Logging.WindowsEventLog;
+using Jam.ErrorReporting;
 using Jam.Text;
 using Jam.TemplateEngine;
 
@@ -65,9 +66,9 @@ namespace Jam
 		public static void InitSendErrorReport()
 		{
 			// Application and kernel version both come from the same CoreObject.Version.
-			SendErrorReport.ProjectName = CoreObject.Product;
-			SendErrorReport.VersionOfApplication = CoreObject.Version;
-			SendErrorReport.VersionOfKernel = CoreObject.Version;
+			ErrorReport.ApplicationName = CoreObject.Product;
+			ErrorReport.VersionOfApplication = CoreObject.Version;
+			ErrorReport.VersionOfKernel = CoreObject.Version;
 		}
 
 		/// <summary>
@@ -117,8 +118,8 @@ namespace Jam
 		private static void InitUILanguages()
 		{
 			// Language setup applies only when the process main module's company name matches
-			// exactly (ordinal); otherwise the UI culture is left unchanged.
-			if (!Process.GetCurrentProcess().MainModule.FileVersionInfo.CompanyName.Equals(ResourceStrings.GetString(22710), StringComparison.Ordinal))
+			// exactly (ordinal); otherwise, or when it has none, the UI culture is left unchanged.
+			if (!string.Equals(Process.GetCurrentProcess().MainModule.FileVersionInfo.CompanyName, ResourceStrings.GetString(22710), StringComparison.Ordinal))
 				return;
 
 			string directory = Assembly.GetExecutingAssembly().Location;
@@ -176,7 +177,7 @@ namespace Jam
 				return;
 
 			InitSendErrorReport();
-			SendErrorReport.RegisterExceptionHandlers(CoreObject.ProductMailAddress);
+			ErrorReport.RegisterExceptionHandlers(CoreObject.ProductMailAddress);
 		}
 
 		private static void InitResourceProviders()

@@ -8,6 +8,11 @@ namespace Jam
         Unknown = 0,
         Evaluate,
         Freeware,
-        Full
+        Full,
+        /// <summary>
+        /// Older names of Full and Evaluate, read by the about dialog.
+        /// </summary>
+        Registration = Full,
+        Trial = Evaluate
     }
 }

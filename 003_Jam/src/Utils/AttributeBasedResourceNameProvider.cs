@@ -11,9 +11,9 @@ namespace Jam.Utils
     {
         public string GetEnumDisplayNameResourceName(Enum pEnumValue)
         {
-            // GetMember by ToString needs a value that matches exactly one named member. Combined
-            // flags or undefined numbers produce a name with no member, and index 0 then throws.
-            ResourceDisplayNameAttribute attribute = pEnumValue.GetType().GetMember(pEnumValue.ToString())[0].GetCustomAttribute<ResourceDisplayNameAttribute>();
+            // GetField by ToString needs a value that matches exactly one named member. Combined
+            // flags or undefined numbers produce a name with no member, which gives null here.
+            ResourceDisplayNameAttribute attribute = pEnumValue.GetType().GetField(pEnumValue.ToString())?.GetCustomAttribute<ResourceDisplayNameAttribute>();
 
             if (attribute == null)
             {
@@ -25,9 +25,8 @@ namespace Jam.Utils
 
         public string GetEnumDescriptionResourceName(Enum pEnumValue)
         {
-            // Same lookup rule as the display name: an enum value with no named member throws here
-            // instead of returning null.
-            ResourceDescriptionAttribute attribute = pEnumValue.GetType().GetMember(pEnumValue.ToString())[0].GetCustomAttribute<ResourceDescriptionAttribute>();
+            // Same lookup rule as the display name: an enum value with no named member gives null.
+            ResourceDescriptionAttribute attribute = pEnumValue.GetType().GetField(pEnumValue.ToString())?.GetCustomAttribute<ResourceDescriptionAttribute>();
 
             if (attribute == null)
             {
@@ -41,7 +40,7 @@ namespace Jam.Utils
         {
             // The requested size picks one of three attribute properties. That property may still
             // be null when only some sizes are set.
-            ResourceIconAttribute attribute = pEnumValue.GetType().GetMember(pEnumValue.ToString())[0].GetCustomAttribute<ResourceIconAttribute>();
+            ResourceIconAttribute attribute = pEnumValue.GetType().GetField(pEnumValue.ToString())?.GetCustomAttribute<ResourceIconAttribute>();
 
             if (attribute == null)
             {

@@ -9,7 +9,7 @@ namespace Jam.License
 {
     /// <summary>
     /// Trial-mode license with fixed values. FeatureFlags is read from the registry, and Validate
-    /// always reports Valid.
+    /// reports Valid only while the trial has days left.
     /// </summary>
     public class TrialLicense : ILicense, ILicenseInformation, ILicenseManagement
     {
@@ -118,7 +118,8 @@ namespace Jam.License
 
         public LicenseKeyState Validate()
         {
-            return LicenseKeyState.Valid;
+            // Valid only while the shared Trial has days left.
+            return MyTrial.DaysLeft > 0 ? LicenseKeyState.Valid : LicenseKeyState.Invalid;
         }
     }
 }

@@ -1296,6 +1296,12 @@ namespace Jam.Properties {
             }
         }
         
+        public static string NONSTANDARD_ICON_SIZE_ERROR_MESSAGE {
+            get {
+                return ResourceManager.GetString("NONSTANDARD_ICON_SIZE_ERROR_MESSAGE", resourceCulture);
+            }
+        }
+        
         public static string NoRebootIsNeeded {
             get {
                 return ResourceManager.GetString("NoRebootIsNeeded", resourceCulture);
@@ -2060,6 +2066,12 @@ namespace Jam.Properties {
         public static string SPubFilesCaption {
             get {
                 return ResourceManager.GetString("SPubFilesCaption", resourceCulture);
+            }
+        }
+        
+        public static string SQUARE_MEMBER_RESOURCE_IMAGES_ONLY_ERROR_MESSAGE {
+            get {
+                return ResourceManager.GetString("SQUARE_MEMBER_RESOURCE_IMAGES_ONLY_ERROR_MESSAGE", resourceCulture);
             }
         }
         
