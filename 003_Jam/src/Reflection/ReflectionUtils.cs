@@ -277,7 +277,16 @@ namespace Jam.Reflection
             List<System.Type> typerep;
             typerep = new List<System.Type>();
 
-            var pType = p_asm.GetTypes();
+            System.Type[] pType;
+            try
+            {
+                pType = p_asm.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                // Mono cannot load the types that derive from WPF types; the others are used.
+                pType = e.Types.Where(t => t != null).ToArray();
+            }
             for (var i = 0; i < pType.Length; i++)
             {
                 var ltype = pType[i];

@@ -233,7 +233,7 @@ namespace Jam.TemplateEngine
         /// <param name="pText">
         /// The text to replace the variables in.
         /// </param>
-        /// <param name="pContextObjs">The context objects. Instances of all template object types are added to this list.</param>
+        /// <param name="pContextObjs">The context objects. Instances of all template object types are added to a copy of this list.</param>
         /// <param name="pUsePlainValues">if set to <c>true</c> [p use plain values]. This option uses the unformatted 
         /// values (as of a property). Type converters are not applied.</param>
         /// <returns>
@@ -252,11 +252,11 @@ namespace Jam.TemplateEngine
                 //als Kontext Objekte hinzufügen
                 {
                     // Instances of every non-abstract CommonTemplateObject type in this assembly
-                    // are appended to the caller's list on every call, so a list reused across
-                    // calls keeps growing and repeats objects.
+                    // are appended to a copy, so the caller's list stays as it was.
                     types = ReflectionUtils.GetNonAbstractTypes(typeof(CommonTemplateObject), Assembly.GetExecutingAssembly());
                     // Requires pContextObjs to be non-null; the array overloads guarantee this by
                     // creating an empty list.
+                    pContextObjs = new List<object>(pContextObjs);
                     pContextObjs.AddRange(types.Select(ReflectionUtils.CreateInstanceOfType));
                 }
 
@@ -509,10 +509,13 @@ namespace Jam.TemplateEngine
         /// <param name="pContextObject">
         /// The context object.
         /// </param>
+        /// <param name="pAskUnknownHandler">
+        /// True for the last context object: only then is GetValueForUnkownTemplate asked.
+        /// </param>
         /// <returns>
         /// The <see cref="string"/>.
         /// </returns>
-        private string ApplyInternal(string pText, bool pUsePlainValues, object pContextObject)
+        private string ApplyInternal(string pText, bool pUsePlainValues, object pContextObject, bool pAskUnknownHandler)
         {
             string result = pText;
 
@@ -538,8 +541,11 @@ namespace Jam.TemplateEngine
                     if (string.IsNullOrEmpty(value))
                     {
                         // Consulted only when no value was found or the value is empty, so an
-                        // empty property value also reaches the handler.
-                        if (GetValueForUnkownTemplate != null)
+                        // empty property value also reaches the handler. It is asked on the last
+                        // context object only; before that the variable is left for later objects.
+                        if (GetValueForUnkownTemplate != null && !pAskUnknownHandler)
+                            found = false;
+                        else if (GetValueForUnkownTemplate != null)
                         {
                             value = GetValueForUnkownTemplate(variable);
                             //Solange value != null einsetzen.
@@ -636,12 +642,12 @@ namespace Jam.TemplateEngine
             //Für jedes Object die Objektliste prüfen
             string result = pText;
 
-            foreach (var pObj in pObjects)
+            List<object> objects = pObjects.Cast<object>().Where(pObj => pObj != null).ToList();
+            for (int i = 0; i < objects.Count; i++)
             {
                 // Each object runs its own up-to-three passes; a variable left by one object can
-                // still be resolved by a later one.
-                if (pObj != null)
-                    result = ApplyInternal(result, pUsePlainValues, pObj);
+                // still be resolved by a later one. The unknown-template handler comes last.
+                result = ApplyInternal(result, pUsePlainValues, objects[i], i == objects.Count - 1);
             }
 
             return result;
