@@ -8,6 +8,8 @@ namespace Jam.Configuration
    {
       private XmlEscaper mEscaper;
 
+      protected internal const string C_SETTING_MEMBER_XPATH = ConstantStrings.C_SETTING_MEMBER_XPATH;
+
       #region Protected Properties
 
       /// <summary>
