@@ -116,15 +116,19 @@ namespace Jam.Configuration
          // read the value according to the types
          try
          {
-            // Parses with the current culture, so number and date text must match the machine's
-            // settings.
-            return Convert.ChangeType(node.InnerText, pPropertyInfo.PropertyType, CultureInfo.CurrentCulture);
+            // Parses with the invariant culture, so number and date text does not depend on the
+            // machine's settings; enums are parsed by name or number.
+            if (pPropertyInfo.PropertyType.IsEnum)
+            {
+               return Enum.Parse(pPropertyInfo.PropertyType, node.InnerText);
+            }
+            return Convert.ChangeType(node.InnerText, pPropertyInfo.PropertyType, CultureInfo.InvariantCulture);
          }
          catch (Exception exce)
          {
             if (!(exce is InvalidCastException) &&
                 !(exce is FormatException) &&
-                !(exce is ArgumentNullException))
+                !(exce is ArgumentException))
             {
                throw;
             }

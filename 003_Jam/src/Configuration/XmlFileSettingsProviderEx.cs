@@ -47,7 +47,7 @@ namespace Jam.Configuration
 		private XmlDocument _settingsXML;
 
 		/// <summary>A Timer for the settings file write/save actions.</summary>
-		private System.Windows.Forms.Timer _writeTimer;
+		private System.Timers.Timer _writeTimer;
 
 		/// <summary>Holds the location the setting are stored.</summary>
 		private readonly SettingsLocation _settingsLocation;
@@ -572,11 +572,11 @@ namespace Jam.Configuration
 		private void InitializeFileWatcher()
 		{
 			// Prepare FileSystemWatcher timer
-			_writeTimer = new System.Windows.Forms.Timer();
-			// 3000 ms is the suppression window after each save; a Windows Forms timer ticks on
-			// the UI thread's message loop.
+			_writeTimer = new System.Timers.Timer();
+			// 3000 ms is the suppression window after each save; the timer ticks on a thread-pool
+			// thread (System.Threading.Timer), so it needs no message loop.
 			_writeTimer.Interval = 3000;
-			_writeTimer.Tick += OnWriteTimerElapsed;
+			_writeTimer.Elapsed += OnWriteTimerElapsed;
 
 			_fileSystemWatcher = new FileSystemWatcher();
 			_fileSystemWatcher.Path = this.SettingsPath;
@@ -593,8 +593,8 @@ namespace Jam.Configuration
 		{
 			if (_fileChangedHandler == null)
 			{
-				// Raising a change with no subscriber throws instead of being ignored.
-				throw new NotImplementedException("No event handler assiciated. 'this._fileChangedHandler' is null.");
+				// Without a subscriber there is nobody to tell; the change is ignored.
+				return;
 			}
 
 			try
@@ -640,9 +640,9 @@ namespace Jam.Configuration
 				else if (pProperty.PropertyType.Name == "StringCollection")
 				{
 					XmlSerializer cxs = new XmlSerializer(typeof(StringCollection));
-					// Uses the element's text when present, otherwise its inner markup, since the
-					// collection may be stored either escaped or as raw XML.
-					using (XmlReader reader = new XmlTextReader((String.IsNullOrEmpty(settingsPath.InnerText) ? settingsPath.InnerXml : settingsPath.InnerText),
+					// Uses the inner markup when the collection is stored as XML (or has no text),
+					// otherwise the element's text, which holds the escaped collection.
+					using (XmlReader reader = new XmlTextReader((pProperty.SerializeAs == SettingsSerializeAs.Xml || String.IsNullOrEmpty(settingsPath.InnerText) ? settingsPath.InnerXml : settingsPath.InnerText),
 							XmlNodeType.Element, null))
 					{
 						StringCollection cValue = cxs.Deserialize(reader) as StringCollection;

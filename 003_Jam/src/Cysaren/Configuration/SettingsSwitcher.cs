@@ -162,7 +162,7 @@ namespace Jam.Configuration {
         private SettingsPropertyValue GetPropertyValue(SettingsProperty pSettingsProperty) {
             SettingsPropertyValue lNewValue = new SettingsPropertyValue(pSettingsProperty);
 
-            XmlElement lLastValueNode = (XmlElement)SettingsXML.SelectSingleNode("/Settings/Setting[@name=\"" + pSettingsProperty.Name + "\"]");
+            XmlElement lLastValueNode = (XmlElement)SettingsXML.SelectSingleNode("/" + ROOT_ELEMENT + "/" + pSettingsProperty.Name);
 
             if (lLastValueNode == null) {
                 lNewValue.SerializedValue = pSettingsProperty.DefaultValue;
@@ -178,7 +178,7 @@ namespace Jam.Configuration {
         }
 
         private void SetPropertyValue(SettingsPropertyValue pValue) {
-            XmlElement lCurrentValueNode = (XmlElement)SettingsXML.SelectSingleNode("/Settings/Setting[@name=\"" + pValue.Name + "\"]");
+            XmlElement lCurrentValueNode = (XmlElement)SettingsXML.SelectSingleNode("/" + ROOT_ELEMENT + "/" + pValue.Name);
 
             if (lCurrentValueNode == null) {
                 lCurrentValueNode = SettingsXML.CreateElement(pValue.Name);
@@ -208,7 +208,9 @@ namespace Jam.Configuration {
                 SettingsXML.SelectSingleNode("/Settings").AppendChild(lCurrentValueNode);
             } else {
                 lCurrentValueNode.InnerXml = string.Empty;
-                if (pValue.SerializedValue == null) {
+                if (pValue.Property.SerializeAs == SettingsSerializeAs.Binary) {
+                    lCurrentValueNode.InnerText = ReflectionUtils.SerializeAsBinary(pValue.PropertyValue);
+                } else if (pValue.SerializedValue == null) {
                     lCurrentValueNode.AppendChild(SettingsXML.CreateCDataSection(string.Empty));
                 } else if (!string.IsNullOrEmpty(pValue.SerializedValue.ToString())) {
                     lCurrentValueNode.AppendChild(SettingsXML.CreateCDataSection(pValue.SerializedValue.ToString()));
