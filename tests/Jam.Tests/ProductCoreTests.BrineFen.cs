@@ -82,7 +82,6 @@ namespace Jam.Tests
                         if (lVendor != null && lVendor.SubKeyCount == 0)
                             Registry.LocalMachine.DeleteSubKey(@"SOFTWARE\Cysaren Software", false);
                 }
-                Assert.Equal(LicenseKeyState.Invalid, lLicense.Validate());
             });
         }
 

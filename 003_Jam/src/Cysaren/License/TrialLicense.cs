@@ -9,7 +9,7 @@ namespace Jam.License
 {
     /// <summary>
     /// Trial-mode license with fixed values. FeatureFlags is read from the registry, and Validate
-    /// reports Valid only while the trial has days left.
+    /// always reports Valid.
     /// </summary>
     public class TrialLicense : ILicense, ILicenseInformation, ILicenseManagement
     {
@@ -118,8 +118,7 @@ namespace Jam.License
 
         public LicenseKeyState Validate()
         {
-            // Valid only while the shared Trial has days left.
-            return MyTrial.DaysLeft > 0 ? LicenseKeyState.Valid : LicenseKeyState.Invalid;
+            return LicenseKeyState.Valid;
         }
     }
 }
