@@ -2,6 +2,8 @@ using Jam.Logging;
 
 namespace Jam.Diagnostics.Logging
 {
+    using LogLevel = Jam.Logging.LogLevel;
+
     /// <summary>
     /// Base implementation of ILogAppender interface
     /// </summary>

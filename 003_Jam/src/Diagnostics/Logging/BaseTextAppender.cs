@@ -4,6 +4,8 @@ using Jam.Logging;
 
 namespace Jam.Diagnostics.Logging
 {
+    using LogLevel = Jam.Logging.LogLevel;
+
     /// <summary>
     /// Extension of BaseAppender that permits to format output
     /// </summary>

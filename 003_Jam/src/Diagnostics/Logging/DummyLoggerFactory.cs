@@ -1,3 +1,5 @@
+using Jam.Logging;
+
 namespace Jam.Diagnostics.Logging
 {
     /// <summary>

@@ -6,6 +6,8 @@ using Jam.Logging;
 
 namespace Jam.Diagnostics.Logging
 {
+    using LogLevel = Jam.Logging.LogLevel;
+
     /// <summary>
     /// Implements an ILogAppender object to send information to Windows event viewer
     /// </summary>

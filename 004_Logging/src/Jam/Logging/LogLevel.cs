@@ -5,11 +5,14 @@ namespace Jam.Logging
         Debug = 100,
         Detailed = 200,
         Info = 300,
+        Information = Info,
         Warn = 400,
         Warning = Warn,
         Error = 500,
+        Fail = Error,
         Fatal = 550,
         Off = 600,
-        Silent = Off
+        Silent = Off,
+        None = Off
     }
 }

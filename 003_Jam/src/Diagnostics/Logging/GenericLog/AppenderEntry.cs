@@ -7,6 +7,8 @@ using System.Linq;
 
 namespace Jam.Diagnostics.Logging.GenericLog
 {
+    using LogLevel = Jam.Logging.LogLevel;
+
     /// <summary>
     /// Decides whether its appender should receive a message. An empty type list or an empty
     /// category means no filter on that criterion.

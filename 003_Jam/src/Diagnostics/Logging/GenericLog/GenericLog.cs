@@ -6,6 +6,8 @@ using Jam.Properties;
 
 namespace Jam.Diagnostics.Logging.GenericLog
 {
+	using LogLevel = Jam.Logging.LogLevel;
+
 
 	/// <summary>
 	/// Routes each message to every registered appender whose entry accepts the object type, level
@@ -128,9 +130,8 @@ namespace Jam.Diagnostics.Logging.GenericLog
 				try
 				{
 
-					// Filtering uses the runtime type of the provider wrapper, not of the object
-					// it yields.
-					if (!appendee.IsResponsible(pObject.GetType(), pLevel, pCategory))
+					// Filtering uses the type of the object the provider yields, T.
+					if (!appendee.IsResponsible(typeof(T), pLevel, pCategory))
 					{ continue;}
 
 					// The serializable object is read from the provider here, so a throwing getter

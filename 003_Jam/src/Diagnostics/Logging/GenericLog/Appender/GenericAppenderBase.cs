@@ -4,6 +4,8 @@ using Jam.Logging;
 
 namespace Jam.Diagnostics.Logging.GenericLog.Appender
 {
+	using LogLevel = Jam.Logging.LogLevel;
+
 	/// <summary>
 	/// Appenders implement both paths: with an attached log object and message-only.
 	/// </summary>

@@ -3,6 +3,8 @@ using Jam.Logging;
 
 namespace Jam.Diagnostics.Logging.GenericLog.Appender
 {
+	using LogLevel = Jam.Logging.LogLevel;
+
 
 	public class GenericConsoleAppender : GenericTextAppenderBase
 	{

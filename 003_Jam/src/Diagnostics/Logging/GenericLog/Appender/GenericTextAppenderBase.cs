@@ -4,6 +4,8 @@ using Jam.Logging;
 
 namespace Jam.Diagnostics.Logging.GenericLog.Appender
 {
+   using LogLevel = Jam.Logging.LogLevel;
+
    /// <summary>
    /// Base class for appenders that write formatted text lines
    /// </summary>
@@ -15,8 +17,7 @@ namespace Jam.Diagnostics.Logging.GenericLog.Appender
       private const string DEFAULT_DATE_FORMAT = "yyyy-MM-dd";
 
       /// <summary>
-      /// Placeholder names here are lower case, while ParsePlaceholders matches only upper case
-      /// names.
+      /// Placeholder names here are lower case; ParsePlaceholders matches them ignoring case.
       /// </summary>
       private const string DEFAULT_MESSAGE_FORMAT = "{$date$} {$time$} [{$-4.section$}] {$-9.LEVEL$} {$message$}\n{$exception$}";
 
@@ -148,6 +149,8 @@ namespace Jam.Diagnostics.Logging.GenericLog.Appender
 
             //get all available parts
             string[] formatParts = currentValue.Split(new[] { '.' });
+            // A placeholder without a length gets no padding, whatever the one before it had.
+            padLeft = 0;
 
             //placeholders can carry a length before the content (for example: {$time$} just the content, {$-4.level$} with a length)
             if (formatParts.Length == 2)
@@ -178,9 +181,9 @@ namespace Jam.Diagnostics.Logging.GenericLog.Appender
 
       private string ParsePlaceholders(string pPlaceholder, string message, string category, LogLevel level, Exception exception)
       {
-         // The match is case sensitive, and any other name throws a FormatException that the log
+         // The match ignores case, and any other name throws a FormatException that the log
          // call passes on.
-         switch (pPlaceholder)
+         switch (pPlaceholder.ToUpperInvariant())
          {
             case "DATE":
                return DateTime.Now.ToString(DateFormat, CultureInfo.CurrentCulture);
@@ -226,9 +229,9 @@ namespace Jam.Diagnostics.Logging.GenericLog.Appender
          //part 2 from ending of placeholder to end of string
          string postfix = oldString.Substring(indexEnd + 2, oldString.Length - indexEnd - 2);
 
-         // Builds a format string from padLeft, so -4 gives "{0:D-4}".
+         // Builds an alignment format from padLeft, so -4 gives "{0,-4}" (left-aligned, padded).
          string value = string.Format(CultureInfo.InvariantCulture,
-                                      "{0" + ":" + "D" + padLeft + "}",
+                                      "{0" + "," + padLeft + "}",
                                       newValue);
 
          //construct the new complete template
