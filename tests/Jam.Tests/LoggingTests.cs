@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using Jam.Diagnostics.Logging;
+using Jam.Diagnostics.Logging.GenericLog;
 using Jam.Diagnostics.Logging.GenericLog.Appender;
 using Jam.Logging;
 using Xunit;
@@ -116,6 +117,60 @@ namespace Jam.Tests
             Assert.Contains("INFO|      ab|i", lText.Out);
             Assert.Contains("[category] Error     e", lText.Error);
             Assert.DoesNotContain(" e", lText.Out);
+        }
+
+        [Fact]
+        public void TraceSourceEventsReachTheNamedLogger()
+        {
+            var lSource = new TraceSource("LoggingTests", SourceLevels.All);
+            lSource.Listeners.Clear();
+            lSource.Listeners.Add(new LogTraceListener("trace"));
+            string lText = Capture(() =>
+            {
+                lSource.TraceEvent(TraceEventType.Warning, 1, "warn {0}", 7);
+                lSource.TraceData(TraceEventType.Error, 2, "a", "b");
+                lSource.TraceEvent(TraceEventType.Information, 3, "info hidden");
+            });
+            Assert.Contains("WARNING trace [warn 7]", lText);
+            Assert.Contains("ERROR trace [a", lText);
+            Assert.DoesNotContain("info hidden", lText);
+            Assert.Throws<ArgumentException>(() => lSource.TraceEvent(TraceEventType.Start, 4, "start"));
+        }
+
+        [Fact]
+        public void GenericLogRoutesByLevelCategoryAndType()
+        {
+            var lLog = new GenericLog();
+            lLog.AddAppender(new GenericConsoleAppender { MessageFormat = "W {$message$}" }, LogLevel.Warning);
+            lLog.AddAppender(new GenericConsoleAppender { MessageFormat = "C {$message$}" }, "Setup");
+            lLog.AddAppender(new GenericConsoleAppender { MessageFormat = "T {$message$}" }, typeof(string));
+            lLog.AddAppender(new GenericConsoleAppender { MessageFormat = "I {$message$}" }, typeof(int));
+            var lText = CaptureConsole(() =>
+            {
+                lLog.Write(LogLevel.Info, "info", "Other");
+                lLog.Write(LogLevel.Info, "setup info", "setup");
+                // Write<T> is matched on T (string here), not on the wrapper's type.
+                lLog.Write(LogLevel.Warning, "object", new GenericLogStringWrapper("wrapped"), "Other");
+            });
+            Assert.DoesNotContain("W info", lText.Out);
+            Assert.DoesNotContain("C info", lText.Out);
+            Assert.Contains("T info", lText.Out);
+            Assert.Contains("C setup info", lText.Out);
+            Assert.Contains("W object wrapped", lText.Out);
+            Assert.Contains("T object wrapped", lText.Out);
+            Assert.DoesNotContain("I ", lText.Out);
+        }
+
+        [Fact]
+        public void GenericLogHandsAFailingAppendersErrorToTheErrorHandlers()
+        {
+            var lLog = new GenericLog();
+            lLog.AddAppender(new GenericConsoleAppender { MessageFormat = "{$nosuchfield$}" }, LogLevel.Debug);
+            Assert.Throws<FormatException>(() => lLog.WriteError("lost"));
+            lLog.AddErrorHandlingAppender(new GenericConsoleAppender { MessageFormat = "{$message$} {$exception$}" });
+            var lText = CaptureConsole(() => lLog.WriteError("lost"));
+            Assert.Contains("Error while logging: lost", lText.Error);
+            Assert.Contains("Unknown log placeholder 'nosuchfield'", lText.Error);
         }
     }
 }
