@@ -5,6 +5,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Jam.Diagnostics;
 using Jam.Diagnostics.Logging;
 using Jam.Diagnostics.Logging.GenericLog;
 using Jam.Diagnostics.Logging.GenericLog.Appender;
@@ -13,23 +14,38 @@ using LogLevel = Jam.Logging.LogLevel;
 
 namespace Jam.Tests
 {
-    [Collection("BrineFen")]
+    /// <summary>
+    /// The event log (SimpleWindowsEventLog) is static state shared with the diagnostics tests, hence their collection.
+    /// </summary>
+    [Collection("Logging")]
     public class LoggingEventLogTests
     {
-        private static readonly string sEventLogFolder = Path.Combine(Path.GetTempPath(), "jam-eventlog-" + Process.GetCurrentProcess().Id);
-
-        // Mono keeps the event log in files under this folder; it is read at every EventLog use.
+        // Mono keeps the event log in files under this folder (its default one drops entries); the variable is read
+        // at every EventLog use, so it is set before the first.
         static LoggingEventLogTests()
         {
-            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + sEventLogFolder);
+            if (Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE") == null)
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "jam_eventlog_" + Process.GetCurrentProcess().Id));
+        }
+
+        private static void WithProduct(string pProduct, Action pAction)
+        {
+            BrineFenObject lOld = BrineFen.CoreObject;
+            BrineFen.CoreObject = new BrineFenObject { Product = pProduct };
+            try { pAction(); }
+            finally { BrineFen.CoreObject = lOld; }
+        }
+
+        private static EventLogEntry[] Entries()
+        {
+            using (var lLog = new EventLog(SimpleWindowsEventLog.WindowsEventLog.Log))
+                return lLog.Entries.Cast<EventLogEntry>().ToArray();
         }
 
         [Fact]
         public void EventLogAppenderWritesIntoTheProductLog()
         {
-            string lOld = BrineFen.CoreObject.Product;
-            BrineFen.CoreObject.Product = "My App";
-            try
+            WithProduct("My App", () =>
             {
                 EventLogAppender.LogName = null;
                 EventLogAppender.LogNameAlternative = null;
@@ -39,23 +55,17 @@ namespace Jam.Tests
                 lAppender.Write("second", "SEC", LogLevel.Error, null);
                 Assert.Equal("MyApp", EventLogAppender.LogName);
                 Assert.Equal("Personal MyApp Log", EventLogAppender.LogNameAlternative);
-                var lEntries = new EventLog("MyApp").Entries.Cast<EventLogEntry>().ToList();
+                EventLogEntry[] lEntries = Entries();
                 Assert.Contains(lEntries, e => e.EntryType == EventLogEntryType.Warning && e.Message.Contains("Message: first") && e.Message.Contains("Section: SEC"));
                 Assert.Contains(lEntries, e => e.EntryType == EventLogEntryType.Error && e.Message.Contains("Message: second"));
                 Assert.DoesNotContain(lEntries, e => e.Message.Contains("info dropped"));
-            }
-            finally
-            {
-                BrineFen.CoreObject.Product = lOld;
-            }
+            });
         }
 
         [Fact]
         public void GenericEventLogAppenderNamesTheLogAfterTheProductWithoutLogTag()
         {
-            string lOld = BrineFen.CoreObject.Product;
-            BrineFen.CoreObject.Product = "My App";
-            try
+            WithProduct("My App", () =>
             {
                 GenericEventLogAppender.LogName = null;
                 GenericEventLogAppender.LogNameAlternative = null;
@@ -65,14 +75,10 @@ namespace Jam.Tests
                 lLog.Write(LogLevel.Info, "generic info dropped", "CAT");
                 Assert.Equal("MyApp", GenericEventLogAppender.LogName);
                 Assert.Equal("Alt-MyApp", GenericEventLogAppender.LogNameAlternative);
-                var lEntries = new EventLog("MyApp").Entries.Cast<EventLogEntry>().ToList();
+                EventLogEntry[] lEntries = Entries();
                 Assert.Contains(lEntries, e => e.EntryType == EventLogEntryType.Warning && e.Message.Contains("Core = generic warning") && e.Message.Contains("Category = CAT"));
                 Assert.DoesNotContain(lEntries, e => e.Message.Contains("generic info dropped"));
-            }
-            finally
-            {
-                BrineFen.CoreObject.Product = lOld;
-            }
+            });
         }
     }
 
