@@ -434,8 +434,9 @@ namespace Jam.Collections
 
 		IEnumerator<KeyValuePair<TKey, TValue>> IEnumerable<KeyValuePair<TKey, TValue>>.GetEnumerator()
 		{
-			// Generic enumeration wraps the inner enumerator in a ThreadSafeEnumerator.
-			return new ThreadSafeEnumerator<KeyValuePair<TKey, TValue>>( cDictionary.GetEnumerator() );
+			// Generic enumeration wraps the inner enumerator in a ThreadSafeEnumerator that holds
+			// this dictionary's read lock until it is disposed.
+			return new ThreadSafeEnumerator<KeyValuePair<TKey, TValue>>( cDictionary.GetEnumerator(), cLock );
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()

@@ -11,18 +11,19 @@ namespace Jam.Collections
 	[Obsolete("Use ConcurrentDictionary (10.06.15)")]
 	public class ThreadSafeEnumerator<T> : IEnumerator<T>
 	{
-		private readonly ReaderWriterLockSlim cLock = new ReaderWriterLockSlim( LockRecursionPolicy.NoRecursion );
+		private readonly ReaderWriterLockSlim cLock;
 		private readonly IEnumerator<T> cEnumerator;
 		private bool m_Disposed;
 
 		/// <summary>
-		/// Takes a read lock on this enumerator's own lock, which stays held until Dispose. The
-		/// lock is tied to the thread, so Dispose must run on the thread that created the
-		/// enumerator to release it.
+		/// Takes a read lock on the collection's lock, which stays held until Dispose, so writers
+		/// wait until the enumeration ends. The lock is tied to the thread, so Dispose must run on
+		/// the thread that created the enumerator to release it.
 		/// </summary>
-		public ThreadSafeEnumerator( IEnumerator<T> pEnumerator )
+		public ThreadSafeEnumerator( IEnumerator<T> pEnumerator, ReaderWriterLockSlim pLock )
 		{
 			cEnumerator = pEnumerator;
+			cLock = pLock;
 			cLock.EnterReadLock();
 		}
 
@@ -83,9 +84,7 @@ namespace Jam.Collections
 			{
 				if( cLock.IsReadLockHeld )
 					cLock.ExitReadLock();
-				if( cLock.IsWriteLockHeld )
-					cLock.ExitWriteLock();
-				cLock.Dispose();
+				// The lock belongs to the collection, which disposes it.
 			}
 
 			m_Disposed = true;

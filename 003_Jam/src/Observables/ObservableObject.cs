@@ -65,15 +65,12 @@ namespace Jam.Observables
         /// <param name="pPropertyName">The name of the property that has changed.</param>
         public virtual void OnPropertyChanged([CallerMemberName] string? pPropertyName = null)
         {
-            // If a property with that name exists, get the current value of the property.
-            if (this._properties.TryGetValue(pPropertyName!, out var vNewValue))
-            {
-                // A stored value is replaced by the live getter result when a public property of
-                // that name exists, so validation sees what the getter returns. Names that were
-                // never stored validate against null.
-                if(GetType().GetProperty(pPropertyName!) is { } vPropertyInfo)
-                    vNewValue = vPropertyInfo.GetValue(this, null);
-            }
+            // Get the current value of the property: the stored value, replaced by the live getter
+            // result when a public property of that name exists, so validation sees what the
+            // getter returns, also for properties that are not stored through SetValue.
+            this._properties.TryGetValue(pPropertyName!, out var vNewValue);
+            if(GetType().GetProperty(pPropertyName!) is { } vPropertyInfo)
+                vNewValue = vPropertyInfo.GetValue(this, null);
             // With an explicit type argument and two arguments, this resolves to the private
             // validation overload, not the public old/new overload. So every change notification
             // re-validates the property before listeners are told.

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Sockets;
 using Jam.ExtensionMethods;
 
 namespace Jam.Validators
@@ -14,8 +15,10 @@ namespace Jam.Validators
         public override bool IsValid(string pValue)
         {
             IPAddress lIPAddress;
-            // A failed parse sets the generic message; subclasses never see unparsable text.
-            if (!IPAddress.TryParse(pValue, out lIPAddress))
+            // A failed parse sets the generic message; subclasses never see unparsable text. An
+            // IPv4 address needs all four dotted parts ("10" would parse as 0.0.0.10).
+            if (!IPAddress.TryParse(pValue, out lIPAddress)
+                || (lIPAddress.AddressFamily == AddressFamily.InterNetwork && pValue.Split('.').Length != 4))
             {
                 ErrorMessage = ValidatorResource.IPAddressValidator_IPNotValid.FormatString(pValue);
                 return false;

@@ -237,9 +237,10 @@ namespace Jam.Collections
                 }
                 else
                 {
-                    // The file is not deleted here, so it will be found again and throw the same
-                    // exception on every tick.
-                    throw new QueueFailedException("Max. attempts to perform operation for object: {0} is reached.\r\n Object will be disposed".FormatString(lqT.ToString()));
+                    // The attempts are used up: the file is deleted and the object is told through
+                    // FailureReporting; a throw here would end the process from the timer thread.
+                    File.Delete(lFileName);
+                    lqT.DataObject.FailureReporting(new QueueFailedException("Max. attempts to perform operation for object: {0} is reached.\r\n Object will be disposed".FormatString(lqT.ToString())));
                 }
             }
         }
