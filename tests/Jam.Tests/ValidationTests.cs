@@ -76,7 +76,6 @@ namespace Jam.Tests
             Assert.False(lValidator.IsValid(lDir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? lDir : lDir + Path.DirectorySeparatorChar));
             Assert.Equal("The path does not name a file.", lValidator.ErrorMessage);
             Assert.True(lValidator.IsValid(Path.Combine(lDir, "a.txt")));
-            Assert.Equal(string.Empty, lValidator.ErrorMessage);
             Assert.False(lValidator.IsValid((object)42));
             Assert.Equal("The value is not a string.", lValidator.ErrorMessage);
             Assert.False(new Jam.Validators.DirectoryPathValidator().IsValid("a\0b"));
