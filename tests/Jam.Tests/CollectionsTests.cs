@@ -111,6 +111,21 @@ namespace Jam.Tests
             Assert.Equal(2, lRead.Count);
         }
 
+        public class LocalizedOrder
+        {
+            [LocalizedDescription(typeof(LocalizedOrder), "Amount")]
+            public decimal Amount { get; set; }
+        }
+
+        // D9: the description attribute reads the property's text from the type's .resources
+        // (Jam.Tests.LocalizedOrder.resources, key Property_Amount_Description).
+        [Fact]
+        public void LocalizedDescriptionReadsTheResourceText()
+        {
+            Assert.Equal("The amount to pay", TypeDescriptor.GetProperties(typeof(LocalizedOrder))["Amount"].Description);
+            Assert.Throws<ArgumentException>(() => new LocalizedDescriptionAttribute(typeof(LocalizedOrder), "Missing"));
+        }
+
         // D10: converters and list elements.
         [Fact]
         public void ConvertersAndListElements()
