@@ -1096,6 +1096,24 @@ namespace Jam.Properties {
             }
         }
         
+        public static string Jam_TemplateEngine_TimeTemplateObject_Date {
+            get {
+                return ResourceManager.GetString("Jam_TemplateEngine_TimeTemplateObject_Date", resourceCulture);
+            }
+        }
+        
+        public static string Jam_TemplateEngine_TimeTemplateObject_DateAndTime {
+            get {
+                return ResourceManager.GetString("Jam_TemplateEngine_TimeTemplateObject_DateAndTime", resourceCulture);
+            }
+        }
+        
+        public static string Jam_TemplateEngine_TimeTemplateObject_Time {
+            get {
+                return ResourceManager.GetString("Jam_TemplateEngine_TimeTemplateObject_Time", resourceCulture);
+            }
+        }
+        
         public static string LastXEntries {
             get {
                 return ResourceManager.GetString("LastXEntries", resourceCulture);
@@ -1293,6 +1311,12 @@ namespace Jam.Properties {
         public static string NoDotNetVersionInfo {
             get {
                 return ResourceManager.GetString("NoDotNetVersionInfo", resourceCulture);
+            }
+        }
+        
+        public static string NONSTANDARD_ICON_SIZE_ERROR_MESSAGE {
+            get {
+                return ResourceManager.GetString("NONSTANDARD_ICON_SIZE_ERROR_MESSAGE", resourceCulture);
             }
         }
         
@@ -2060,6 +2084,12 @@ namespace Jam.Properties {
         public static string SPubFilesCaption {
             get {
                 return ResourceManager.GetString("SPubFilesCaption", resourceCulture);
+            }
+        }
+        
+        public static string SQUARE_MEMBER_RESOURCE_IMAGES_ONLY_ERROR_MESSAGE {
+            get {
+                return ResourceManager.GetString("SQUARE_MEMBER_RESOURCE_IMAGES_ONLY_ERROR_MESSAGE", resourceCulture);
             }
         }
         
