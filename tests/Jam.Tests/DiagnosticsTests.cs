@@ -40,6 +40,22 @@ namespace Jam.Tests
             return lPath;
         }
 
+        /// <summary>A recurring test whose outcome the test sets.</summary>
+        private class DiskCheck : DiagnosticRecurringTestBase
+        {
+            private readonly DiagnosticTestState _state;
+
+            public DiskCheck(string pFile, DiagnosticTestState pState) : base(pFile, 2, false)
+            {
+                _state = pState;
+            }
+
+            public override IDiagnosticTestResult Execute()
+            {
+                return new DiagnosticDefaultTestResult(_state, "disk full");
+            }
+        }
+
         // G1
         [Fact]
         public void SuiteReportsTheWorstStateAndTheCounts()
@@ -170,6 +186,36 @@ namespace Jam.Tests
             Assert.Equal("A reboot is pending", lPending.Message);
         }
 
+        // G8
+        [Fact]
+        public void RecurringTestWarnsUntilTheThresholdIsPassed()
+        {
+            string lHistory = Path.Combine(_dir, "history.xml");
+
+            // A new instance each time, as in a program started again: the history comes from the file.
+            IDiagnosticTestResult[] lResults = Enumerable.Range(0, 3)
+                .Select(i => new DiskCheck(lHistory, DiagnosticTestState.Failure).ExecuteTest()).ToArray();
+
+            Assert.Equal(new[] { DiagnosticTestState.Warning, DiagnosticTestState.Warning, DiagnosticTestState.Failure },
+                lResults.Select(r => r.State).ToArray());
+            Assert.Equal("Failed 1 of 2 times: disk full", lResults[0].Message);
+            Assert.Equal("Failure threshold exceeded: disk full", lResults[2].Message);
+        }
+
+        [Fact]
+        public void RecurringTestStartsCountingAgainAfterASuccess()
+        {
+            string lHistory = Path.Combine(_dir, "history.xml");
+
+            new DiskCheck(lHistory, DiagnosticTestState.Failure).ExecuteTest();
+            new DiskCheck(lHistory, DiagnosticTestState.Failure).ExecuteTest();
+            IDiagnosticTestResult lSuccess = new DiskCheck(lHistory, DiagnosticTestState.Success).ExecuteTest();
+            IDiagnosticTestResult lAfter = new DiskCheck(lHistory, DiagnosticTestState.Failure).ExecuteTest();
+
+            Assert.Equal(DiagnosticTestState.Success, lSuccess.State);
+            Assert.Equal("Failed 1 of 2 times: disk full", lAfter.Message);
+        }
+
         // G13
         [Fact]
         public void EntryTypesMapToEventLogLevels()
@@ -206,6 +252,12 @@ namespace Jam.Tests
     [Collection("Logging")]
     public class DiagnosticsEventLogTests
     {
+        /// <summary>A typed record as a program declares it.</summary>
+        public class DiskRecord : LogObjectAdapterWindowsEventLog
+        {
+            public string Drive { get; set; }
+        }
+
         public DiagnosticsEventLogTests()
         {
             UseFileBackedEventLog();
@@ -243,6 +295,48 @@ namespace Jam.Tests
             Assert.Contains(lProduct, e => e.Message == lText && e.EntryType == EventLogEntryType.Warning);
             Assert.Contains(lProduct, e => e.Message == lError);
             Assert.Contains(Entries("Application"), e => e.Message == lError && e.EntryType == EventLogEntryType.Error);
+        }
+
+        // G10
+        [Fact]
+        public void TypedRecordIsCutTo500CharactersAndItsDataReadBack()
+        {
+            string lMessage = Guid.NewGuid() + new string('x', 600);
+
+            LogObjectBaseWindowsEventLog<DiskRecord>.Write("Disk", lMessage, new DiskRecord { Drive = "C:" },
+                EventLogEntryType.Warning, LogLevel.Detailed);
+
+            EventLogEntry lEntry = Entries(SimpleWindowsEventLog.WindowsEventLog.Log)
+                .Single(e => e.Message.StartsWith(lMessage.Substring(0, 36)));
+            var lRead = new LogObjectBaseWindowsEventLog<DiskRecord>(lEntry);
+            Assert.Equal(500, lEntry.Message.Length);
+            Assert.Equal(LogObjectBaseWindowsEventLog<DiskRecord>.GetEventSourceID("Disk"), lEntry.InstanceId);
+            Assert.Equal("C:", lRead.Data.Drive);
+            Assert.Equal(lMessage, lRead.EventMessage);
+        }
+
+        // G15
+        [Fact]
+        public void EventLogListLoadsTheEntriesNewestFirst()
+        {
+            string lFirst = "first " + Guid.NewGuid();
+            string lSecond = "second " + Guid.NewGuid();
+            LogObjectBaseWindowsEventLog<DiskRecord>.Write("Disk", lFirst, new DiskRecord { Drive = "C:" }, EventLogEntryType.Warning, LogLevel.Detailed);
+            LogObjectBaseWindowsEventLog<DiskRecord>.Write("Disk", lSecond, new DiskRecord { Drive = "D:" }, EventLogEntryType.Error, LogLevel.Detailed);
+
+            LogListBaseWindowsEventLog<DiskRecord> lList = LogListBaseWindowsEventLog<DiskRecord>.Instance;
+            lList.Refresh();
+            for (int i = 0; i < 100 && lList.InitBgThreadState != System.Threading.ThreadState.Stopped; i++)
+                System.Threading.Thread.Sleep(50);
+
+            Assert.Equal(SimpleWindowsEventLog.WindowsEventLog.Entries.Count, lList.Count);
+            int lAt = lList.ToList().FindIndex(r => r.LogMessage == lSecond);
+            Assert.True(lAt >= 0);
+            Assert.Equal(lFirst, lList[lAt + 1].LogMessage);
+            Assert.Equal("D:", lList[lAt].Drive);
+            Assert.Equal(EventLogEntryType.Error, lList[lAt].LogType);
+            Assert.True(DateTime.Now - lList[lAt].LogTime < TimeSpan.FromMinutes(5));
+            Assert.Equal(LogObjectBaseWindowsEventLog<DiskRecord>.GetEventSourceID("Disk"), lList[lAt].InstanceId);
         }
     }
 }
