@@ -396,6 +396,30 @@ namespace Jam.Reflection
             }
         }
 
+        /// <summary>
+        /// Sets the property of the control, on the control's thread.
+        /// </summary>
+        public static void SetObjectToControl(System.Windows.Forms.Control pControl, string pPropertyName, object pValue)
+        {
+            SetObjectWithSubObjectToControl(pControl, pControl, pPropertyName, pValue);
+        }
+
+        /// <summary>
+        /// Sets the property of an object that belongs to the control (an item, a child control), on
+        /// the control's thread.
+        /// </summary>
+        public static void SetObjectWithSubObjectToControl(System.Windows.Forms.Control pControl, object pSubObject, string pPropertyName, object pValue)
+        {
+            if (pControl.InvokeRequired)
+            {
+                pControl.Invoke(new System.Windows.Forms.MethodInvoker(() => SetOnObject(pSubObject, pPropertyName, pValue)));
+            }
+            else
+            {
+                SetOnObject(pSubObject, pPropertyName, pValue);
+            }
+        }
+
         public static bool SetOnObject(object p_Value, string p_PropOrMethName, object pValueOrReturnValue, params object[] p_Parameters)
         {
             if (p_Value == null)

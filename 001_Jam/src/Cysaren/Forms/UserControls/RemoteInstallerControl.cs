@@ -72,7 +72,6 @@ namespace Jam.Forms.UserControls
 			ComputersView.ShowItemToolTips = true;
             progressPanel.ProgressBar.Minimum = 0;
 
-			ComputersView.ComputerListPopulated += ComputersView_ComputerListPopulated;
 			progressPanel.CancelButtonClicked += CheckIfProductIsInstalledBackgroundWorker_CancelButtonClicked;
 			ComputersView.PopulateList();
 		}
@@ -294,6 +293,7 @@ namespace Jam.Forms.UserControls
 					MessageBox.Show(Resources.InstallerFileNotFound, Resources.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					return;
 				}
+				m_ProductName = FileVersionInfo.GetVersionInfo(localInstaller).ProductName.TrimEnd();
 
 				// Set default ConnectionTimeout if TimeSpan(0,0,0) is applied
 				if (ConnectionTimeout.Equals(new TimeSpan(0, 0, 0)))
@@ -327,9 +327,9 @@ namespace Jam.Forms.UserControls
 						// Copy installer-file to machine
 						File.Copy(localInstaller, remoteInstaller, true);
 						// Start remote installation
-						int returnValue = Jam.Net.WMI.Process.StartProcess("\"" + remoteInstaller +
+						int returnValue = Jam.Net.WMI.Process.StartProcess(remoteHost, "\"" + remoteInstaller +
 							"\" /VERYSILENT /LOG=\"" +
-							Path.Combine(destinationPath, m_ProductName.Replace(" ", string.Empty) + ".log") + "\"");
+							Path.Combine(destinationPath, m_ProductName.Replace(" ", string.Empty) + ".log") + "\"", UsernameTextBox.Text, PasswordMaskedTextBox.Text);
 
 						// Check return-value
 						if (returnValue != 0)
@@ -541,7 +541,7 @@ namespace Jam.Forms.UserControls
 		{
 			string registryProductPath = String.Format(CultureInfo.InvariantCulture, @"SOFTWARE\{0}\{1}",
 				"CYSAREN Software", m_ProductName);
-			string installedProductVersion = Registry.GetStringValue(pItem.Text, registryProductPath, "Version");
+			string installedProductVersion = Registry.GetStringValue(pItem.Text, registryProductPath, "Version", UsernameTextBox.Text, PasswordMaskedTextBox.Text);
 			// If program is installed, installedProductVersion
 			// should contain value
 			if (!string.IsNullOrEmpty(installedProductVersion))
@@ -576,14 +576,14 @@ namespace Jam.Forms.UserControls
 		{
 			if (string.IsNullOrEmpty(pre.RequiredValue))
 			{
-				if (Jam.Net.WMI.Registry.CheckIfKeyExists(pItem.Text, pre.RegPath))
+				if (Jam.Net.WMI.Registry.CheckIfKeyExists(pItem.Text, pre.RegPath, UsernameTextBox.Text, PasswordMaskedTextBox.Text))
 				{
 					return true;
 				}
 			}
 			else
 			{
-				string currentValue = Jam.Net.WMI.Registry.GetStringValue(pItem.Text, pre.RegPath, pre.RegKey);
+				string currentValue = Jam.Net.WMI.Registry.GetStringValue(pItem.Text, pre.RegPath, pre.RegKey, UsernameTextBox.Text, PasswordMaskedTextBox.Text);
 				if (!string.IsNullOrEmpty(currentValue))
 				{
 					if (currentValue.Equals(pre.RequiredValue))
