@@ -340,6 +340,10 @@ namespace Jam.Diagnostics {
                 ExtendAccessRights();
             }
 
+            // Exited must be raised for Process_Exited to rewind the extended streams.
+            if (pUseExtendedStreams)
+                this.EnableRaisingEvents = true;
+
             // Start the process
             var isStarted = base.Start();
             // When extended streams are not requested, or nothing was started, the base result is
@@ -472,7 +476,7 @@ namespace Jam.Diagnostics {
                 windowStationSecurity.AddAccessRule(
                     this.StartInfo.Domain,
                     this.StartInfo.UserName,
-                    WindowStationAccessRights.WINSTA_ALL_ACCESS,
+                    WindowStationAccessRights.AllAccess,
                     AccessControlType.Allow
                 );
 
@@ -491,7 +495,7 @@ namespace Jam.Diagnostics {
                 desktopSecurity.AddAccessRule(
                     this.StartInfo.Domain,
                     this.StartInfo.UserName,
-                    DesktopAccessRights.DESKTOP_ALL_ACCESS,
+                    DesktopAccessRights.AllAccess,
                     AccessControlType.Allow
                 );
 

@@ -147,8 +147,9 @@ namespace Jam.Diagnostics
 
             // ask the process to close its main window
             var byClose = !ProcessStartInfo.CreateNoWindow;
-            // Windowless processes have no main window to close, so they go straight to Kill.
-            if (byClose)
+            // Windowless processes have no main window to close, so they go straight to Kill; an
+            // exited process has none either and is skipped.
+            if (byClose && !process.HasExited)
             {
                 process.CloseMainWindow();
 

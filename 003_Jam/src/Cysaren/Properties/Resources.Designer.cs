@@ -178,6 +178,54 @@ namespace Jam.Properties {
             }
         }
         
+        public static string IDS_OPENERP_PRODUCT_CONTROLLER_WAITING_UNTIL_EXIT_TIMEOUT {
+            get {
+                return ResourceManager.GetString("IDS_OPENERP_PRODUCT_CONTROLLER_WAITING_UNTIL_EXIT_TIMEOUT", resourceCulture);
+            }
+        }
+        
+        public static string IDS_OPENERP_PRODUCT_UNEXPECTED_EXIT {
+            get {
+                return ResourceManager.GetString("IDS_OPENERP_PRODUCT_UNEXPECTED_EXIT", resourceCulture);
+            }
+        }
+        
+        public static string IDS_PROCESSCONTROLLER_START_FAILED_INVALID_STATE {
+            get {
+                return ResourceManager.GetString("IDS_PROCESSCONTROLLER_START_FAILED_INVALID_STATE", resourceCulture);
+            }
+        }
+        
+        public static string IDS_PROCESSCONTROLLER_WAITING_UNTIL_READY_TIMEOUT {
+            get {
+                return ResourceManager.GetString("IDS_PROCESSCONTROLLER_WAITING_UNTIL_READY_TIMEOUT", resourceCulture);
+            }
+        }
+        
+        public static string ProcessEx_Start_Error_ShellExecuteCannotUseExtendedStreams {
+            get {
+                return ResourceManager.GetString("ProcessEx_Start_Error_ShellExecuteCannotUseExtendedStreams", resourceCulture);
+            }
+        }
+        
+        public static string ProcessManagerBase__WaitForExitTimedOut {
+            get {
+                return ResourceManager.GetString("ProcessManagerBase__WaitForExitTimedOut", resourceCulture);
+            }
+        }
+        
+        public static string ProcessManagerBase__WaitForReadyTimedOut {
+            get {
+                return ResourceManager.GetString("ProcessManagerBase__WaitForReadyTimedOut", resourceCulture);
+            }
+        }
+        
+        public static string QueuedCommandWorker_ExceptionOccuredInHandleCommand {
+            get {
+                return ResourceManager.GetString("QueuedCommandWorker_ExceptionOccuredInHandleCommand", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 using Jam.ProcessControlling.Processes;
+using Jam.Properties;
 
 
 namespace Jam.ProcessControlling.Controllers
@@ -151,11 +152,9 @@ namespace Jam.ProcessControlling.Controllers
                 return false;
             }
 
-            // Start returns right after launching; readiness is checked only by
-            // StartAndWaitForReady through WaitForReady.
-            ControlledProcess.Start();
-
-            return true;
+            // Start returns right after launching, with the result of the process start;
+            // readiness is checked only by StartAndWaitForReady through WaitForReady.
+            return ControlledProcess.Start();
         }
 
         /// <summary>

@@ -13,6 +13,8 @@ namespace Jam.ProcessControlling.Processes
 
 		public FixedSizeConcurrentQueue<string> ProcessErrorMessageBuffer { get; }
 
+		private static readonly TimeSpan StopWaitTime = TimeSpan.FromSeconds(2);
+
 		#region Initialization
 
 		public ControlledConsoleProcess(ControlledConsoleProcessConfig pConfig)
@@ -40,6 +42,32 @@ namespace Jam.ProcessControlling.Processes
 			this.Process.BeginOutputReadLine();
 
 			return true;
+		}
+
+		/// <summary>
+		/// Asks the console program to end by closing its standard input (when it is redirected),
+		/// waits briefly and kills it if it is still running.
+		/// </summary>
+		public override bool Stop()
+		{
+			if (!CheckIsRunning())
+				return true;
+
+			this.State = ControlledProcessStates.ShuttingDown;
+			if (this.Process.StartInfo.RedirectStandardInput)
+			{
+				try
+				{
+					this.Process.StandardInput.Close();
+				}
+				catch (InvalidOperationException) { }
+				catch (System.IO.IOException) { }
+			}
+
+			if (this.Process.WaitForExit((int)StopWaitTime.TotalMilliseconds))
+				return true;
+
+			return Kill();
 		}
 
 		protected override void OnProcessExitedHandler(object pSender, EventArgs pE)

@@ -357,9 +357,10 @@ namespace Jam.Synchronization.CommandQueue
 				{
 					if (_myFinishRemainingQueueEntries)
 					{
-						// Remaining commands run regardless of their delay, and the queue is then
-						// replaced with an unbounded one.
-						foreach (var remainingCommand in _myCommandQueue)
+						// Remaining commands run regardless of their delay, each taken out once, so no
+						// two threads run the same command; the queue is then replaced with an
+						// unbounded one.
+						while (_myCommandQueue.TryTake(out IQueuedCommand remainingCommand))
 						{
 							HandleCommand(remainingCommand);
 						}
