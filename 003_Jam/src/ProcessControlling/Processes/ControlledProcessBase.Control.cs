@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
-using Jam.ExtensionMethods;
 using Jam.ProcessControlling.Exceptions;
 
 namespace Jam.ProcessControlling.Processes
@@ -76,7 +75,7 @@ namespace Jam.ProcessControlling.Processes
         protected bool TryRetrieveCurrentPhysicalMemoryUsageInMb(out double pResult, bool pRefresh)
         {
             pResult = 0;
-            if (Process.IsNull() || !CheckIsRunning())
+            if (!CheckIsRunning())
                 return false;
 
             try
