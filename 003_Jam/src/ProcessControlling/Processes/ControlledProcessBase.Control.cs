@@ -1,12 +1,15 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Threading;
 using Jam.ProcessControlling.Exceptions;
 
 namespace Jam.ProcessControlling.Processes
 {
     public abstract partial class ControlledProcessBase
     {
+        private int _ExitHandled;
+
         public event EventHandler<StringEventArgs> OutputDataReceived;
         public event EventHandler<StringEventArgs> ErrorDataReceived;
 
@@ -21,9 +24,7 @@ namespace Jam.ProcessControlling.Processes
                 return false;
 
             Process = new Process { StartInfo = _Config.ProcessStartInfo, EnableRaisingEvents = true };
-            // The exit is reported first, then the state moves on to Stopped.
-            Process.Exited += OnProcessExitedHandler;
-            Process.Exited += OnProcessStoppedHandler;
+            Process.Exited += OnProcessExitedOnceHandler;
 
             bool isStarted;
             try
@@ -38,7 +39,9 @@ namespace Jam.ProcessControlling.Processes
             if (!isStarted)
                 return false;
 
-            State = ControlledProcessStates.Spawned;
+            // A process that has already exited again stays Stopped.
+            if (State == ControlledProcessStates.Created)
+                State = ControlledProcessStates.Spawned;
             return true;
         }
 
@@ -92,8 +95,16 @@ namespace Jam.ProcessControlling.Processes
             }
         }
 
-        private void OnProcessStoppedHandler(object pSender, EventArgs pE)
+        /// <summary>
+        /// Reports the exit once and then moves the state on to Stopped. Mono may raise Exited twice
+        /// (from WaitForExit and from its own wait callback); the second one is ignored.
+        /// </summary>
+        private void OnProcessExitedOnceHandler(object pSender, EventArgs pE)
         {
+            if (Interlocked.Exchange(ref _ExitHandled, 1) != 0)
+                return;
+
+            OnProcessExitedHandler(pSender, pE);
             State = ControlledProcessStates.Stopped;
         }
     }
