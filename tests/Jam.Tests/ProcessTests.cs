@@ -21,6 +21,16 @@ namespace Jam.Tests
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "jamproc_" + Guid.NewGuid().ToString("N").Substring(0, 8));
 
+        // The workers log errors through SimpleWindowsEventLog: under Mono that needs the file-backed
+        // event log and, as in a program, a log name.
+        static ProcessTests()
+        {
+            if (Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE") == null)
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "jam_eventlog_" + Process.GetCurrentProcess().Id));
+            if (string.IsNullOrEmpty(SimpleWindowsEventLog.Name))
+                SimpleWindowsEventLog.Name = "MyApp";
+        }
+
         public ProcessTests()
         {
             Directory.CreateDirectory(_folder);
@@ -62,25 +72,6 @@ namespace Jam.Tests
                 ReadySignal = pReadySignal,
                 WaitTimeout = TimeSpan.FromSeconds(pWaitSeconds)
             });
-        }
-
-        // F1
-        [Fact]
-        public void ProcessExStartsScriptsThroughTheirHostAndCapturesOutput()
-        {
-            var process = new ProcessEx { StartInfo = new ProcessStartInfo(@"C:\jobs\x.ps1", "-a") };
-            Assert.Equal(@"C:\Windows\System32\WindowsPowerShell\v1.0\powershell.exe", process.StartInfo.FileName);
-            Assert.Equal("-NoProfile -ExecutionPolicy ByPass -File \"C:\\jobs\\x.ps1\" -a", process.StartInfo.Arguments);
-
-            // Extended streams are rewound when Exited is raised (EnableRaisingEvents).
-            using (var echo = ProcessEx.Start(new ProcessStartInfo("/bin/echo", "hi") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }, true))
-            {
-                echo.WaitForExit();
-                Assert.True(WaitUntil(() => echo.StandardOutputEx.BaseStream.Position == 0, 5000));
-                Assert.Equal("hi", echo.StandardOutputEx.ReadToEnd().Trim());
-            }
-
-            Assert.Throws<InvalidOperationException>(() => ProcessEx.Start(new ProcessStartInfo("/bin/echo") { UseShellExecute = true }, true));
         }
 
         // F3

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.ServiceProcess;
 using Jam.ExtensionMethods;
 using Jam.IO;
@@ -28,6 +29,8 @@ namespace Jam.Diagnostics {
         private MemoryStreamEx mErrorMemoryStream;
         private bool mRedirectStreams;
         private bool mDisposed;
+        private readonly ManualResetEventSlim mOutputEnded = new ManualResetEventSlim();
+        private readonly ManualResetEventSlim mErrorEnded = new ManualResetEventSlim();
         private StreamReader mErrorReader;
         private StreamReader mOutputReader;
 
@@ -340,10 +343,6 @@ namespace Jam.Diagnostics {
                 ExtendAccessRights();
             }
 
-            // Exited must be raised for Process_Exited to rewind the extended streams.
-            if (pUseExtendedStreams)
-                this.EnableRaisingEvents = true;
-
             // Start the process
             var isStarted = base.Start();
             // When extended streams are not requested, or nothing was started, the base result is
@@ -377,6 +376,9 @@ namespace Jam.Diagnostics {
             this.ErrorDataReceived += new DataReceivedEventHandler(this.Process_ErrorDataReceived);
             this.OutputDataReceived += new DataReceivedEventHandler(this.Process_OutputDataReceived);
             this.Exited += new EventHandler(this.Process_Exited);
+            // Exited is raised only with EnableRaisingEvents; set after subscribing, so an early exit
+            // is not missed.
+            this.EnableRaisingEvents = true;
 
             // Asynchronous reading needs a started process with redirected streams, so it can only
             // begin after base.Start has succeeded.
@@ -516,6 +518,8 @@ namespace Jam.Diagnostics {
                 // Data is null once the stream has ended. Writing null adds only a line break, so
                 // the captured text ends with an empty line.
                 this.mStreamWriter.WriteLine( pDataReceived.Data );
+                if( pDataReceived.Data == null )
+                    this.mOutputEnded.Set();
             } catch( OutOfMemoryException ) {
                 // Ignored
             } catch( ObjectDisposedException ) {
@@ -538,6 +542,8 @@ namespace Jam.Diagnostics {
                 // AutoFlush on the writer makes each line reach the memory stream as soon as it is
                 // written.
                 this.mErrorStreamWriter.WriteLine( pDataReceived.Data );
+                if( pDataReceived.Data == null )
+                    this.mErrorEnded.Set();
             } catch( OutOfMemoryException ) {
                 // Ignored
             } catch( ObjectDisposedException ) {
@@ -551,6 +557,10 @@ namespace Jam.Diagnostics {
         /// When the Process has exited we need to seek pack to the start of our memory stream
         /// </summary>
         private void Process_Exited( object pSender, EventArgs pArgs ) {
+            // Exited can come before the last redirected lines are written: wait (up to five
+            // seconds) for the end of both streams, so no line is written after the rewind.
+            this.mOutputEnded.Wait( 5000 );
+            this.mErrorEnded.Wait( 5000 );
             // Both streams are rewound so that reading starts from the first captured line rather
             // than from the end of the data.
             this.mErrorMemoryStream.Seek( 0, SeekOrigin.Begin );

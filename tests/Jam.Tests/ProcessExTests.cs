@@ -1,0 +1,32 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using Jam.Diagnostics;
+using Xunit;
+
+namespace Jam.Tests
+{
+    public class ProcessExTests
+    {
+        // F1
+        [Fact]
+        public void ProcessExStartsScriptsThroughTheirHostAndCapturesOutput()
+        {
+            var process = new ProcessEx { StartInfo = new ProcessStartInfo(@"C:\jobs\x.ps1", "-a") };
+            Assert.Equal(@"C:\Windows\System32\WindowsPowerShell\v1.0\powershell.exe", process.StartInfo.FileName);
+            Assert.Equal("-NoProfile -ExecutionPolicy ByPass -File \"C:\\jobs\\x.ps1\" -a", process.StartInfo.Arguments);
+
+            // Extended streams are rewound when Exited is raised (EnableRaisingEvents).
+            using (var echo = ProcessEx.Start(new ProcessStartInfo("/bin/echo", "hi") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }, true))
+            {
+                echo.WaitForExit();
+                var watch = Stopwatch.StartNew();
+                while (echo.StandardOutputEx.BaseStream.Position != 0 && watch.ElapsedMilliseconds < 5000)
+                    Thread.Sleep(20);
+                Assert.Equal("hi", echo.StandardOutputEx.ReadToEnd().Trim());
+            }
+
+            Assert.Throws<InvalidOperationException>(() => ProcessEx.Start(new ProcessStartInfo("/bin/echo") { UseShellExecute = true }, true));
+        }
+    }
+}
