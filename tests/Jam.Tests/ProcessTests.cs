@@ -138,14 +138,16 @@ namespace Jam.Tests
         [Fact]
         public void ConsoleControllerReportsAnUnexpectedExitWithTheLastErrorLines()
         {
-            var script = Script("for i in 01 02 03 04 05 06 07 08 09 10 11 12; do echo line$i >&2; done\nsleep 2\nexit 3");
+            // The program exits once the test has seen its last error line (the exit ends the reading).
+            var script = Script("for i in 01 02 03 04 05 06 07 08 09 10 11 12; do echo line$i >&2; done\nwhile [ ! -e go ]; do sleep 0.1; done\nexit 3");
             using (var controller = ConsoleController(script, null))
             {
                 string message = null;
                 var exited = new ManualResetEventSlim();
+                controller.ErrorDataReceived += (s, e) => { if (e.Message == "line12") File.WriteAllText(Path.Combine(_folder, "go"), ""); };
                 controller.ProcessExitedUnexpectedly += (s, e) => { message = e.Message; exited.Set(); };
                 Assert.True(controller.Start());
-                Assert.True(exited.Wait(10000));
+                Assert.True(exited.Wait(20000));
                 Assert.Contains("line03", message);
                 Assert.Contains("line12", message);
                 Assert.DoesNotContain("line02", message);
