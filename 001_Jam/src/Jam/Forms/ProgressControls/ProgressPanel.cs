@@ -160,6 +160,7 @@ namespace Jam.Forms.ProgressControls
 			this.ProgressBar.Location = new Point(8, 32);
 			this.ProgressBar.Name = "ProgressBar";
 			this.ProgressBar.Size = new Size(256, 23);
+			this.ProgressBar.Text = string.Empty;
 			this.m_CancelButton.Anchor = AnchorStyles.Top | AnchorStyles.Right;
 			this.m_CancelButton.Location = new Point(272, 32);
 			this.m_CancelButton.Name = "CancelButton";
