@@ -133,6 +133,9 @@ namespace Jam.ErrorReporting
 
                 // An empty machine name opens the local hive, using the process's default registry
                 // view rather than the forced 32-bit one above.
+                // Mono has no OpenRemoteBaseKey (NotImplementedException); the walk is then skipped.
+                try
+                {
                 using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, string.Empty))
                 using (RegistryKey ndpKey = baseKey.OpenSubKey(ndpKeyName))
                 {
@@ -215,6 +218,10 @@ namespace Jam.ErrorReporting
                         }
                     }
                 }
+                }
+                catch (NotImplementedException)
+                {
+                }
 
                 // Sorting is by string, not numeric version.
                 versions.Sort();
@@ -286,8 +293,9 @@ namespace Jam.ErrorReporting
 
         /// <summary>
         /// If the query returns several objects, the last one's value wins. No objects or a null
-        /// property falls back to Environment.OSVersion. A ManagementException yields the version
-        /// string plus its error code, while other exception types propagate.
+        /// property falls back to Environment.OSVersion, as does a missing WMI (NotImplementedException).
+        /// A ManagementException yields the version string plus its error code, while other exception
+        /// types propagate.
         /// </summary>
         private static string GetOSName()
         {
@@ -318,6 +326,11 @@ namespace Jam.ErrorReporting
             catch (ManagementException mex)
             {
                 return string.Format(jz.dvr(9216), Environment.OSVersion.VersionString, mex.ErrorCode);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no WMI: as when the query finds nothing.
+                return Environment.OSVersion.VersionString;
             }
         }
 

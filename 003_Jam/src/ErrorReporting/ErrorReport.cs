@@ -249,6 +249,11 @@ namespace Jam.ErrorReporting
 
     private static void HandleCurrent(object pSender, Exception pException) => SendReport(CreateReport(pSender, pException));
 
+    /// <summary>Reports an exception that was caught, the same way as an unhandled one that does not end the process.</summary>
+    /// <param name="pSender">The object which throws this exception.</param>
+    /// <param name="pException">The exception.</param>
+    public static void HandleException(object pSender, Exception pException) => HandleCurrent(pSender, pException);
+
     /// <summary>Initializes the error reporting.</summary>
     /// <param name="pCoreObject">The core library object which contains general information of this library.</param>
     /// <param name="pErrorReportWindowCallback">The callback method to create <see cref="ErrorReportWindow"/>.</param>

@@ -228,11 +228,23 @@ namespace Jam.IO
                     path = FilePath;
                 }
 
-                // If a directory was created, it takes priority over the file. Directory.Delete
-                // without recursion fails when the directory is not empty.
+                // If a directory was created, the file is deleted first and then the directory,
+                // when nothing else is left in it.
                 if (directoryCreated)
                 {
-                    deleteAction = System.IO.Directory.Delete;
+                    string lFile = path;
+                    deleteAction = pPath =>
+                    {
+                        if (lFile.Length > 0)
+                        {
+                            System.IO.File.Delete(lFile);
+                        }
+
+                        if (System.IO.Directory.GetFileSystemEntries(pPath).Length == 0)
+                        {
+                            System.IO.Directory.Delete(pPath);
+                        }
+                    };
                     path = tempPath;
                 }
 

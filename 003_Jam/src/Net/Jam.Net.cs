@@ -102,7 +102,7 @@ namespace Jam.Net
                 // calls.
                 var boundary = "----------------------------" + DateTime.Now.Ticks.ToString( "x", System.Globalization.CultureInfo.InvariantCulture );
 
-                var boundaryBytes = Encoding.UTF8.GetBytes( "\r\n" + boundary + "--" + "\r\n" );
+                var boundaryBytes = Encoding.UTF8.GetBytes( "\r\n--" + boundary + "--\r\n" );
 
                 // ContentLength must be set before GetRequestStream and must equal the bytes
                 // written. Each part counts its header bytes, its content length and a trailing
@@ -184,25 +184,25 @@ namespace Jam.Net
             }
 
             /// <summary>
-            /// Content must be set first, and its stream must report Length. AppendLine uses
-            /// Environment.NewLine, which is CRLF on .NET Framework.
+            /// Content must be set first, and its stream must report Length. Header lines end in
+            /// CRLF, as multipart requires, whatever Environment.NewLine is.
             /// </summary>
             public long CalculateLength( string boundary )
             {
                 var psb = new StringBuilder();
 
                 psb.Append( "--" );
-                psb.AppendLine( boundary );
+                psb.Append( boundary ).Append( "\r\n" );
 
                 for( var i = 0; i < Headers.AllKeys.Length; i++ )
                 {
                     var key = Headers.AllKeys[ i ];
                     psb.Append( key );
                     psb.Append( ": " );
-                    psb.AppendLine( Headers[ key ] );
+                    psb.Append( Headers[ key ] ).Append( "\r\n" );
                 }
 
-                psb.AppendLine();
+                psb.Append( "\r\n" );
 
                 HeaderBytes = Encoding.UTF8.GetBytes( psb.ToString() );
 
