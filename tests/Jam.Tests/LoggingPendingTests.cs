@@ -1,6 +1,3 @@
-// Not yet compiled (see Jam.Tests.csproj): EventLogAppender, GenericEventLogAppender and GenericFileAppender need
-// BrineFen.cs in the build (GenericFileAppender through Paths.GetProductPath(SpecialFolder) in Paths.2.cs), and
-// BrineFen.cs waits for ErrorReport (GAPS H). Delete the Compile Remove line there once they are in.
 using System;
 using System.Diagnostics;
 using System.IO;

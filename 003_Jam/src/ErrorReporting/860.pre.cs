@@ -342,7 +342,17 @@ namespace Jam.ErrorReporting
         {
             string version = Environment.OSVersion.Version.ToString();
 
-            object d = Registry.GetValue(jz.dvr(9468), jz.dvr(9404), null);
+            object d;
+            try
+            {
+                d = Registry.GetValue(jz.dvr(9468), jz.dvr(9404), null);
+            }
+            catch (ArgumentException)
+            {
+                // Only a key name without a registry root gets here (the hidden-string stand-in
+                // gives an empty one): as when the key is missing.
+                d = null;
+            }
             string sp = (d == null) ? null : d.ToString();
 
             if (sp != null)

@@ -102,7 +102,8 @@ namespace Jam.Net
                 // calls.
                 var boundary = "----------------------------" + DateTime.Now.Ticks.ToString( "x", System.Globalization.CultureInfo.InvariantCulture );
 
-                var boundaryBytes = Encoding.UTF8.GetBytes( "\r\n--" + boundary + "--\r\n" );
+                // Every part already ends in CRLF, so the closing delimiter follows it directly.
+                var boundaryBytes = Encoding.UTF8.GetBytes( "--" + boundary + "--\r\n" );
 
                 // ContentLength must be set before GetRequestStream and must equal the bytes
                 // written. Each part counts its header bytes, its content length and a trailing
