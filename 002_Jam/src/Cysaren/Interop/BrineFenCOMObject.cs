@@ -75,12 +75,13 @@ namespace Jam.Interop
     ComDefaultInterface(typeof(IBrineFenCOMObject)),
     ClassInterface(ClassInterfaceType.None),
     Guid("FC8E5DD2-F5D5-4D29-957A-41EB02D3F0B8"),
+    ProgId("Cysaren.Interop.BrineFenCOMObject"),
   ]
   public class BrineFenCOMObject : IBrineFenCOMObject
   {
     /// <summary>
-    /// Created on first access to Instance and kept for the process lifetime; the static exception
-    /// handlers always report through this object.
+    /// The object the host initialized last (Initialize sets it), or one created on first access to
+    /// Instance; the static exception handlers always report through this object.
     /// </summary>
     private static BrineFenCOMObject instance;
     /// <summary>
@@ -90,15 +91,8 @@ namespace Jam.Interop
 
     private Dispatcher dispatcher;
     private IInteropEvents myEvents;
-    private int mArticleGroupId;
-    private int mArticleNumber;
-    private string mEdition;
-    private string mExtendedVersionInfo;
-    private string mProduct;
     private string mProductMailAddress;
     private string mProductPage;
-    private string mProductVarName;
-    private Version mVersion;
 
     /// <summary>
     ///   Gets the instance.
@@ -122,8 +116,8 @@ namespace Jam.Interop
     ///   Assigns or fetches a object's ArticleGroupId
     /// </summary>
     public int ArticleGroupId {
-      get { return mArticleGroupId; }
-      set { mArticleGroupId = value; }
+      get { return BrineFen.CoreObject.ArticleGroupId; }
+      set { BrineFen.CoreObject.ArticleGroupId = value; }
     }
 
     /// <summary>
@@ -131,8 +125,8 @@ namespace Jam.Interop
     /// </summary>
     /// <value>The article number.</value>
     public int ArticleNumber {
-      get { return mArticleNumber; }
-      set { mArticleNumber = value; }
+      get { return BrineFen.CoreObject.ArticleNumber; }
+      set { BrineFen.CoreObject.ArticleNumber = value; }
     }
 
     /// <summary>
@@ -140,8 +134,8 @@ namespace Jam.Interop
     /// </summary>
     /// <value>The edition.</value>
     public string Edition {
-      get { return mEdition; }
-      set { mEdition = value; }
+      get { return BrineFen.CoreObject.Edition; }
+      set { BrineFen.CoreObject.Edition = value; }
     }
 
     /// <summary>
@@ -163,16 +157,16 @@ namespace Jam.Interop
     /// </summary>
     /// <value>Empty string (default) or any text considered to describe a internal release state or similar.</value>
     public string ExtendedVersionInfo {
-      get { return mExtendedVersionInfo; }
-      set { mExtendedVersionInfo = value; }
+      get { return BrineFen.CoreObject.ExtendedVersionInfo; }
+      set { BrineFen.CoreObject.ExtendedVersionInfo = value; }
     }
 
     /// <summary>
     ///   Assigns or fetches a object's product name
     /// </summary>
     public string Product {
-      get { return mProduct; }
-      set { mProduct = value; }
+      get { return BrineFen.CoreObject.Product; }
+      set { BrineFen.CoreObject.Product = value; }
     }
 
     /// <summary>
@@ -197,16 +191,16 @@ namespace Jam.Interop
     ///   Assigns or fetches a object's product name for user settings handling
     /// </summary>
     public string ProductVarName {
-      get { return mProductVarName; }
-      set { mProductVarName = value; }
+      get { return BrineFen.CoreObject.ProductVarName; }
+      set { BrineFen.CoreObject.ProductVarName = value; }
     }
 
     /// <summary>
     ///   Assigns or fetches a object's version
     /// </summary>
     public Version Version {
-      get { return mVersion; }
-      set { mVersion = value; }
+      get { return BrineFen.CoreObject.Version; }
+      set { BrineFen.CoreObject.Version = value; }
     }
 
     /// <summary>
@@ -265,7 +259,16 @@ namespace Jam.Interop
       // thread and is not rethrown.
       if ((Events != null))
       {
-        dispatcher.Invoke((Action)(() => Events.DotNetException(pExceptionWrapper)));
+        // On the dispatcher's own thread the sink is called directly; a same-thread Invoke can hang
+        // under Mono, whose WindowsBase also lacks Invoke(Action).
+        if ((dispatcher.CheckAccess()))
+        {
+          Events.DotNetException(pExceptionWrapper);
+        }
+        else
+        {
+          dispatcher.Invoke(DispatcherPriority.Send, (Action)(() => Events.DotNetException(pExceptionWrapper)));
+        }
         return;
       }
 
@@ -307,6 +310,9 @@ namespace Jam.Interop
     /// </summary>
     public void Initialize()
     {
+      // The static handlers report through the object the host created and initialized.
+      instance = this;
+
       // Repeated calls do nothing. RegisterExceptionHandlers checks the flag again under its lock.
       if ((applicationMessagingInitialized == false))
       {
@@ -370,10 +376,10 @@ namespace Jam.Interop
           // only the dispatcher handler below covers WPF.
           HandleWPFApplication();
         }
-        catch (TypeInitializationException tie)
+        catch (Exception tie) when (tie is TypeInitializationException || tie is TypeLoadException)
         {
-          // A type initializer failure while WPF starts is only written to the console, and
-          // registration carries on with the remaining handlers.
+          // A type initializer failure while WPF starts, or a WPF that cannot be loaded (Mono), is
+          // only written to the console, and registration carries on with the remaining handlers.
           Console.WriteLine(string.Format(CultureInfo.InvariantCulture, Resources.GetLocalizedText01(),
             tie.ToString()));
         } // try

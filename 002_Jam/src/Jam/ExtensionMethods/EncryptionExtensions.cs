@@ -222,7 +222,7 @@ namespace Jam.ExtensionMethods {
             if(pPasswordToVerify == null) throw new ArgumentNullException(nameof(pPasswordToVerify));
             if(string.IsNullOrEmpty(pPasswordToVerify)) throw new ArgumentException(EncryptionExtensionsResources.GetResourceText06(), nameof(pPasswordToVerify));
 
-            var splits = pHashedPassword.Split(new[] { '%' }, StringSplitOptions.RemoveEmptyEntries);
+            var splits = pHashedPassword.Split(new[] { '$' }, StringSplitOptions.RemoveEmptyEntries);
             if(splits.Length == 3) {
                 // With salt encrypted hashed password.
                 if(splits[0] == "PBKDF2") return VerifyHashedPassword(pHashedPassword, pPasswordToVerify);
@@ -233,7 +233,7 @@ namespace Jam.ExtensionMethods {
         }
 
         private static Boolean VerifyHashedPassword(String pHashedPassword, String pPasswordToVerify) {
-            var epwSplits = pHashedPassword.Split(new[] { '%' }, StringSplitOptions.RemoveEmptyEntries);
+            var epwSplits = pHashedPassword.Split(new[] { '$' }, StringSplitOptions.RemoveEmptyEntries);
             var salt = Convert.FromBase64String(epwSplits[1]);
 
             using(var deriveBytes = new Rfc2898DeriveBytes(pPasswordToVerify, salt, 10000))

@@ -11,6 +11,18 @@ namespace Jam.Interop {
   }
 
   /// <summary>
+  /// Marks a COM class with the event interface that its host sinks are given through.
+  /// </summary>
+  [AttributeUsage(AttributeTargets.Class, Inherited = true, AllowMultiple = false)]
+  public sealed class ComEventReferenceAttribute : Attribute {
+    public ComEventReferenceAttribute(Type pEventInterface) {
+      EventInterface = pEventInterface;
+    }
+
+    public Type EventInterface { get; }
+  }
+
+  /// <summary>
   /// The protected serialization constructor is what lets the exception be rebuilt after crossing a
   /// process or AppDomain boundary; removing it makes deserialization fail.
   /// </summary>

@@ -4,50 +4,14 @@ namespace Jam.Interop.ADAuthenticationUtils
   using System.Runtime.InteropServices;
   using System.Windows;
   using Microsoft.IdentityModel.Clients.ActiveDirectory;
+  using Jam.Interop.Properties;
   using Jam.Win32Wrapper;
-
-  #region Interface: IADAuthenticationProvider
-
-  /// <summary>
-  /// COM clients bind to this interface GUID, so it must stay unchanged.
-  /// </summary>
-  [
-    Guid("D79A8BB8-C92E-4B5D-8C28-35A6BED53198"),
-    ComVisible(true),
-  ]
-  public interface IADAuthenticationProvider
-  {
-    /// <summary>
-    /// Returns the last error message occurred.
-    /// </summary>
-    /// <returns></returns>
-    string ErrorMessage();
-
-    /// <summary>
-    /// Returns the last error code occurred.
-    /// </summary>
-    /// <returns></returns>
-    uint ResultCode();
-
-    /// <summary>
-    /// Serializes the token cache for simpler later use due to session and process restarting.
-    /// </summary>
-    /// <returns></returns>
-    string SerializeTokenCache();
-
-    /// <summary>
-    /// Pushes a before serialized token cache into Authentication Context.
-    /// </summary>
-    /// <param name="pTokenCache">The p token cache.</param>
-    void SetTokenCache(string pTokenCache);
-  }
-
-  #endregion
 
   #region ADAuthenticationProvider
 
   [
     ComDefaultInterface(typeof (IADAuthenticationProvider)),
+    ProgId("Cysaren.Interop.ADAuthenticationUtils.ADAuthenticationProvider"),
   ]
   public class ADAuthenticationProvider : IADAuthenticationProvider
   {
@@ -93,6 +57,50 @@ namespace Jam.Interop.ADAuthenticationUtils
     }
 
     #endregion
+
+    /// <summary>
+    /// Fetches an access token for the resource <paramref name="pHost"/>, by the user's password or,
+    /// with <paramref name="pShowDialog"/>, by the sign-in dialog. ErrorMessage and ResultCode tell
+    /// the outcome afterwards.
+    /// </summary>
+    /// <returns>The access token, or an empty string when the sign-in failed.</returns>
+    public string Authenticate(string pHost, string pClientID, string pClientRedirectURI, string pUserName,
+      string pPassword, bool pShowDialog)
+    {
+      authContext = new AuthenticationContext(authority, tokenCache ?? new TokenCache());
+      AuthenticationResult result;
+      try
+      {
+        if ((pShowDialog))
+        {
+          result = authContext.AcquireTokenAsync(pHost, pClientID, new Uri(pClientRedirectURI),
+            new PlatformParameters(PromptBehavior.Auto),
+            new UserIdentifier(pUserName, UserIdentifierType.OptionalDisplayableId)).GetAwaiter().GetResult();
+        }
+        else
+        {
+          result = authContext.AcquireTokenAsync(pHost, pClientID,
+            new UserPasswordCredential(pUserName, pPassword)).GetAwaiter().GetResult();
+        }
+      }
+      catch (AdalException e)
+      {
+        resultCode = (e.ErrorCode == AdalError.AuthenticationCanceled) ? SystemErrorCode.Cancelled : SystemErrorCode.LogonFailure;
+        resultMessage = (e.ErrorCode == AdalError.UserRealmDiscoveryFailed) ? Resources.GetLocalizedText10() : e.Message;
+        return string.Empty;
+      }
+
+      if ((string.IsNullOrEmpty(result.AccessToken)))
+      {
+        resultCode = SystemErrorCode.NotAuthenticated;
+        resultMessage = Resources.GetLocalizedText09();
+        return string.Empty;
+      }
+
+      resultCode = SystemErrorCode.Success;
+      resultMessage = string.Empty;
+      return result.AccessToken;
+    }
 
     /// <summary>
     /// Serializes the token cache for simpler later use due to session and process restarting.

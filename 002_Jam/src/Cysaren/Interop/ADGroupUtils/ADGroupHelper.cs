@@ -27,6 +27,7 @@ namespace Jam.Interop.ADGroupUtils
 
   [
     ComDefaultInterface(typeof (IADGroupHelper)),
+    ProgId("Cysaren.Interop.ADGroupUtils.ADGroupHelper"),
   ]
   public class ADGroupHelper : IADGroupHelper
   {
@@ -56,7 +57,7 @@ namespace Jam.Interop.ADGroupUtils
       // Translate throws IdentityNotMappedException for a group SID that has no account name.
       foreach(IdentityReference item in groups)
       {
-        string[] name = item.Translate(typeof (NTAccount)).ToString().Replace("\\", "#").Split('\\');
+        string[] name = item.Translate(typeof (NTAccount)).ToString().Split('\\');
         if ((name.Length == 2))
           nameList.Add(name[1]);
       }

@@ -26,6 +26,7 @@ namespace Jam.Interop.EncryptionUtils
 
   [
     ComDefaultInterface(typeof(ICryptProvider)),
+    ProgId("Cysaren.Interop.EncryptionUtils.CryptProvider"),
   ]
   public class CryptProvider : ICryptProvider
   {

@@ -17,7 +17,8 @@ namespace Jam.Interop.UI
     ComDefaultInterface(typeof (ICOMUserControl)),
     ComVisible(true),
     ComSourceInterfaces(typeof (ICOMUserControlEvents)),
-    Guid("AF377F3E-0E64-4721-9594-6775079695EB")
+    Guid("AF377F3E-0E64-4721-9594-6775079695EB"),
+    ProgId("Cysaren.Interop.UI.COMUserControlBase")
   ]
   public class COMUserControlBase : UserControl, ICOMUserControl
   {
@@ -35,7 +36,7 @@ namespace Jam.Interop.UI
     /// <summary>
     /// Provides access to Cysaren's Core Functions.
     /// </summary>
-    public BrineFenCOMObject CysarenCoreObject {
+    public BrineFenCOMObject JamCoreObject {
       get { return BrineFenCOMObject.Instance; }
     }
 
