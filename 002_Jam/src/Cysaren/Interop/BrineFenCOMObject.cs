@@ -4,6 +4,7 @@ namespace Jam.Interop
   using System.Diagnostics;
   using System.Globalization;
   using System.Runtime.CompilerServices;
+  using System.Runtime.ExceptionServices;
   using System.Runtime.InteropServices;
   using System.Security.Permissions;
   using System.Threading;
@@ -259,15 +260,27 @@ namespace Jam.Interop
       // thread and is not rethrown.
       if ((Events != null))
       {
-        // On the dispatcher's own thread the sink is called directly; a same-thread Invoke can hang
-        // under Mono, whose WindowsBase also lacks Invoke(Action).
+        // On the dispatcher's own thread the sink is called directly. From another thread the call
+        // is queued and waited for, and an exception of the sink is thrown here, as Invoke does:
+        // Mono's WindowsBase lacks Invoke(Action), and its Invoke never returns.
         if ((dispatcher.CheckAccess()))
         {
           Events.DotNetException(pExceptionWrapper);
         }
         else
         {
-          dispatcher.Invoke(DispatcherPriority.Send, (Action)(() => Events.DotNetException(pExceptionWrapper)));
+          ExceptionDispatchInfo sinkException = null;
+          using (ManualResetEventSlim done = new ManualResetEventSlim())
+          {
+            dispatcher.BeginInvoke(DispatcherPriority.Send, (Action)(() =>
+            {
+              try { Events.DotNetException(pExceptionWrapper); }
+              catch (Exception e) { sinkException = ExceptionDispatchInfo.Capture(e); }
+              finally { done.Set(); }
+            }));
+            done.Wait();
+          }
+          sinkException?.Throw();
         }
         return;
       }
