@@ -1,19 +1,21 @@
 using System;
 using System.Diagnostics;
-using System.Threading;
-using Jam.Interop;
 using Jam.Logging;
 
 namespace Example
 {
     // Does what a host program does with the library.
-    internal static class Program
+    internal static partial class Program
     {
         private static int Main()
         {
             // The logger of a Debug build of Jam.dll writes through System.Diagnostics.Debug.
             Trace.Listeners.Add(new ConsoleTraceListener());
 
+            // Product data and kernel start-up (Program.BrineFen.cs).
+            StartKernel();
+
+            // A native host's use of the COM object (Program.COM.cs).
             HostComObject();
 
             ILog lLog = LogManager.GetLogger("Example");
@@ -22,38 +24,8 @@ namespace Example
             return 0;
         }
 
-        #region COM host part
+        static partial void StartKernel();
 
-        // The host's event sink: BrineFenCOMObject calls it for every exception handed over.
-        private class InteropEventsSink : IInteropEvents
-        {
-            public void DotNetException(IDotNetCOMExceptionWrapper pException)
-            {
-                Console.WriteLine("Sink received on thread {0}: {1}: {2} (terminating: {3})",
-                    Thread.CurrentThread.ManagedThreadId, pException.OriginalException.GetType().Name,
-                    pException.Message, pException.IsTerminating);
-            }
-        }
-
-        // A native host creates the object by COM activation (its public parameterless constructor)
-        // and then talks to it only through its default interface.
-        private static void HostComObject()
-        {
-            var lComObject = (IBrineFenCOMObject)Activator.CreateInstance(typeof(BrineFenCOMObject));
-            lComObject.Events = new InteropEventsSink();
-            lComObject.Initialize();
-            Console.WriteLine("COM object initialized on thread {0}.", Thread.CurrentThread.ManagedThreadId);
-
-            try
-            {
-                throw new InvalidOperationException("The host's operation failed.");
-            }
-            catch (Exception lException)
-            {
-                lComObject.HandleException(lException);
-            }
-        }
-
-        #endregion
+        static partial void HostComObject();
     }
 }

@@ -178,6 +178,54 @@ namespace Jam.Properties {
             }
         }
         
+        public static string IDS_OPENERP_PRODUCT_CONTROLLER_WAITING_UNTIL_EXIT_TIMEOUT {
+            get {
+                return ResourceManager.GetString("IDS_OPENERP_PRODUCT_CONTROLLER_WAITING_UNTIL_EXIT_TIMEOUT", resourceCulture);
+            }
+        }
+        
+        public static string IDS_OPENERP_PRODUCT_UNEXPECTED_EXIT {
+            get {
+                return ResourceManager.GetString("IDS_OPENERP_PRODUCT_UNEXPECTED_EXIT", resourceCulture);
+            }
+        }
+        
+        public static string IDS_PROCESSCONTROLLER_START_FAILED_INVALID_STATE {
+            get {
+                return ResourceManager.GetString("IDS_PROCESSCONTROLLER_START_FAILED_INVALID_STATE", resourceCulture);
+            }
+        }
+        
+        public static string IDS_PROCESSCONTROLLER_WAITING_UNTIL_READY_TIMEOUT {
+            get {
+                return ResourceManager.GetString("IDS_PROCESSCONTROLLER_WAITING_UNTIL_READY_TIMEOUT", resourceCulture);
+            }
+        }
+        
+        public static string ProcessEx_Start_Error_ShellExecuteCannotUseExtendedStreams {
+            get {
+                return ResourceManager.GetString("ProcessEx_Start_Error_ShellExecuteCannotUseExtendedStreams", resourceCulture);
+            }
+        }
+        
+        public static string ProcessManagerBase__WaitForExitTimedOut {
+            get {
+                return ResourceManager.GetString("ProcessManagerBase__WaitForExitTimedOut", resourceCulture);
+            }
+        }
+        
+        public static string ProcessManagerBase__WaitForReadyTimedOut {
+            get {
+                return ResourceManager.GetString("ProcessManagerBase__WaitForReadyTimedOut", resourceCulture);
+            }
+        }
+        
+        public static string QueuedCommandWorker_ExceptionOccuredInHandleCommand {
+            get {
+                return ResourceManager.GetString("QueuedCommandWorker_ExceptionOccuredInHandleCommand", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
@@ -1096,6 +1144,24 @@ namespace Jam.Properties {
             }
         }
         
+        public static string Jam_TemplateEngine_TimeTemplateObject_Date {
+            get {
+                return ResourceManager.GetString("Jam_TemplateEngine_TimeTemplateObject_Date", resourceCulture);
+            }
+        }
+        
+        public static string Jam_TemplateEngine_TimeTemplateObject_DateAndTime {
+            get {
+                return ResourceManager.GetString("Jam_TemplateEngine_TimeTemplateObject_DateAndTime", resourceCulture);
+            }
+        }
+        
+        public static string Jam_TemplateEngine_TimeTemplateObject_Time {
+            get {
+                return ResourceManager.GetString("Jam_TemplateEngine_TimeTemplateObject_Time", resourceCulture);
+            }
+        }
+        
         public static string LastXEntries {
             get {
                 return ResourceManager.GetString("LastXEntries", resourceCulture);
@@ -1293,6 +1359,12 @@ namespace Jam.Properties {
         public static string NoDotNetVersionInfo {
             get {
                 return ResourceManager.GetString("NoDotNetVersionInfo", resourceCulture);
+            }
+        }
+        
+        public static string NONSTANDARD_ICON_SIZE_ERROR_MESSAGE {
+            get {
+                return ResourceManager.GetString("NONSTANDARD_ICON_SIZE_ERROR_MESSAGE", resourceCulture);
             }
         }
         
@@ -2060,6 +2132,12 @@ namespace Jam.Properties {
         public static string SPubFilesCaption {
             get {
                 return ResourceManager.GetString("SPubFilesCaption", resourceCulture);
+            }
+        }
+        
+        public static string SQUARE_MEMBER_RESOURCE_IMAGES_ONLY_ERROR_MESSAGE {
+            get {
+                return ResourceManager.GetString("SQUARE_MEMBER_RESOURCE_IMAGES_ONLY_ERROR_MESSAGE", resourceCulture);
             }
         }
         
