@@ -75,14 +75,26 @@ namespace Jam.Tests
             });
         }
 
-        // I2, and the slip: the handlers report through the object the host initialized.
+        // I2, and the slip: the handlers report through the object the host initialized. The host's
+        // UI thread sets the sink, initializes and keeps pumping, as the handlers stay for the process.
         [Fact]
         public void InitializeRoutesUnhandledWinFormsExceptionsToTheSink()
         {
             var lSink = new Sink();
             BrineFenCOMObject lEarlier = BrineFenCOMObject.Instance;
-            var lComObject = new BrineFenCOMObject { Events = lSink };
-            lComObject.Initialize();
+            var lComObject = new BrineFenCOMObject();
+            int lHostThreadId = 0;
+            var lReady = new ManualResetEventSlim();
+            var lHost = new Thread(() =>
+            {
+                lComObject.Events = lSink;
+                lComObject.Initialize();
+                lHostThreadId = Thread.CurrentThread.ManagedThreadId;
+                lReady.Set();
+                Dispatcher.Run();
+            }) { IsBackground = true };
+            lHost.Start();
+            lReady.Wait();
             Assert.NotSame(lEarlier, BrineFenCOMObject.Instance);
             Assert.Same(lComObject, BrineFenCOMObject.Instance);
 
@@ -90,6 +102,7 @@ namespace Jam.Tests
             System.Windows.Forms.Application.OnThreadException(lException);
             Assert.Same(lException, lSink.Received.OriginalException);
             Assert.True(lSink.Received.IsTerminating);
+            Assert.Equal(lHostThreadId, lSink.ThreadId);
         }
 
         // I3, and the slip: product data set on the COM object is what BrineFen.CoreObject reads.
