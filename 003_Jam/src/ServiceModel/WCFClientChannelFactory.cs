@@ -13,8 +13,8 @@ using Jam.IO;
 namespace Jam.ServiceModel
 {
     /// <summary>
-    /// Hands out WCF client channels and keeps one pooled channel per endpoint address plus
-    /// instance identifier, so repeated calls reuse a channel that still answers.
+    /// Hands out WCF client channels and keeps one pooled channel per endpoint address, host,
+    /// callback and logging settings, so repeated calls reuse a channel that still answers.
     /// </summary>
     public static class WCFClientChannelFactory
     {
@@ -22,7 +22,7 @@ namespace Jam.ServiceModel
         /// Shared by all callers and guarded only by the Synchronized attribute on GetWFCObject, so
         /// any new access path must hold the same type-wide lock.
         /// </summary>
-        private static readonly Dictionary<string, IClientChannel> ValidClientChannels = new Dictionary<string, IClientChannel>();
+        private static readonly Dictionary<Tuple<string, WCFServiceHost, object, bool, string>, IClientChannel> ValidClientChannels = new Dictionary<Tuple<string, WCFServiceHost, object, bool, string>, IClientChannel>();
         private static bool _TestChannelBeforeEveryCall = true;
 
         /// <summary>
@@ -63,12 +63,16 @@ namespace Jam.ServiceModel
             if (string.IsNullOrEmpty(pServiceHost.ProductName))
                 throw new InvalidArgumentException(pServiceHost.ProductName, "ProductName of pServiceHost");
 
-            // The pool key is the endpoint's absolute URI, suffixed with "_" and the instance
-            // identifier when one is set, so two instances on the same URI get separate channels.
-            string instanceIdentifier = pServiceHost.GetEndPointUrl(typeof(TService)).AbsoluteUri;
+            // The address is the endpoint's absolute URI, followed by "/" and the instance
+            // identifier when one is set, as WCFServiceHost.AddService hosts it.
+            string serviceUrl = pServiceHost.GetEndPointUrl(typeof(TService)).AbsoluteUri;
 
             if (!string.IsNullOrEmpty(pServiceHost.InstanceIdentifier))
-                instanceIdentifier += "_" + pServiceHost.InstanceIdentifier;
+                serviceUrl += "/" + pServiceHost.InstanceIdentifier;
+
+            // The pool key also holds the host, the callback instance and the logging settings, so
+            // a channel is reused only for the same ones.
+            var instanceIdentifier = Tuple.Create(serviceUrl, pServiceHost, (object) pCallbackInstance, pIsMessageLoggingActive, pMessageLogFileFolder);
 
             IClientChannel result = null;
             if (pRememberValidChannels)
@@ -94,13 +98,13 @@ namespace Jam.ServiceModel
             // Zero attempts means one creation without TestChannel and without retry, so
             // connection errors only show up on the first real call.
             if (pMaxAttemptsForCreatingChannel == 0)
-                createdChannel = CreateNewWFCChannel<TService, TCallback>(instanceIdentifier, pServiceHost, pCallbackInstance, pIsMessageLoggingActive, pMessageLogFileFolder);
+                createdChannel = CreateNewWFCChannel<TService, TCallback>(serviceUrl, pServiceHost, pCallbackInstance, pIsMessageLoggingActive, pMessageLogFileFolder);
             else
                 for (var retryCount = 0; retryCount < pMaxAttemptsForCreatingChannel; retryCount++)
                 {
                     try
                     {
-                        createdChannel = CreateNewWFCChannel<TService, TCallback>(instanceIdentifier, pServiceHost, pCallbackInstance, pIsMessageLoggingActive, pMessageLogFileFolder);
+                        createdChannel = CreateNewWFCChannel<TService, TCallback>(serviceUrl, pServiceHost, pCallbackInstance, pIsMessageLoggingActive, pMessageLogFileFolder);
                         ((TService) createdChannel).TestChannel();
 
                         break;
@@ -126,9 +130,12 @@ namespace Jam.ServiceModel
                 }
 
             // Overwrites any entry for this key, including one removed as faulted a moment
-            // earlier.
+            // earlier. A pooled channel that faults leaves the pool at once.
             if (pRememberValidChannels)
+            {
                 ValidClientChannels[instanceIdentifier] = createdChannel;
+                createdChannel.Faulted += ClientChannelFaulted;
+            }
 
             return (TService) createdChannel;
         }
@@ -137,7 +144,7 @@ namespace Jam.ServiceModel
         /// Returns null when nothing is pooled or the pooled channel is unusable; an unusable entry
         /// is removed from the pool so the caller builds a replacement.
         /// </summary>
-        private static IClientChannel GetChannelFromChannelPool(string instanceIdentifier)
+        private static IClientChannel GetChannelFromChannelPool(Tuple<string, WCFServiceHost, object, bool, string> instanceIdentifier)
         {
             if (!ValidClientChannels.ContainsKey(instanceIdentifier))
                 return null;
@@ -216,8 +223,14 @@ namespace Jam.ServiceModel
             return (IClientChannel) channelFactory.CreateChannel();
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private static void ClientChannelFaulted(object sender, EventArgs e)
         {
+            foreach (var pooled in new List<KeyValuePair<Tuple<string, WCFServiceHost, object, bool, string>, IClientChannel>>(ValidClientChannels))
+            {
+                if (ReferenceEquals(pooled.Value, sender))
+                    ValidClientChannels.Remove(pooled.Key);
+            }
         }
     }
 }

@@ -7,7 +7,6 @@ using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Description;
 using Jam.IO;
 using Jam.Utils;
-using static Jam.BrineFen;
 
 namespace Jam.ServiceModel
 {

@@ -26,6 +26,7 @@ namespace Jam.ServiceModel
         private readonly string _ExeLocationFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         private readonly string _HostProcessName;
         private Process _HostProcessInstance;
+        private EventHandler _OnHostProcessExited;
         private WCFServiceHost _HostProcessInterface;
 
         private bool _HostProcessRestartFlagRaised;
@@ -56,18 +57,20 @@ namespace Jam.ServiceModel
         public IApplicationControl ApplicationControl => _ApplicationControl;
 
         /// <summary>
-        /// Handlers attach only to the process started last; subscribing before StartHostProcess,
-        /// or across a restart, silently does nothing for the new process.
+        /// Handlers are kept and attached to every process StartHostProcess starts, so they also
+        /// see the exit of a restarted process.
         /// </summary>
         public event EventHandler OnHostProcessExited
         {
             add
             {
+                _OnHostProcessExited += value;
                 if (_HostProcessInstance != null)
                     _HostProcessInstance.Exited += value;
             }
             remove
             {
+                _OnHostProcessExited -= value;
                 if (_HostProcessInstance != null)
                     _HostProcessInstance.Exited -= value;
             }
@@ -134,7 +137,7 @@ namespace Jam.ServiceModel
 
         private string GetHostApplicationPath()
         {
-            return HostProcessName + ".exe";
+            return Path.Combine(_ExeLocationFolder, HostProcessName + ".exe");
         }
 
         #region IDisposable Implementation
@@ -211,8 +214,8 @@ namespace Jam.ServiceModel
             if (IsHostProcessRunning)
                 return true;
 
-            // UseShellExecute=false with a bare file name relies on the working directory being
-            // this assembly's folder.
+            // The file is named by its full path in this assembly's folder: with UseShellExecute=false
+            // a bare name is not looked up in the working directory (Mono finds nothing).
             var startInfo = new ProcessStartInfo
             {
                 FileName = GetHostApplicationPath(),
@@ -226,6 +229,7 @@ namespace Jam.ServiceModel
             if (_HostProcessInstance == null)
                 return false;
 
+            _HostProcessInstance.Exited += _OnHostProcessExited;
             _HostProcessInstance.EnableRaisingEvents = true;
 
             Thread.Sleep(400);
@@ -255,6 +259,8 @@ namespace Jam.ServiceModel
             {
                 // The process is first asked to shut down through its own control service;
                 // EndpointNotFoundException is treated as the process already shutting down.
+                // HostInstance describes the helper's endpoint, which the helper serves.
+                _ApplicationControl.ServiceHost = HostInstance;
                 _ApplicationControl.InstanceWCF.ShutdownApplication();
             }
             catch (EndpointNotFoundException)

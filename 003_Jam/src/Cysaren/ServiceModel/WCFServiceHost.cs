@@ -109,7 +109,7 @@ using InvalidArgumentException = Jam.InvalidArgumentException;
             switch (bindingType)
             {
                 case WcfBindingType.TCP:
-                    this.wcfBaseUri = "net.tcp";
+                    this.wcfBaseUri = "{0}://{1}:{2}/{3}/{4}";
                     if (this.Port == 8072)
                     {
                         this.Port = 8074;
@@ -118,20 +118,20 @@ using InvalidArgumentException = Jam.InvalidArgumentException;
                     this.bindingProtocolType = "net.tcp";
                     break;
                 case WcfBindingType.NamedPipe:
-                    this.wcfBaseUri = "net.pipe";
+                    this.wcfBaseUri = "{0}://{1}/{3}/{4}";
                     this.mexBinding =
                         System.ServiceModel.Description.MetadataExchangeBindings.CreateMexNamedPipeBinding();
-                    this.bindingProtocolType = "net.tcp";
+                    this.bindingProtocolType = "net.pipe";
                     this.wcfBinding = CreateBinding(5, WcfBindingType.NamedPipe);
                     break;
                 case WcfBindingType.HTTPDual:
-                    this.wcfBaseUri = "net.tcp";
+                    this.wcfBaseUri = "{0}://{1}:{2}/{3}/{4}";
                     this.mexBinding = System.ServiceModel.Description.MetadataExchangeBindings.CreateMexHttpBinding();
                     this.wcfBinding = CreateBinding(5, WcfBindingType.HTTPDual);
                     this.bindingProtocolType = "http";
                     break;
                 default:
-                    this.wcfBaseUri = "net.tcp";
+                    this.wcfBaseUri = "{0}://{1}:{2}/{3}/{4}";
                     this.mexBinding = System.ServiceModel.Description.MetadataExchangeBindings.CreateMexHttpBinding();
                     this.wcfBinding = CreateBinding();
                     this.bindingProtocolType = "http";
@@ -227,7 +227,7 @@ using InvalidArgumentException = Jam.InvalidArgumentException;
             set { domain = value; }
         }
         /// <summary>
-        /// Gets the base WCF endpoint URI of the WCF service.
+        /// Gets the format of the WCF endpoint URI: {0} protocol, {1} server, {2} port, {3} product name, {4} contract name.
         /// </summary>
         public String WCFBaseUri
         {
@@ -256,7 +256,8 @@ using InvalidArgumentException = Jam.InvalidArgumentException;
             {
                 case WcfBindingType.HTTP:
                     BasicHttpBinding httpBinding = new BasicHttpBinding();
-                    httpBinding.MessageEncoding = WSMessageEncoding.Mtom;
+                    // Mono's listener cannot read an MTOM request (FormatException on the MIME content type), so text there.
+                    httpBinding.MessageEncoding = Type.GetType("Mono.Runtime") != null ? WSMessageEncoding.Text : WSMessageEncoding.Mtom;
                     httpBinding.BypassProxyOnLocal = true;
                     httpBinding.MaxReceivedMessageSize = Int32.MaxValue;
                     httpBinding.TransferMode = TransferMode.Buffered;
@@ -353,7 +354,7 @@ using InvalidArgumentException = Jam.InvalidArgumentException;
             String args = String.Empty;
             if (Environment.OSVersion.Version.Major >= 6)
             {
-                args = "firewall add portopening protocol=TCP port={1} name=\"{0} {2}\"".FormatString(RemoveQuotes(this.ProductName), this.Port, RemoveQuotes(pDescription));
+                args = "advfirewall firewall add rule name=\"{0}\" dir=in action=allow protocol=TCP localport={1} description=\"{2}\"".FormatString(RemoveQuotes(this.ProductName), this.Port, RemoveQuotes(pDescription));
             }
             else
             {
@@ -448,7 +449,14 @@ using InvalidArgumentException = Jam.InvalidArgumentException;
             {
                 serviceMetadataBehavior = new ServiceMetadataBehavior();
             }
-            serviceMetadataBehavior.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+            try
+            {
+                SetPolicyVersion(serviceMetadataBehavior);
+            }
+            catch (MissingMethodException)
+            {
+                // Mono has no setter for MetadataExporter.PolicyVersion; its exporter keeps its default.
+            }
             serviceHost.Description.Behaviors.Add(serviceMetadataBehavior);
             if (this.mexBinding != null)
             {
@@ -470,6 +478,12 @@ using InvalidArgumentException = Jam.InvalidArgumentException;
             this.serviceHosts.Add(serviceHost);
             return serviceHost;
         }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void SetPolicyVersion(ServiceMetadataBehavior pServiceMetadataBehavior)
+        {
+            pServiceMetadataBehavior.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+        }
+
         /// <summary>
         /// Destroys all invocation services.
         /// </summary>

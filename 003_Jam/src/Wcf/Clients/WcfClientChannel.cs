@@ -26,6 +26,29 @@ namespace Jam.Wcf.Clients
 
         #endregion
 
+        #region Constructors
+
+        /// <summary>
+        /// Wraps a channel proxy; pContract must be a communication object (as ChannelFactory.CreateChannel
+        /// returns), else an ArgumentException is thrown.
+        /// </summary>
+        public WcfClientChannel(TWcfContract pContract)
+        {
+            CommObject = pContract as ICommunicationObject;
+
+            if (CommObject == null)
+            {
+                throw new ArgumentException(Jam.Properties.Resources.WcfClientChannel_InvalidClientChannelInstance, "pContract");
+            }
+
+            ContractInstance = pContract;
+
+            CommObject.Faulted += CommObject_Faulted;
+            CommObject.Closed += CommObject_Closed;
+        }
+
+        #endregion
+
         #region Properties
 
         /// <summary>

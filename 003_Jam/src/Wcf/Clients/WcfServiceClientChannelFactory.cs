@@ -142,6 +142,7 @@ namespace Jam.Wcf.Clients
                 }
                 return mChannelFactory;
             }
+            protected set { mChannelFactory = value; }
         }
         #endregion
 
