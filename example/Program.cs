@@ -15,6 +15,9 @@ namespace Example
             // Product data and kernel start-up (Program.BrineFen.cs).
             StartKernel();
 
+            // A native host's use of the COM object (Program.COM.cs).
+            HostComObject();
+
             ILog lLog = LogManager.GetLogger("Example");
             lLog.Warn("The example host has started.");
             lLog.Error("An error line, written through the default logger factory.");
@@ -22,5 +25,7 @@ namespace Example
         }
 
         static partial void StartKernel();
+
+        static partial void HostComObject();
     }
 }
