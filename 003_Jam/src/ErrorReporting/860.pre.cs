@@ -133,6 +133,9 @@ namespace Jam.ErrorReporting
 
                 // An empty machine name opens the local hive, using the process's default registry
                 // view rather than the forced 32-bit one above.
+                // Mono has no OpenRemoteBaseKey (NotImplementedException); the walk is then skipped.
+                try
+                {
                 using (RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, string.Empty))
                 using (RegistryKey ndpKey = baseKey.OpenSubKey(ndpKeyName))
                 {
@@ -215,6 +218,10 @@ namespace Jam.ErrorReporting
                         }
                     }
                 }
+                }
+                catch (NotImplementedException)
+                {
+                }
 
                 // Sorting is by string, not numeric version.
                 versions.Sort();
@@ -286,8 +293,9 @@ namespace Jam.ErrorReporting
 
         /// <summary>
         /// If the query returns several objects, the last one's value wins. No objects or a null
-        /// property falls back to Environment.OSVersion. A ManagementException yields the version
-        /// string plus its error code, while other exception types propagate.
+        /// property falls back to Environment.OSVersion, as does a missing WMI (NotImplementedException).
+        /// A ManagementException yields the version string plus its error code, while other exception
+        /// types propagate.
         /// </summary>
         private static string GetOSName()
         {
@@ -319,6 +327,11 @@ namespace Jam.ErrorReporting
             {
                 return string.Format(jz.dvr(9216), Environment.OSVersion.VersionString, mex.ErrorCode);
             }
+            catch (NotImplementedException)
+            {
+                // Mono has no WMI: as when the query finds nothing.
+                return Environment.OSVersion.VersionString;
+            }
         }
 
         /// <summary>
@@ -329,7 +342,17 @@ namespace Jam.ErrorReporting
         {
             string version = Environment.OSVersion.Version.ToString();
 
-            object d = Registry.GetValue(jz.dvr(9468), jz.dvr(9404), null);
+            object d;
+            try
+            {
+                d = Registry.GetValue(jz.dvr(9468), jz.dvr(9404), null);
+            }
+            catch (ArgumentException)
+            {
+                // Only a key name without a registry root gets here (the hidden-string stand-in
+                // gives an empty one): as when the key is missing.
+                d = null;
+            }
             string sp = (d == null) ? null : d.ToString();
 
             if (sp != null)
