@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Runtime.Caching;
 using System.Security.Cryptography;
@@ -9,6 +11,7 @@ using System.Xml.Schema;
 using Jam.ExtensionMethods;
 using Jam.IO;
 using Jam.Utils;
+using Ionic.Zip;
 using Xunit;
 
 namespace Jam.Tests
@@ -16,6 +19,11 @@ namespace Jam.Tests
     public class ExtensionMethodsTests
     {
         private class Person { public string Name { get; set; } }
+
+        [Serializable]
+        public class Settings { public string Name { get; set; } public int Port { get; set; } }
+
+        private class Row { public string Name { get; set; } public int? Age { get; set; } [Browsable(false)] public string Secret { get; set; } }
 
         // A self-signed test certificate (CN=test), DER in Base64.
         private const string TestCertificate = "MIIBczCCARmgAwIBAgIUFeDwZkJphXarGJ+8TiWWciOFeG4wCgYIKoZIzj0EAwIwDzENMAsGA1UEAwwEdGVzdDAeFw0yNjEyMTMyMjEwMTRaFw0zNjEyMTAyMjEwMTRaMA8xDTALBgNVBAMMBHRlc3QwWTATBgcqhkjOPQIBBggqhkjOPQMBBwNCAAQZ292OBLYfReoOLvON7JvQ95CQ5NEU30P+kKx6hugu+ZPGMEcKb+F/VVBk1+ORaFoHgwY0fjdGtp9JiEhI5J6Fo1MwUTAdBgNVHQ4EFgQUSC413q0pf4rY2swbBGlSZWxiVcEwHwYDVR0jBBgwFoAUSC413q0pf4rY2swbBGlSZWxiVcEwDwYDVR0TAQH/BAUwAwEB/zAKBggqhkjOPQQDAgNIADBFAiBiVgJ7t/c+CudlH02Nj0d99DyxGSap3f3XmpajQJDAFwIhAO68Nnttvdl2/JVyanB/MlhGW8UV2xvnuYkzCOyOFBkz";
@@ -101,6 +109,40 @@ namespace Jam.Tests
                          (AttributeTargets.Class | AttributeTargets.Method).GetFlags<AttributeTargets>().ToArray());
         }
 
+        // B5
+        [Fact]
+        public void ObjectToXmlFileAndBack()
+        {
+            string lPath = Path.GetTempFileName();
+            try
+            {
+                new Settings { Name = "srv", Port = 80 }.SerializeToXML(lPath);
+                var lRead = new Settings { Name = "old" };
+                lRead.DeserializeFromXML(lPath);
+                Assert.Equal("srv", lRead.Name);
+                Assert.Equal(80, lRead.Port);
+            }
+            finally
+            {
+                File.Delete(lPath);
+            }
+        }
+
+        // B8: one typed column per property (nullable as its underlying type), null as DBNull;
+        // Browsable(false) cells stay empty when asked.
+        [Fact]
+        public void BindingListToDataTable()
+        {
+            var lList = new BindingList<Row> { new Row { Name = "a", Age = 3, Secret = "s" }, new Row { Name = "b" } };
+            var lTable = lList.GetDataTable(true);
+            Assert.Equal(new[] { "Name", "Age", "Secret" }, lTable.Columns.Cast<System.Data.DataColumn>().Select(pColumn => pColumn.ColumnName));
+            Assert.Equal(typeof(int), lTable.Columns["Age"].DataType);
+            Assert.Equal(3, lTable.Rows[0]["Age"]);
+            Assert.Equal(DBNull.Value, lTable.Rows[1]["Age"]);
+            Assert.Equal(DBNull.Value, lTable.Rows[0]["Secret"]);
+            Assert.Equal("s", lList.GetDataTable().Rows[0]["Secret"]);
+        }
+
         // B9
         [Fact]
         public void TimeSpanAsWords()
@@ -117,12 +159,53 @@ namespace Jam.Tests
             System.Linq.Expressions.Expression<Func<Person, string>> lExpr = p => p.Name;
             Assert.Equal("Name", lExpr.GetPropertyName());
             Assert.Equal("1.2", new Version(1, 2, 0, 0).ToDisplayString());
+            var lSettings = new Settings { Name = "srv", Port = 80 };
+            Assert.Equal("srv", lSettings.Clone().Name);
+            Assert.NotSame(lSettings, lSettings.Clone());
+            Assert.Contains("Name=\"srv\"  Port=80", lSettings.Dump());
+            Assert.True(lSettings.GetSizeXML() > 0);
+            Assert.Equal(12L, "12".CastTo(typeof(long?)));
             var lCache = new MemoryCache("b11");
             Assert.Equal("v", lCache.AddOrGetExisting("k", pKey => "v", DateTimeOffset.Now.AddMinutes(1)));
             Assert.Equal("v", lCache.AddOrGetExisting("k", pKey => "other", DateTimeOffset.Now.AddMinutes(1)));
             var lCert = new X509Certificate2(Convert.FromBase64String(TestCertificate));
             // The separator to remove is a hidden string (""), so String.Replace throws.
             Assert.Throws<ArgumentException>(() => lCert.GetCertHashSha256String());
+        }
+
+        // B10: parameters are added to the query, existing ones kept; the other two helpers
+        // return the Uri unchanged because their scheme and slash texts are hidden strings ("").
+        [Fact]
+        public void UriHelpers()
+        {
+            var lParameters = new Dictionary<string, string> { { "a", "1" } };
+            Assert.Equal("http://h/x?a=1", new Uri("http://h/x").AddParameters(lParameters).ToString());
+            Assert.Equal("http://h/x?b=2&a=1", new Uri("http://h/x?b=2").AddParameters(lParameters).ToString());
+            var lUri = new Uri("http://h/x");
+            Assert.Same(lUri, lUri.AppendSubPath("y"));
+            Assert.Same(lUri, lUri.EnsureTrailingSlash());
+        }
+
+        // B12: directories are skipped.
+        [Fact]
+        public void ZipEntryNames()
+        {
+            string lPath = Path.GetTempFileName();
+            try
+            {
+                using (var lZip = new ZipFile())
+                {
+                    lZip.AddDirectoryByName("dir1");
+                    lZip.AddEntry("dir1/a.txt", "A");
+                    lZip.Save(lPath);
+                }
+                using (var lZip = ZipFile.Read(lPath))
+                    Assert.Equal(new[] { "dir1/a.txt" }, lZip.GetFileNames());
+            }
+            finally
+            {
+                File.Delete(lPath);
+            }
         }
 
         // B15

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Jam.ExtensionMethods;
 using Jam.Reflection;
@@ -22,6 +23,13 @@ namespace Jam.Tests
 
         private class ByReference : MarshalByRefObject
         {
+        }
+
+        [Serializable]
+        public class Node
+        {
+            public string Name { get; set; }
+            public List<string> Items { get; set; } = new List<string>();
         }
 
         // B7: the tree is copied into the target parent; a second copy to the same place fails.
@@ -78,6 +86,26 @@ namespace Jam.Tests
             Assert.True(lComparer.Compare(null, "a") < 0);
             Assert.True(lComparer.Compare("a", null) > 0);
             Assert.False(lComparer.Equals("Folder8", "Folder10"));
+        }
+
+        // B20: deep copies through the binary and the XML serializers, XML and binary (Base64)
+        // round trips, and property access by name.
+        [Fact]
+        public void ReflectionUtilsCloneSerializeAndAccessByName()
+        {
+            var lNode = new Node { Name = "n", Items = { "a" } };
+
+            foreach (var lCopy in new[] { ReflectionUtils.Clone(lNode), ReflectionUtils.Clone(lNode, (Type[])null),
+                                          ReflectionUtils.DeserializeFromXML<Node>(ReflectionUtils.SerializeAsXML(lNode)),
+                                          (Node)ReflectionUtils.DeserializeFromBinary(ReflectionUtils.SerializeAsBinary(lNode)) })
+            {
+                Assert.NotSame(lNode.Items, lCopy.Items);
+                Assert.Equal("n", lCopy.Name);
+                Assert.Equal(new[] { "a" }, lCopy.Items);
+            }
+
+            Assert.True(ReflectionUtils.SetOnObject(lNode, "Name", "m"));
+            Assert.Equal("m", ReflectionUtils.GetFromObject(lNode, "Name"));
         }
 
         // B21: mscorlib is an assembly; a native ELF file and a file too short for the PE offsets
