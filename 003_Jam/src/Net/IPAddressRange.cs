@@ -152,9 +152,10 @@ namespace Jam.Net
             if ( BitConverter.IsLittleEndian )
             {
                 // IPAddress(byte[]) expects the most significant octet first, so the little-endian
-                // bytes from BitConverter are reversed.
-                byte[] lIPAddressBytes = BitConverter.GetBytes( pCurrentValAsUint ).Reverse().ToArray();
-                byte[] lMaskBytes = BitConverter.GetBytes( pUpperValAsUint ).Reverse().ToArray();
+                // bytes from BitConverter are reversed (Enumerable.Reverse named, since newer compilers
+                // bind array.Reverse() to the in-place Span version, which returns nothing).
+                byte[] lIPAddressBytes = Enumerable.Reverse( BitConverter.GetBytes( pCurrentValAsUint ) ).ToArray();
+                byte[] lMaskBytes = Enumerable.Reverse( BitConverter.GetBytes( pUpperValAsUint ) ).ToArray();
                 return new IPAddressRange( new IPAddress( lIPAddressBytes ), new IPAddress( lMaskBytes ) );
             }
 
@@ -197,6 +198,9 @@ namespace Jam.Net
                 // Each value is swapped back to network order before it becomes an IPAddress.
                 yield return
                     new IPAddress( (long) (uint) IPAddress.HostToNetworkOrder( (int) lCurrent ) );
+
+                // Stops after End itself, since for End 255.255.255.255 the counter would wrap to 0.
+                if ( lCurrent == lEndAsUint ) { yield break; }
             }
         }
 

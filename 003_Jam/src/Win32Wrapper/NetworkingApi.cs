@@ -23,8 +23,8 @@ namespace Jam.Win32Wrapper
 		public static void AddConnection(NetResource pNetResource, NetworkCredential pCredential, AddConnectionOptions pOptions)
 		{
 			// A null or empty domain passes the user name alone; otherwise the domain and user
-			// name are joined with a colon, formatted with the invariant culture.
-			string userName = string.IsNullOrEmpty(pCredential.Domain) ? pCredential.UserName : string.Format(CultureInfo.InvariantCulture, "{0}:{1}", pCredential.Domain, pCredential.UserName);
+			// name are joined with a backslash (DOMAIN\user), formatted with the invariant culture.
+			string userName = string.IsNullOrEmpty(pCredential.Domain) ? pCredential.UserName : string.Format(CultureInfo.InvariantCulture, "{0}\\{1}", pCredential.Domain, pCredential.UserName);
 
             // The API returns its error code directly, so the result is checked rather than the
             // last Win32 error.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using System.Numerics;
 using System.Runtime.InteropServices;
@@ -326,7 +327,14 @@ namespace Jam.Win32Wrapper
         /// </summary>
         public long WarningCompositeTemperatureTime => _WarningCompositeTemperatureTime;
 
-        public bool Equals(NvmeHealthInfoLog other) => _CriticalWarning.Equals(other._CriticalWarning) && _Temperature.Equals(other._Temperature) && _AvailableSpare == other._AvailableSpare && _AvailableSpareThreshold == other._AvailableSpareThreshold && _AvailableSpareUsed == other._AvailableSpareUsed && _Reserved0.Equals(other._Reserved0) && _DataUnitRead.Equals(other._DataUnitRead) && _DataUnitWritten.Equals(other._DataUnitWritten) && _HostReadCommands.Equals(other._HostReadCommands) && _HostWrittenCommands.Equals(other._HostWrittenCommands) && _ControllerBusyTime.Equals(other._ControllerBusyTime) && _PowerCycle.Equals(other._PowerCycle) && _PowerOnHours.Equals(other._PowerOnHours) && _UnsafeShutdowns.Equals(other._UnsafeShutdowns) && _MediaErrors.Equals(other._MediaErrors) && _ErrorInfoLogEntryCount.Equals(other._ErrorInfoLogEntryCount) && _WarningCompositeTemperatureTime == other._WarningCompositeTemperatureTime && _CriticalCompositeTemperatureTime == other._CriticalCompositeTemperatureTime && _TemperatureSensor1 == other._TemperatureSensor1 && _TemperatureSensor2 == other._TemperatureSensor2 && _TemperatureSensor3 == other._TemperatureSensor3 && _TemperatureSensor4 == other._TemperatureSensor4 && _TemperatureSensor5 == other._TemperatureSensor5 && _TemperatureSensor6 == other._TemperatureSensor6 && _TemperatureSensor7 == other._TemperatureSensor7 && _TemperatureSensor8 == other._TemperatureSensor8 && _Reserved1.Equals(other._Reserved1);
+        /// <summary>
+        /// The byte[] fields are compared by content, so two records read from equal bytes are equal.
+        /// </summary>
+        public bool Equals(NvmeHealthInfoLog other) => _CriticalWarning.Equals(other._CriticalWarning) && ArrayEquals(_Temperature, other._Temperature) && _AvailableSpare == other._AvailableSpare && _AvailableSpareThreshold == other._AvailableSpareThreshold && _AvailableSpareUsed == other._AvailableSpareUsed && ArrayEquals(_Reserved0, other._Reserved0) && ArrayEquals(_DataUnitRead, other._DataUnitRead) && ArrayEquals(_DataUnitWritten, other._DataUnitWritten) && ArrayEquals(_HostReadCommands, other._HostReadCommands) && ArrayEquals(_HostWrittenCommands, other._HostWrittenCommands) && ArrayEquals(_ControllerBusyTime, other._ControllerBusyTime) && ArrayEquals(_PowerCycle, other._PowerCycle) && ArrayEquals(_PowerOnHours, other._PowerOnHours) && ArrayEquals(_UnsafeShutdowns, other._UnsafeShutdowns) && ArrayEquals(_MediaErrors, other._MediaErrors) && ArrayEquals(_ErrorInfoLogEntryCount, other._ErrorInfoLogEntryCount) && _WarningCompositeTemperatureTime == other._WarningCompositeTemperatureTime && _CriticalCompositeTemperatureTime == other._CriticalCompositeTemperatureTime && _TemperatureSensor1 == other._TemperatureSensor1 && _TemperatureSensor2 == other._TemperatureSensor2 && _TemperatureSensor3 == other._TemperatureSensor3 && _TemperatureSensor4 == other._TemperatureSensor4 && _TemperatureSensor5 == other._TemperatureSensor5 && _TemperatureSensor6 == other._TemperatureSensor6 && _TemperatureSensor7 == other._TemperatureSensor7 && _TemperatureSensor8 == other._TemperatureSensor8 && ArrayEquals(_Reserved1, other._Reserved1);
+
+        private static bool ArrayEquals(byte[] pLeft, byte[] pRight) => StructuralComparisons.StructuralEqualityComparer.Equals(pLeft, pRight);
+
+        private static int ArrayHash(byte[] pArray) => StructuralComparisons.StructuralEqualityComparer.GetHashCode(pArray);
 
         public override bool Equals(object obj) => obj is NvmeHealthInfoLog nvmeHealthInfoLog && Equals(nvmeHealthInfoLog);
 
@@ -337,23 +345,24 @@ namespace Jam.Win32Wrapper
             unchecked
             {
                 // Fields are mixed in declaration order, each step multiplying the running value
-                // by 397 before the xor. Swapping two lines changes every resulting hash.
+                // by 397 before the xor. Swapping two lines changes every resulting hash. The byte[]
+                // fields are hashed by content, as Equals compares them.
                 var hashCode = _CriticalWarning.GetHashCode();
-                hashCode = (hashCode * 397) ^ _Temperature.GetHashCode();
+                hashCode = (hashCode * 397) ^ ArrayHash(_Temperature);
                 hashCode = (hashCode * 397) ^ _AvailableSpare.GetHashCode();
                 hashCode = (hashCode * 397) ^ _AvailableSpareThreshold.GetHashCode();
                 hashCode = (hashCode * 397) ^ _AvailableSpareUsed.GetHashCode();
-                hashCode = (hashCode * 397) ^ _Reserved0.GetHashCode();
-                hashCode = (hashCode * 397) ^ _DataUnitRead.GetHashCode();
-                hashCode = (hashCode * 397) ^ _DataUnitWritten.GetHashCode();
-                hashCode = (hashCode * 397) ^ _HostReadCommands.GetHashCode();
-                hashCode = (hashCode * 397) ^ _HostWrittenCommands.GetHashCode();
-                hashCode = (hashCode * 397) ^ _ControllerBusyTime.GetHashCode();
-                hashCode = (hashCode * 397) ^ _PowerCycle.GetHashCode();
-                hashCode = (hashCode * 397) ^ _PowerOnHours.GetHashCode();
-                hashCode = (hashCode * 397) ^ _UnsafeShutdowns.GetHashCode();
-                hashCode = (hashCode * 397) ^ _MediaErrors.GetHashCode();
-                hashCode = (hashCode * 397) ^ _ErrorInfoLogEntryCount.GetHashCode();
+                hashCode = (hashCode * 397) ^ ArrayHash(_Reserved0);
+                hashCode = (hashCode * 397) ^ ArrayHash(_DataUnitRead);
+                hashCode = (hashCode * 397) ^ ArrayHash(_DataUnitWritten);
+                hashCode = (hashCode * 397) ^ ArrayHash(_HostReadCommands);
+                hashCode = (hashCode * 397) ^ ArrayHash(_HostWrittenCommands);
+                hashCode = (hashCode * 397) ^ ArrayHash(_ControllerBusyTime);
+                hashCode = (hashCode * 397) ^ ArrayHash(_PowerCycle);
+                hashCode = (hashCode * 397) ^ ArrayHash(_PowerOnHours);
+                hashCode = (hashCode * 397) ^ ArrayHash(_UnsafeShutdowns);
+                hashCode = (hashCode * 397) ^ ArrayHash(_MediaErrors);
+                hashCode = (hashCode * 397) ^ ArrayHash(_ErrorInfoLogEntryCount);
                 // The uint is cast to int. Values above int.MaxValue wrap to negative, which only
                 // alters the hash bits, not the stored value.
                 hashCode = (hashCode * 397) ^ (int)_WarningCompositeTemperatureTime;
@@ -366,7 +375,7 @@ namespace Jam.Win32Wrapper
                 hashCode = (hashCode * 397) ^ _TemperatureSensor6.GetHashCode();
                 hashCode = (hashCode * 397) ^ _TemperatureSensor7.GetHashCode();
                 hashCode = (hashCode * 397) ^ _TemperatureSensor8.GetHashCode();
-                hashCode = (hashCode * 397) ^ _Reserved1.GetHashCode();
+                hashCode = (hashCode * 397) ^ ArrayHash(_Reserved1);
                 return hashCode;
             }
         }

@@ -9,7 +9,7 @@ namespace Jam.Security.AccessControl
     {
         Delete = 0x00010000,
         ReadControl = 0x00020000,
-        Synchronize = 0x00010000,
+        Synchronize = 0x00100000,
         WriteDac = 0x00040000,
         WriteOwner = 0x00080000,
         /// <summary>
@@ -20,6 +20,10 @@ namespace Jam.Security.AccessControl
         Execute = 0x00020000,
         Read = 0x00020000,
         Required = 0x000F0000,
-        Write = 0x00020000
+        Write = 0x00020000,
+        /// <summary>
+        /// ACCESS_SYSTEM_SECURITY: the right to read and change the audit rules (SACL).
+        /// </summary>
+        AccessSystemSecurity = 0x01000000
     }
 }
