@@ -10,7 +10,6 @@ namespace Jam.Win32Wrapper
 	/// </summary>
 	[SuppressMessage("Microsoft.Naming", "CA1707:IdentifiersShouldNotContainUnderscores")]
 	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
-	[CLSCompliant(false)]
 	public struct SHFILEINFO
 	{
 		public IntPtr hIcon;

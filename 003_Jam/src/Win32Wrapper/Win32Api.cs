@@ -6,7 +6,6 @@ namespace Jam.Win32Wrapper
 	/// <summary>
 	/// The shell32 mappings IconExtractor calls.
 	/// </summary>
-	[CLSCompliant(false)]
 	public static class Win32Api
 	{
 		/// <summary>
