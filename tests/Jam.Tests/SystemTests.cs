@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using Jam.ActiveDirectory;
 using Jam.Net;
 using Jam.Runtime.InteropServices;
 using Jam.Security.AccessControl;
@@ -15,6 +16,13 @@ namespace Jam.Tests
 {
     public class SystemTests
     {
+        // O8: the LDAP escapes and quotes go, the attribute type stays.
+        [Fact]
+        public void RemoveLDIFTokensStripsEscapesAndQuotes()
+        {
+            Assert.Equal("CN=a,b", ADUtils.RemoveLDIFTokens("CN=\"a\\,b\""));
+        }
+
         // O9: a CIDR range knows its bounds, size and members; a dash range enumerates its addresses.
         [Fact]
         public void IPAddressRangeParsesCidrAndDashRanges()
