@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Runtime.Caching;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -126,6 +127,15 @@ namespace Jam.Tests
             {
                 File.Delete(lPath);
             }
+        }
+
+        // B6
+        [Fact]
+        public void IPv4PrivateAddresses()
+        {
+            Assert.True(IPAddress.Parse("10.1.2.3").IsIPv4PrivateAddress());
+            Assert.False(IPAddress.Parse("8.8.8.8").IsIPv4PrivateAddress());
+            Assert.False(IPAddress.IPv6Loopback.IsIPv4PrivateAddress());
         }
 
         // B8: one typed column per property (nullable as its underlying type), null as DBNull;
