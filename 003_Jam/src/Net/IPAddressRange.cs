@@ -152,10 +152,9 @@ namespace Jam.Net
             if ( BitConverter.IsLittleEndian )
             {
                 // IPAddress(byte[]) expects the most significant octet first, so the little-endian
-                // bytes from BitConverter are reversed (Enumerable.Reverse named, since newer compilers
-                // bind array.Reverse() to the in-place Span version, which returns nothing).
-                byte[] lIPAddressBytes = Enumerable.Reverse( BitConverter.GetBytes( pCurrentValAsUint ) ).ToArray();
-                byte[] lMaskBytes = Enumerable.Reverse( BitConverter.GetBytes( pUpperValAsUint ) ).ToArray();
+                // bytes from BitConverter are reversed.
+                byte[] lIPAddressBytes = BitConverter.GetBytes( pCurrentValAsUint ).Reverse().ToArray();
+                byte[] lMaskBytes = BitConverter.GetBytes( pUpperValAsUint ).Reverse().ToArray();
                 return new IPAddressRange( new IPAddress( lIPAddressBytes ), new IPAddress( lMaskBytes ) );
             }
 
