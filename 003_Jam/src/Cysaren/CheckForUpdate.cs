@@ -87,8 +87,8 @@ namespace Jam
 
         static CheckForUpdate()
         {
-            FHttpClientHandler = new HttpClientHandler {Proxy = new WebProxy(InternetSettingsProxy.HttpProxyURL)};
-            FHttpClient = new HttpClient();
+            FHttpClientHandler = new HttpClientHandler {Proxy = new WebProxy(InternetSettingsProxy.HttpProxyURL), UseProxy = InternetSettingsProxy.IsEnabled};
+            FHttpClient = new HttpClient(FHttpClientHandler);
             
             ProductInfoHeaderValue lProductHeader;
 
@@ -257,8 +257,6 @@ namespace Jam
         {
             LastCheckTime = DateTime.Now;
 
-            FHttpClientHandler.UseProxy = InternetSettingsProxy.IsEnabled;
-
             string     lStrUrl = FStrUrlVersionInfo.FormatString(BrineFen.CoreObject.ArticleNumber, BrineFen.CoreObject.IsFullVersion ? 1 : 0);
             Uri        lUrl = new Uri(lStrUrl);
             string     lStrBody;
@@ -342,8 +340,6 @@ namespace Jam
         /// <returns>The new license key. Null if no license key could be retrieved.</returns>
         public async Task<string> GetNewLicenseKeyAsync(string pPassword)
         {
-            FHttpClientHandler.UseProxy = InternetSettingsProxy.IsEnabled;
-
             var    lValues = new Dictionary<string, string>
             {
                 { "customerID", FLicenseAdapter.CustomerID.ToString(CultureInfo.InvariantCulture) },
@@ -390,7 +386,7 @@ namespace Jam
 
             var lStartInfo = new ProcessStartInfo(FDownloadLocalFullName)
             {
-                UseShellExecute = false,
+                UseShellExecute = true,
                 Verb            = @"runas",
                 Arguments       = @"/LANG:" + Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName.ToUpperInvariant()
             };
@@ -424,7 +420,7 @@ namespace Jam
                         string.Format(CultureInfo.InvariantCulture, FStrUrlUpdateBase + "customerArea.php?country={0}", lStrHomeCode));
                     break;
                 case ProductType.Evaluate:
-                    Process.Start(string.Format(CultureInfo.InvariantCulture, FStrUrlPurchase + "?language={0}", lStrHomeCode, BrineFen.CoreObject.ArticleNumber));
+                    Process.Start(string.Format(CultureInfo.InvariantCulture, FStrUrlPurchase + "&language={1}", BrineFen.CoreObject.ArticleNumber, lStrHomeCode));
 
                     break;
                 case ProductType.Freeware:

@@ -66,14 +66,14 @@ namespace Jam.Net
 
         private static bool InternetProxyEnabled()
         {
-            var setting = InternetSettingsRegKey().GetValue( SETTING_PROXY_ENABLE );
-            // ProxyEnable is a DWORD. A missing value counts as disabled.
+            var setting = InternetSettingsRegKey()?.GetValue( SETTING_PROXY_ENABLE );
+            // ProxyEnable is a DWORD. A missing value or key counts as disabled.
             return setting != null && ( int ) setting != 0;
         }
 
         private static string InternetProxyServer()
         {
-            var setting = InternetSettingsRegKey().GetValue( SETTING_PROXY_SERVER );
+            var setting = InternetSettingsRegKey()?.GetValue( SETTING_PROXY_SERVER );
             return setting != null ? setting.ToString() : string.Empty;
         }
 

@@ -529,7 +529,7 @@ namespace Jam.Forms.CheckForUpdate
                                                      }
                                                  };
 
-                var oDownloadAreaCommandLink = new TaskDialogCommandLink("downloadAreaCommandLink", Properties.Resources.CheckForUpdate_GoToDownloadArea + "\n" + Properties.Resources.CheckForUpdate_GoToIxbeBexDownloadArea);
+                var oDownloadAreaCommandLink = new TaskDialogCommandLink("downloadAreaCommandLink", Properties.Resources.CheckForUpdate_GoToDownloadArea + "\n" + Properties.Resources.CheckForUpdate_GoToCysarenSoftwareDownloadArea);
                 oDownloadAreaCommandLink.Click +=
                     oEventHandlerOrNull2 ?? (oEventHandlerOrNull2 = (pSender, pArgs) =>
                                                                    {
