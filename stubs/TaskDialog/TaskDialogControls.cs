@@ -144,7 +144,6 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
             Control lButton = base.CreateLiveControl();
             lButton.Name = _name;
             ((Button)lButton).TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
-            lButton.Padding = new Padding(6);
             return lButton;
         }
     }

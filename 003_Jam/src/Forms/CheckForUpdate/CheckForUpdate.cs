@@ -383,7 +383,7 @@ namespace Jam.Forms.CheckForUpdate
                                                                       oCancelDialog.Close(TaskDialogResult.Close);
 
                                                                       var oProcessStartInfo = new ProcessStartInfo(oModel.filePath);
-                                                                      oProcessStartInfo.UseShellExecute = false;
+                                                                      oProcessStartInfo.UseShellExecute = true;
                                                                       oProcessStartInfo.Verb            = "runas";
                                                                       oProcessStartInfo.Arguments       = "/verysilent";
 

@@ -1,0 +1,426 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Jam.Configuration;
+using Jam.Forms.CheckForUpdate;
+using Jam.License;
+using Jam.Net;
+using Jam.Reflection;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Jam.Tests
+{
+    // The update check reads BrineFen.CoreObject, ReflectionUtils.Settings and the proxy settings, all shared by
+    // the whole process: these tests run alone, after the parallel ones.
+    [CollectionDefinition("UpdateCheck", DisableParallelization = true)]
+    public class UpdateCheckCollection : ICollectionFixture<UpdateServer>
+    {
+    }
+
+    /// <summary>
+    /// The update server of the tests, on 127.0.0.1. The update addresses are constants of the code, so the
+    /// requests reach it the way the code lets them: through the Internet Settings proxy it reads from the
+    /// (Mono) registry. It is that proxy: it answers plain requests itself and ends CONNECT tunnels with a
+    /// certificate for the update hosts, made for the tests and trusted (Mono's user trust folder) while they run.
+    /// </summary>
+    public sealed class UpdateServer : IDisposable
+    {
+        public const string InternetSettingsKey = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
+
+        // The OpenSSL subject hash of UpdateCheckServer.pfx's certificate, the name Mono's trust folder needs.
+        private const string CertificateHash = "61b0586a";
+
+        public sealed class Request
+        {
+            public string Method;
+            public string Url;
+            public string UserAgent;
+            public string Body;
+        }
+
+        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly X509Certificate2 _certificate;
+        private readonly string _trustFile;
+        private readonly object _oldProxyEnable, _oldProxyServer;
+        private readonly ApplicationSettingsBase _oldSettings;
+        private readonly BrineFenObject _oldCoreObject;
+        private readonly List<Request> _requests = new List<Request>();
+
+        public UpdateServer()
+        {
+            _certificate = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateCheckServer.pfx"), "test");
+            string lTrustFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "new-certs", "Trust");
+            Directory.CreateDirectory(lTrustFolder);
+            int lIndex = 0;
+            while (File.Exists(Path.Combine(lTrustFolder, CertificateHash + "." + lIndex)))
+                lIndex++;
+            _trustFile = Path.Combine(lTrustFolder, CertificateHash + "." + lIndex);
+            File.WriteAllText(_trustFile, "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(_certificate.RawData, Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
+
+            _listener.Start();
+            Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
+            new Thread(Accept) { IsBackground = true }.Start();
+
+            using (RegistryKey lKey = Registry.CurrentUser.CreateSubKey(InternetSettingsKey))
+            {
+                _oldProxyEnable = lKey.GetValue("ProxyEnable");
+                _oldProxyServer = lKey.GetValue("ProxyServer");
+            }
+            SetProxy(1, "127.0.0.1:" + Port);
+
+            _oldSettings = ReflectionUtils.Settings;
+            ReflectionUtils.Settings = new UpdateCheckSettings();
+            _oldCoreObject = BrineFen.CoreObject;
+            BrineFen.CoreObject = new BrineFenObject
+            {
+                Product        = "UpdateSample",
+                ProductVarName = "UpdateSample",
+                Version        = new Version(3, 1, 2, 0),
+                ArticleNumber  = 4711,
+                ProductType    = ProductType.Full,
+                LicenseAdapter = new DebugLicense { LicenseKey = "KEY-1" }
+            };
+        }
+
+        public int Port { get; }
+
+        /// <summary>Answers a request with a status code and a body.</summary>
+        public Func<Request, Tuple<int, byte[]>> Respond { get; set; }
+
+        public Request[] Requests
+        {
+            get { lock (_requests) return _requests.ToArray(); }
+        }
+
+        public void Reset(Func<Request, Tuple<int, byte[]>> pRespond)
+        {
+            lock (_requests)
+                _requests.Clear();
+            Respond = pRespond;
+        }
+
+        public static Tuple<int, byte[]> Reply(int pStatus, string pBody)
+        {
+            return Tuple.Create(pStatus, Encoding.UTF8.GetBytes(pBody));
+        }
+
+        public static void SetProxy(int pEnable, string pServer)
+        {
+            using (RegistryKey lKey = Registry.CurrentUser.CreateSubKey(InternetSettingsKey))
+            {
+                lKey.SetValue("ProxyEnable", pEnable, RegistryValueKind.DWord);
+                lKey.SetValue("ProxyServer", pServer);
+                lKey.Flush();
+            }
+        }
+
+        private void Accept()
+        {
+            while (true)
+            {
+                TcpClient lClient;
+                try
+                {
+                    lClient = _listener.AcceptTcpClient();
+                }
+                catch (SocketException)
+                {
+                    return;
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
+                new Thread(() => Serve(lClient)) { IsBackground = true }.Start();
+            }
+        }
+
+        private void Serve(TcpClient pClient)
+        {
+            using (pClient)
+            {
+                try
+                {
+                    Stream lStream = pClient.GetStream();
+                    string[] lHead = ReadHead(lStream);
+                    string lBase = string.Empty;
+
+                    if (lHead[0].StartsWith("CONNECT ", StringComparison.Ordinal))
+                    {
+                        lBase = "https://" + lHead[0].Split(' ')[1].Replace(":443", string.Empty);
+                        Write(lStream, "HTTP/1.1 200 Connection established\r\n\r\n", new byte[0]);
+                        var lSsl = new SslStream(lStream);
+                        lSsl.AuthenticateAsServer(_certificate, false, SslProtocols.Tls12, false);
+                        lStream = lSsl;
+                        lHead = ReadHead(lStream);
+                    }
+
+                    string[] lLine = lHead[0].Split(' ');
+                    string lLength = Header(lHead, "Content-Length");
+                    var lBody = new byte[lLength == null ? 0 : int.Parse(lLength)];
+                    for (int lRead = 0; lRead < lBody.Length;)
+                        lRead += lStream.Read(lBody, lRead, lBody.Length - lRead);
+
+                    var lRequest = new Request { Method = lLine[0], Url = lBase + lLine[1], UserAgent = Header(lHead, "User-Agent"), Body = Encoding.UTF8.GetString(lBody) };
+                    lock (_requests)
+                        _requests.Add(lRequest);
+
+                    Tuple<int, byte[]> lReply = Respond?.Invoke(lRequest) ?? Reply(404, "not found");
+                    Write(lStream, "HTTP/1.1 " + lReply.Item1 + " " + (lReply.Item1 == 200 ? "OK" : "Error") + "\r\nContent-Length: " + lReply.Item2.Length + "\r\nConnection: close\r\n\r\n", lReply.Item2);
+                }
+                catch (IOException)
+                {
+                    // The client went away.
+                }
+            }
+        }
+
+        private static string Header(string[] pHead, string pName)
+        {
+            return pHead.Skip(1).Where(pLine => pLine.StartsWith(pName + ":", StringComparison.OrdinalIgnoreCase)).Select(pLine => pLine.Substring(pName.Length + 1).Trim()).FirstOrDefault();
+        }
+
+        private static string[] ReadHead(Stream pStream)
+        {
+            var lHead = new StringBuilder();
+            while (!lHead.ToString().EndsWith("\r\n\r\n", StringComparison.Ordinal))
+            {
+                int lByte = pStream.ReadByte();
+                if (lByte < 0)
+                    throw new IOException("The request ended early.");
+                lHead.Append((char)lByte);
+            }
+            return lHead.ToString().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        private static void Write(Stream pStream, string pHead, byte[] pBody)
+        {
+            byte[] lHead = Encoding.ASCII.GetBytes(pHead);
+            pStream.Write(lHead, 0, lHead.Length);
+            pStream.Write(pBody, 0, pBody.Length);
+            pStream.Flush();
+        }
+
+        public void Dispose()
+        {
+            _listener.Stop();
+            File.Delete(_trustFile);
+            BrineFen.CoreObject = _oldCoreObject;
+            ReflectionUtils.Settings = _oldSettings;
+
+            using (RegistryKey lKey = Registry.CurrentUser.CreateSubKey(InternetSettingsKey))
+            {
+                if (_oldProxyEnable == null) lKey.DeleteValue("ProxyEnable", false); else lKey.SetValue("ProxyEnable", _oldProxyEnable);
+                if (_oldProxyServer == null) lKey.DeleteValue("ProxyServer", false); else lKey.SetValue("ProxyServer", _oldProxyServer);
+                lKey.Flush();
+            }
+        }
+    }
+
+    /// <summary>The program's settings object; the settings the update check adds keep their files in a temporary folder.</summary>
+    public sealed class UpdateCheckSettings : ApplicationSettingsBase
+    {
+        private static readonly string Folder = Path.Combine(Path.GetTempPath(), "JamUpdateCheckTests-" + Guid.NewGuid().ToString("N"));
+
+        private sealed class UserProvider : XmlFileSettingsProviderEx
+        {
+            public override string SettingsPath { get { Directory.CreateDirectory(Folder); return Folder; } }
+        }
+
+        public UpdateCheckSettings()
+        {
+            Providers.Add(new UserProvider());
+        }
+    }
+
+    [Collection("UpdateCheck")]
+    public class UpdateCheckTests
+    {
+        private const string VersionUrl = "https://update.vendor.example/functions/getCurrentVersion.php?version=1&article=4711&full=1";
+
+        private readonly UpdateServer _server;
+
+        public UpdateCheckTests(UpdateServer pServer)
+        {
+            _server = pServer;
+            _server.Reset(null);
+        }
+
+        // L1: the version reply of the server gives the new version; right after a check no automatic check is
+        // due, 16 days later it is.
+        [Fact]
+        public void CheckReadsTheNewVersionAndTheCheckFallsDueAfter15Days()
+        {
+            _server.Reset(pRequest => UpdateServer.Reply(200, "<update><version>3.14</version><build>7601</build></update>"));
+
+            CheckForUpdate lCheck = CheckForUpdate.Check();
+
+            Assert.Equal(new Version(3, 1, 4), lCheck.NewVersion);
+            Assert.Equal(7601, lCheck.MinSupportedOsBuildNumber);
+            Assert.True(lCheck.IsUpdateAvailable);
+            Assert.Null(lCheck.LastKeyUpdate);
+            Assert.Equal(VersionUrl, _server.Requests.Single().Url);
+            Assert.False(CheckForUpdate.IsAutomaticCheckDue());
+
+            ReflectionUtils.UserSettings["Cysaren.CheckForUpdate.LastCheck"] = DateTime.Now.AddDays(-16);
+            Assert.True(CheckForUpdate.IsAutomaticCheckDue());
+            CheckForUpdate.AutomaticChecksEnabled = false;
+            Assert.False(CheckForUpdate.IsAutomaticCheckDue());
+            CheckForUpdate.AutomaticChecksEnabled = true;
+        }
+
+        // Slip: the HttpClient was made without the handler that carries the proxy, and setting UseProxy on each
+        // call threw from the second request on.
+        [Fact]
+        public async Task CheckAsyncGoesThroughTheProxyOnEveryCall()
+        {
+            _server.Reset(pRequest => UpdateServer.Reply(200, "<update><version>3.12</version><build>1</build><lastkeyupdate>3.10</lastkeyupdate></update>"));
+
+            CheckForUpdate lFirst  = await CheckForUpdate.CheckAsync(CancellationToken.None);
+            CheckForUpdate lSecond = await CheckForUpdate.CheckAsync(CancellationToken.None, CheckForUpdateQaOption.ForceNewMajorVersion);
+
+            Assert.False(lFirst.IsUpdateAvailable);
+            Assert.Equal(new Version(3, 1, 0), lFirst.LastKeyUpdate);
+            Assert.Equal(new Version(4, 1, 2), lSecond.NewVersion);
+            Assert.Equal(2, _server.Requests.Length);
+            Assert.All(_server.Requests, pRequest => Assert.Equal(VersionUrl, pRequest.Url));
+            Assert.All(_server.Requests, pRequest => Assert.Equal("UpdateSample/3.1.2.0", pRequest.UserAgent));
+        }
+
+        // L2: the download lands in %TEMP%\{Product}_Update.exe; the new key is asked for with the customer's data
+        // and "unauthorized" becomes UnauthorizedAccessException.
+        [Fact]
+        public async Task DownloadAndNewKeyComeFromTheServer()
+        {
+            _server.Reset(pRequest => pRequest.Method == "POST" ? UpdateServer.Reply(200, pRequest.Body.Contains("password=secret") ? "NEW-KEY-2" : "unauthorized")
+                : pRequest.Url.Contains("getCurrentVersion") ? UpdateServer.Reply(200, "<update><version>3.14</version><build>1</build></update>")
+                : UpdateServer.Reply(200, "installer bytes"));
+            string lFile = Path.Combine(Path.GetTempPath(), "UpdateSample_Update.exe");
+
+            using (var lCheck = CheckForUpdate.Check())
+            {
+                // A host sets the download client's proxy; on Windows the WebClient follows the IE settings itself.
+                lCheck.DownloadClient.Proxy = new WebProxy(InternetSettingsProxy.HttpProxyURL);
+                var lDone = new TaskCompletionSource<Exception>();
+                lCheck.DownloadClient.DownloadFileCompleted += (pSender, pArgs) => lDone.TrySetResult(pArgs.Error);
+
+                lCheck.DownloadNewVersionAsync(null);
+
+                Assert.Same(lDone.Task, await Task.WhenAny(lDone.Task, Task.Delay(20000)));
+                Assert.Null(await lDone.Task);
+                Assert.Equal("installer bytes", File.ReadAllText(lFile));
+                Assert.Equal("https://update.vendor.example/functions/getUpdateDownloadURL.php?directDownloadUsername=123456&directDownloadKey=KEY-1", _server.Requests.Last().Url);
+
+                Assert.Equal("NEW-KEY-2", await lCheck.GetNewLicenseKeyAsync("secret"));
+                Assert.Equal("customerID=123456&password=secret&currentKey=KEY-1", _server.Requests.Last().Body);
+                Assert.Equal("https://update.vendor.example/functions/getUpdateDownloadKey.php", _server.Requests.Last().Url);
+                await Assert.ThrowsAsync<UnauthorizedAccessException>(() => lCheck.GetNewLicenseKeyAsync("wrong"));
+            }
+            File.Delete(lFile);
+        }
+
+        // L3: the XP-fallback dialog reads "X.YZ" and offers the download page, says the version is current, or
+        // says the check failed.
+        [Fact]
+        public void XPFallbackDialogTellsTheCheckResult()
+        {
+            string lReply = "3.14";
+            _server.Reset(pRequest => pRequest.Url.Contains("getCurrentVersion") && lReply != null ? UpdateServer.Reply(200, lReply) : UpdateServer.Reply(500, ""));
+
+            Func<Tuple<string, bool>> lShow = () =>
+            {
+                using (var lDialog = new CheckForUpdateXPFallback(true))
+                {
+                    lDialog.Show();
+                    Application.DoEvents();
+                    var lResult = Tuple.Create(lDialog.Controls.Find("textLabel", true).Single().Text, lDialog.Controls.Find("yesButton", true).Single().Visible);
+                    lDialog.Close();
+                    return lResult;
+                }
+            };
+
+            Assert.Equal(Tuple.Create("Version 3.1.4 of UpdateSample is available. Do you want to open the download page now?", true), lShow());
+            Assert.Equal("http://www.vendor.example/functions/getCurrentVersion.php?article=4711&full=1", _server.Requests.Last().Url);
+
+            lReply = "3.12";
+            Assert.Equal(Tuple.Create("You are using the latest version (3.1.2) of UpdateSample.", false), lShow());
+
+            lReply = null;
+            Assert.Equal(Tuple.Create("The check for updates could not be completed. Please try again later.", false), lShow());
+        }
+
+        // L5 and the Mono bridge: the proxy comes from the Internet Settings key of the registry; without the key
+        // there is no proxy. Each reading runs in a new AppDomain, as the reader keeps the key it found.
+        [Fact]
+        public void ProxySettingsComeFromTheRegistry()
+        {
+            Func<CrossAppDomainDelegate, Tuple<bool, Uri>> lRead = pRead =>
+            {
+                AppDomain lDomain = AppDomain.CreateDomain("ProxyRead", null, AppDomain.CurrentDomain.SetupInformation);
+                try
+                {
+                    lDomain.DoCallBack(pRead);
+                    return Tuple.Create((bool)lDomain.GetData("IsEnabled"), (Uri)lDomain.GetData("HttpProxyURL"));
+                }
+                finally
+                {
+                    AppDomain.Unload(lDomain);
+                }
+            };
+
+            try
+            {
+                UpdateServer.SetProxy(1, "p:8080");
+                Assert.Equal(Tuple.Create(true, new Uri("http://p:8080")), lRead(ReadProxyInDomain));
+
+                UpdateServer.SetProxy(0, "http=a:80;https=b:443");
+                Assert.Equal(Tuple.Create(false, new Uri("http://a:80")), lRead(ReadProxyInDomain));
+
+                Assert.Equal(Tuple.Create(false, (Uri)null), lRead(ReadProxyWithoutKeyInDomain));
+            }
+            finally
+            {
+                UpdateServer.SetProxy(1, "127.0.0.1:" + _server.Port);
+            }
+        }
+
+        private static void ReadProxyInDomain()
+        {
+            AppDomain.CurrentDomain.SetData("IsEnabled", InternetSettingsProxy.IsEnabled);
+            AppDomain.CurrentDomain.SetData("HttpProxyURL", InternetSettingsProxy.HttpProxyURL);
+        }
+
+        // Deletes the key only in this AppDomain's view of the registry and puts it back before it ends, so that
+        // the key the test domain holds stays valid.
+        private static void ReadProxyWithoutKeyInDomain()
+        {
+            object lEnable, lServer;
+            using (RegistryKey lKey = Registry.CurrentUser.OpenSubKey(UpdateServer.InternetSettingsKey))
+            {
+                lEnable = lKey.GetValue("ProxyEnable");
+                lServer = lKey.GetValue("ProxyServer");
+            }
+            Registry.CurrentUser.DeleteSubKeyTree(UpdateServer.InternetSettingsKey);
+            try
+            {
+                ReadProxyInDomain();
+            }
+            finally
+            {
+                UpdateServer.SetProxy((int)lEnable, (string)lServer);
+            }
+        }
+    }
+}
