@@ -83,7 +83,13 @@ namespace Jam.Tests
             _oldSettings = ReflectionUtils.Settings;
             ReflectionUtils.Settings = new UpdateCheckSettings();
             _oldCoreObject = BrineFen.CoreObject;
-            BrineFen.CoreObject = new BrineFenObject
+            BrineFen.CoreObject = NewCoreObject();
+        }
+
+        /// <summary>The product data of the program under test.</summary>
+        public static BrineFenObject NewCoreObject()
+        {
+            return new BrineFenObject
             {
                 Product        = "UpdateSample",
                 ProductVarName = "UpdateSample",
@@ -332,33 +338,22 @@ namespace Jam.Tests
         }
 
         // L3: the XP-fallback dialog reads "X.YZ" and offers the download page, says the version is current, or
-        // says the check failed.
+        // says the check failed. Mono's WinForms stays bound to the first thread that used it, so the dialog runs
+        // in an AppDomain of its own and leaves nothing behind for the other tests.
         [Fact]
         public void XPFallbackDialogTellsTheCheckResult()
         {
             string lReply = "3.14";
             _server.Reset(pRequest => pRequest.Url.Contains("getCurrentVersion") && lReply != null ? UpdateServer.Reply(200, lReply) : UpdateServer.Reply(500, ""));
 
-            Func<Tuple<string, bool>> lShow = () =>
-            {
-                using (var lDialog = new CheckForUpdateXPFallback(true))
-                {
-                    lDialog.Show();
-                    Application.DoEvents();
-                    var lResult = Tuple.Create(lDialog.Controls.Find("textLabel", true).Single().Text, lDialog.Controls.Find("yesButton", true).Single().Visible);
-                    lDialog.Close();
-                    return lResult;
-                }
-            };
-
-            Assert.Equal(Tuple.Create("Version 3.1.4 of UpdateSample is available. Do you want to open the download page now?", true), lShow());
+            Assert.Equal(new object[] { "Version 3.1.4 of UpdateSample is available. Do you want to open the download page now?", true }, InNewDomain(ShowXPFallbackInDomain, "Text", "YesVisible"));
             Assert.Equal("http://www.vendor.example/functions/getCurrentVersion.php?article=4711&full=1", _server.Requests.Last().Url);
 
             lReply = "3.12";
-            Assert.Equal(Tuple.Create("You are using the latest version (3.1.2) of UpdateSample.", false), lShow());
+            Assert.Equal(new object[] { "You are using the latest version (3.1.2) of UpdateSample.", false }, InNewDomain(ShowXPFallbackInDomain, "Text", "YesVisible"));
 
             lReply = null;
-            Assert.Equal(Tuple.Create("The check for updates could not be completed. Please try again later.", false), lShow());
+            Assert.Equal(new object[] { "The check for updates could not be completed. Please try again later.", false }, InNewDomain(ShowXPFallbackInDomain, "Text", "YesVisible"));
         }
 
         // L5 and the Mono bridge: the proxy comes from the Internet Settings key of the registry; without the key
@@ -366,33 +361,47 @@ namespace Jam.Tests
         [Fact]
         public void ProxySettingsComeFromTheRegistry()
         {
-            Func<CrossAppDomainDelegate, Tuple<bool, Uri>> lRead = pRead =>
-            {
-                AppDomain lDomain = AppDomain.CreateDomain("ProxyRead", null, AppDomain.CurrentDomain.SetupInformation);
-                try
-                {
-                    lDomain.DoCallBack(pRead);
-                    return Tuple.Create((bool)lDomain.GetData("IsEnabled"), (Uri)lDomain.GetData("HttpProxyURL"));
-                }
-                finally
-                {
-                    AppDomain.Unload(lDomain);
-                }
-            };
-
             try
             {
                 UpdateServer.SetProxy(1, "p:8080");
-                Assert.Equal(Tuple.Create(true, new Uri("http://p:8080")), lRead(ReadProxyInDomain));
+                Assert.Equal(new object[] { true, new Uri("http://p:8080") }, InNewDomain(ReadProxyInDomain, "IsEnabled", "HttpProxyURL"));
 
                 UpdateServer.SetProxy(0, "http=a:80;https=b:443");
-                Assert.Equal(Tuple.Create(false, new Uri("http://a:80")), lRead(ReadProxyInDomain));
+                Assert.Equal(new object[] { false, new Uri("http://a:80") }, InNewDomain(ReadProxyInDomain, "IsEnabled", "HttpProxyURL"));
 
-                Assert.Equal(Tuple.Create(false, (Uri)null), lRead(ReadProxyWithoutKeyInDomain));
+                Assert.Equal(new object[] { false, null }, InNewDomain(ReadProxyWithoutKeyInDomain, "IsEnabled", "HttpProxyURL"));
             }
             finally
             {
                 UpdateServer.SetProxy(1, "127.0.0.1:" + _server.Port);
+            }
+        }
+
+        /// <summary>Runs pAction in a new AppDomain and gives back the data it set under pKeys.</summary>
+        private static object[] InNewDomain(CrossAppDomainDelegate pAction, params string[] pKeys)
+        {
+            AppDomain lDomain = AppDomain.CreateDomain("UpdateCheckTests", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                lDomain.DoCallBack(pAction);
+                return pKeys.Select(lDomain.GetData).ToArray();
+            }
+            finally
+            {
+                AppDomain.Unload(lDomain);
+            }
+        }
+
+        private static void ShowXPFallbackInDomain()
+        {
+            BrineFen.CoreObject = UpdateServer.NewCoreObject();
+            using (var lDialog = new CheckForUpdateXPFallback(true))
+            {
+                lDialog.Show();
+                Application.DoEvents();
+                AppDomain.CurrentDomain.SetData("Text", lDialog.Controls.Find("textLabel", true).Single().Text);
+                AppDomain.CurrentDomain.SetData("YesVisible", lDialog.Controls.Find("yesButton", true).Single().Visible);
+                lDialog.Close();
             }
         }
 
