@@ -225,6 +225,8 @@ namespace Jam.Tests
             File.Delete(_trustFile);
             BrineFen.CoreObject = _oldCoreObject;
             ReflectionUtils.Settings = _oldSettings;
+            if (Directory.Exists(UpdateCheckSettings.Folder))
+                Directory.Delete(UpdateCheckSettings.Folder, true);
 
             using (RegistryKey lKey = Registry.CurrentUser.CreateSubKey(InternetSettingsKey))
             {
@@ -238,7 +240,7 @@ namespace Jam.Tests
     /// <summary>The program's settings object; the settings the update check adds keep their files in a temporary folder.</summary>
     public sealed class UpdateCheckSettings : ApplicationSettingsBase
     {
-        private static readonly string Folder = Path.Combine(Path.GetTempPath(), "JamUpdateCheckTests-" + Guid.NewGuid().ToString("N"));
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "JamUpdateCheckTests-" + Guid.NewGuid().ToString("N"));
 
         private sealed class UserProvider : XmlFileSettingsProviderEx
         {
