@@ -6,7 +6,6 @@ using System.Reflection;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Windows.Forms;
-using ShellBrowser;
 
 using Jam.Forms.CheckForUpdate;
 using Jam.Forms.UserForms;
@@ -89,6 +88,23 @@ namespace Jam.Forms.UserControls
                     return lAssemblyIcon.ToBitmap();
             }
             return null;
+        }
+
+        /// <summary>
+        /// Converts the WPF image of the core object to a bitmap (a method of its own, so that the WPF
+        /// imaging types are only loaded when an image is set)
+        /// </summary>
+        private static Image ToBitmap(System.Windows.Media.ImageSource pImage)
+        {
+            System.Windows.Media.Imaging.PngBitmapEncoder lEncoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
+            lEncoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create((System.Windows.Media.Imaging.BitmapSource)pImage));
+            using (System.IO.MemoryStream lStream = new System.IO.MemoryStream())
+            {
+                lEncoder.Save(lStream);
+                // The copy keeps the bitmap usable after the stream is closed.
+                using (Bitmap lBitmap = new Bitmap(lStream))
+                    return new Bitmap(lBitmap);
+            }
         }
 
         /// <summary>
@@ -318,7 +334,7 @@ namespace Jam.Forms.UserControls
             this.labelVersion.Text = String.Format(CultureInfo.CurrentCulture, this.labelVersion.Text, lVersion);
             // The core object's image takes precedence, and the executable's icon is only the
             // fallback.
-            this.pBProductLogo.Image = BrineFen.CoreObject.Image ?? AboutControl.GetAssemblyIcon();
+            this.pBProductLogo.Image = BrineFen.CoreObject.Image != null ? AboutControl.ToBitmap(BrineFen.CoreObject.Image) : AboutControl.GetAssemblyIcon();
             // The link texts loaded from resources are format templates, and these calls replace
             // their placeholders in place. SetTextValues must therefore run only once, because a
             // second pass would find no placeholders left.

@@ -210,7 +210,10 @@ namespace Jam.Forms.UserForms
     private static Icon GetIcon()
     {
       // The executable's own module is loaded so its icon group resource can be read.
-      var handleModule = NativeMethods.LoadLibraryEx(Application.ExecutablePath, 0, 0x00000002);
+      IntPtr handleModule;
+      try { handleModule = NativeMethods.LoadLibraryEx(Application.ExecutablePath, 0, 0x00000002); }
+      // Without kernel32 (Mono) the icon that the system associates with the executable is used.
+      catch (EntryPointNotFoundException) { return Icon.ExtractAssociatedIcon(Application.ExecutablePath); }
       var size = 256;
       // It first asks for a 256-pixel icon and falls back to 48 pixels. It returns null if neither
       // can be loaded.

@@ -174,10 +174,10 @@ namespace Jam.Forms.UserControls
 		
 		public float PercentageValue {
 			get {
-				// This is measured against Maximum alone. For example, 25 of 200 gives 12.5. A
-				// Maximum of 0 yields infinity or NaN through float division rather than an
-				// exception.
-				return (m_Value / m_MaxValue) * 100.0f;
+				// This is measured over the range from Minimum to Maximum. For example, 25 of 0..200
+				// gives 12.5 and 100 of 50..150 gives 50. Maximum equal to Minimum yields infinity or
+				// NaN through float division rather than an exception.
+				return ((m_Value - m_MinValue) / (m_MaxValue - m_MinValue)) * 100.0f;
 			}
 		}
 
@@ -286,10 +286,10 @@ namespace Jam.Forms.UserControls
 			if (m_Value > m_MaxValue) {
 				return;
 			}
-			// Fill width grows in proportion to the value. For example, Width 200, value 50,
-			// minimum 0 and maximum 100 gives 200 * 50 / 100 = 100 pixels. The int cast truncates
-			// before the division.
-			m_DrawingWidth = (int)(this.Width * m_Value) / (m_MaxValue - m_MinValue);
+			// Fill width grows in proportion to the value above the minimum. For example, Width 200,
+			// value 50, minimum 0 and maximum 100 gives 200 * 50 / 100 = 100 pixels. The int cast
+			// truncates before the division.
+			m_DrawingWidth = (int)(this.Width * (m_Value - m_MinValue)) / (m_MaxValue - m_MinValue);
 
             // The blend is reapplied on every paint, so a change to DrawingColor shows up without
             // rebuilding the brush.
