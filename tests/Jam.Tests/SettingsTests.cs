@@ -154,10 +154,10 @@ namespace Jam.Tests
 
                 // The program changes its settings, then ends its message loop.
                 File.WriteAllText(lUserConfig, "<configuration><!-- changed --></configuration>");
-                var lContext = new ApplicationContext();
-                var lTimer = new System.Windows.Forms.Timer { Interval = 10 };
-                lTimer.Tick += (s, e) => { lTimer.Stop(); lContext.ExitThread(); };
-                lTimer.Start();
+                // A window that closes once shown ends the loop: under Mono a timer or ExitThread ends no loop on
+                // a thread other than the one that first used WinForms in the process (another test may have).
+                var lContext = new ApplicationContext(new Form { ShowInTaskbar = false });
+                lContext.MainForm.Shown += (s, e) => lContext.MainForm.Close();
                 Application.Run(lContext);
 
                 Assert.Equal("<configuration><!-- changed --></configuration>", File.ReadAllText(lOrg));

@@ -1,0 +1,93 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Windows.Forms;
+using Jam.Forms.UserForms;
+using Xunit;
+
+namespace Jam.Tests
+{
+    // The tests that need SplashForm in Jam.dll, which reads BrineFen.CoreObject (see Jam.Tests.csproj).
+    public partial class FormsTests
+    {
+        private static void WithCoreObject(BrineFenObject pCoreObject, Action pAction)
+        {
+            BrineFenObject lOld = BrineFen.CoreObject;
+            BrineFen.CoreObject = pCoreObject;
+            try
+            {
+                pAction();
+            }
+            finally
+            {
+                BrineFen.CoreObject = lOld;
+            }
+        }
+
+        private static Form FindOpenForm(string pName)
+        {
+            foreach (Form lForm in Application.OpenForms)
+                if (lForm.Name == pName)
+                    return lForm;
+            return null;
+        }
+
+        private static Control Find(Control pParent, string pName)
+        {
+            return pParent.Controls.Find(pName, true)[0];
+        }
+
+        private static bool WaitUntil(Func<bool> pCondition)
+        {
+            Stopwatch lWatch = Stopwatch.StartNew();
+            while (!pCondition())
+            {
+                if (lWatch.Elapsed > TimeSpan.FromSeconds(20))
+                    return false;
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        // J1: the splash screen comes up on its own thread with the product data, the executable's icon (the
+        // Mono bridge) and "Loading...", takes a new status message and is gone after Close(0).
+        [Fact]
+        public void SplashScreenShowsTheProductAndCloses()
+        {
+            WithCoreObject(new BrineFenObject { Product = "Sample", ProductVarName = "Sample", Edition = "Standard Edition" }, () =>
+            {
+                SplashScreen.Show();
+                try
+                {
+                    Form lSplash = FindOpenForm("SplashForm");
+                    Assert.NotNull(lSplash);
+                    Assert.True(lSplash.Visible);
+                    Assert.Equal("Standard Edition", Find(lSplash, "editionLabel").Text);
+                    Assert.StartsWith("Version: ", Find(lSplash, "versionLabel").Text);
+                    Assert.NotNull(((PictureBox)Find(lSplash, "applicationIcon")).Image);
+                    Assert.Equal("Loading...", Find(lSplash, "statusLabel").Text);
+
+                    SplashScreen.StatusMessage = "Reading the settings";
+
+                    Assert.Equal("Reading the settings", Find(lSplash, "statusLabel").Text);
+                }
+                finally
+                {
+                    SplashScreen.Close(0);
+                }
+                Assert.True(WaitUntil(() => FindOpenForm("SplashForm") == null));
+            });
+        }
+
+        // Close with a delay starts the splash screen's timer on its own thread; the tick closes it.
+        [Fact]
+        public void SplashScreenClosesAfterTheDelay()
+        {
+            SplashScreen.Show();
+            SplashScreen.Close(300);
+
+            Assert.NotNull(FindOpenForm("SplashForm"));
+            Assert.True(WaitUntil(() => FindOpenForm("SplashForm") == null));
+        }
+    }
+}
