@@ -197,6 +197,9 @@ namespace Jam.Net
                 // Each value is swapped back to network order before it becomes an IPAddress.
                 yield return
                     new IPAddress( (long) (uint) IPAddress.HostToNetworkOrder( (int) lCurrent ) );
+
+                // Stops after End itself, since for End 255.255.255.255 the counter would wrap to 0.
+                if ( lCurrent == lEndAsUint ) { yield break; }
             }
         }
 

@@ -383,7 +383,7 @@ namespace Jam.Forms.CheckForUpdate
                                                                       oCancelDialog.Close(TaskDialogResult.Close);
 
                                                                       var oProcessStartInfo = new ProcessStartInfo(oModel.filePath);
-                                                                      oProcessStartInfo.UseShellExecute = false;
+                                                                      oProcessStartInfo.UseShellExecute = true;
                                                                       oProcessStartInfo.Verb            = "runas";
                                                                       oProcessStartInfo.Arguments       = "/verysilent";
 
@@ -529,7 +529,7 @@ namespace Jam.Forms.CheckForUpdate
                                                      }
                                                  };
 
-                var oDownloadAreaCommandLink = new TaskDialogCommandLink("downloadAreaCommandLink", Properties.Resources.CheckForUpdate_GoToDownloadArea + "\n" + Properties.Resources.CheckForUpdate_GoToIxbeBexDownloadArea);
+                var oDownloadAreaCommandLink = new TaskDialogCommandLink("downloadAreaCommandLink", Properties.Resources.CheckForUpdate_GoToDownloadArea + "\n" + Properties.Resources.CheckForUpdate_GoToCysarenSoftwareDownloadArea);
                 oDownloadAreaCommandLink.Click +=
                     oEventHandlerOrNull2 ?? (oEventHandlerOrNull2 = (pSender, pArgs) =>
                                                                    {
