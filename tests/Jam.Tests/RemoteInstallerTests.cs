@@ -37,21 +37,24 @@ namespace Jam.Tests
         [Fact]
         public void ControlOpensAndListsComputersOnce()
         {
-            using (var lControl = new RemoteInstallerControl())
+            RunSta(() =>
             {
-                WaitFor(() => lControl.ListPopulated);
+                using (var lControl = new RemoteInstallerControl())
+                {
+                    WaitFor(() => lControl.ListPopulated);
 
-                var lView = (NetComputerListView)typeof(RemoteInstallerControl).GetField("ComputersView", cPrivate).GetValue(lControl);
-                var lPanel = (ProgressPanel)typeof(RemoteInstallerControl).GetField("progressPanel", cPrivate).GetValue(lControl);
-                var lPopulated = (Delegate)typeof(NetComputerListView).GetField("ComputerListPopulated", cPrivate).GetValue(lView);
+                    var lView = (NetComputerListView)typeof(RemoteInstallerControl).GetField("ComputersView", cPrivate).GetValue(lControl);
+                    var lPanel = (ProgressPanel)typeof(RemoteInstallerControl).GetField("progressPanel", cPrivate).GetValue(lControl);
+                    var lPopulated = (Delegate)typeof(NetComputerListView).GetField("ComputerListPopulated", cPrivate).GetValue(lView);
 
-                Assert.Single(lPopulated.GetInvocationList());
-                // computer, server, then the control's busy, success, error and information images
-                Assert.Equal(6, lView.SmallImageList.Images.Count);
-                Assert.Equal(ComputerTypes.Both, lControl.ShowComputer);
-                Assert.False(lPanel.Visible);
-                Assert.Equal("User name:", lControl.Controls.Find("UsernameLabel", true)[0].Text);
-            }
+                    Assert.Single(lPopulated.GetInvocationList());
+                    // computer, server, then the control's busy, success, error and information images
+                    Assert.Equal(6, lView.SmallImageList.Images.Count);
+                    Assert.Equal(ComputerTypes.Both, lControl.ShowComputer);
+                    Assert.False(lPanel.Visible);
+                    Assert.Equal("User name:", lControl.Controls.Find("UsernameLabel", true)[0].Text);
+                }
+            });
         }
 
         // The check runs in the background over every listed computer, with the progress panel shown;
@@ -59,25 +62,28 @@ namespace Jam.Tests
         [Fact]
         public void CheckMarksAComputerItCannotAsk()
         {
-            using (var lForm = new Form())
+            RunSta(() =>
             {
-                var lControl = new RemoteInstallerControl { Dock = DockStyle.Fill };
-                lForm.Controls.Add(lControl);
-                lForm.Show();
-                WaitFor(() => lControl.ListPopulated);
-                lControl.InstallerPath = typeof(RemoteInstallerControl).Assembly.Location;
-                var lView = (NetComputerListView)typeof(RemoteInstallerControl).GetField("ComputersView", cPrivate).GetValue(lControl);
-                var lPanel = (ProgressPanel)typeof(RemoteInstallerControl).GetField("progressPanel", cPrivate).GetValue(lControl);
-                ListViewItem lItem = lView.Items.Add("127.0.0.1");
+                using (var lForm = new Form())
+                {
+                    var lControl = new RemoteInstallerControl { Dock = DockStyle.Fill };
+                    lForm.Controls.Add(lControl);
+                    lForm.Show();
+                    WaitFor(() => lControl.ListPopulated);
+                    lControl.InstallerPath = typeof(RemoteInstallerControl).Assembly.Location;
+                    var lView = (NetComputerListView)typeof(RemoteInstallerControl).GetField("ComputersView", cPrivate).GetValue(lControl);
+                    var lPanel = (ProgressPanel)typeof(RemoteInstallerControl).GetField("progressPanel", cPrivate).GetValue(lControl);
+                    ListViewItem lItem = lView.Items.Add("127.0.0.1");
 
-                lControl.CheckIfProductIsInstalled();
-                Assert.True(lPanel.Visible);
-                WaitFor(() => !lPanel.Visible);
+                    lControl.CheckIfProductIsInstalled();
+                    Assert.True(lPanel.Visible);
+                    WaitFor(() => !lPanel.Visible);
 
-                Assert.Equal(4, lItem.ImageIndex);
-                Assert.Equal(System.Drawing.Color.LightGray, lItem.BackColor);
-                Assert.NotEmpty(lItem.ToolTipText);
-            }
+                    Assert.Equal(4, lItem.ImageIndex);
+                    Assert.Equal(System.Drawing.Color.LightGray, lItem.BackColor);
+                    Assert.NotEmpty(lItem.ToolTipText);
+                }
+            });
         }
 
         // Install() before CheckIfProductIsInstalled(): the product name comes from the installer, so a
@@ -86,50 +92,56 @@ namespace Jam.Tests
         [Fact]
         public void InstallFirstReadsTheProductName()
         {
-            using (var lControl = new RemoteInstallerControl())
+            RunSta(() =>
             {
-                WaitFor(() => lControl.ListPopulated);
-                lControl.InstallerPath = typeof(RemoteInstallerControl).Assembly.Location;
-                var lView = (NetComputerListView)typeof(RemoteInstallerControl).GetField("ComputersView", cPrivate).GetValue(lControl);
-                string lHost = new string('h', 300);
-                ListViewItem lItem = lView.Items.Add(lHost);
-                lItem.Checked = true;
+                using (var lControl = new RemoteInstallerControl())
+                {
+                    WaitFor(() => lControl.ListPopulated);
+                    lControl.InstallerPath = typeof(RemoteInstallerControl).Assembly.Location;
+                    var lView = (NetComputerListView)typeof(RemoteInstallerControl).GetField("ComputersView", cPrivate).GetValue(lControl);
+                    string lHost = new string('h', 300);
+                    ListViewItem lItem = lView.Items.Add(lHost);
+                    lItem.Checked = true;
 
-                lControl.Install();
+                    lControl.Install();
 
-                Assert.Equal(4, lItem.ImageIndex);
-                Assert.Contains(lHost + @"\C$\", lItem.ToolTipText);
-            }
+                    Assert.Equal(4, lItem.ImageIndex);
+                    Assert.Contains(lHost + @"\C$\", lItem.ToolTipText);
+                }
+            });
         }
 
         // Set from another thread: the value is set on the control's own thread.
         [Fact]
         public void SetObjectToControlSetsOnTheControlThread()
         {
-            using (var lForm = new Form())
+            RunSta(() =>
             {
-                var lLabel = new ThreadLabel();
-                var lView = new ListView();
-                ListViewItem lItem = lView.Items.Add("host");
-                lForm.Controls.Add(lLabel);
-                lForm.Controls.Add(lView);
-                // Handles make the controls belong to this thread.
-                IntPtr lHandle = lLabel.Handle;
-                lHandle = lView.Handle;
-                lLabel.SetterThread = null;
-
-                Task lSetter = Task.Run(() =>
+                using (var lForm = new Form())
                 {
-                    ReflectionUtils.SetObjectToControl(lLabel, "Text", "done");
-                    ReflectionUtils.SetObjectWithSubObjectToControl(lView, lItem, "ImageIndex", 3);
-                });
-                WaitFor(() => lSetter.IsCompleted);
-                Assert.Null(lSetter.Exception);
+                    var lLabel = new ThreadLabel();
+                    var lView = new ListView();
+                    ListViewItem lItem = lView.Items.Add("host");
+                    lForm.Controls.Add(lLabel);
+                    lForm.Controls.Add(lView);
+                    // Handles make the controls belong to this thread.
+                    IntPtr lHandle = lLabel.Handle;
+                    lHandle = lView.Handle;
+                    lLabel.SetterThread = null;
 
-                Assert.Equal("done", lLabel.Text);
-                Assert.Same(Thread.CurrentThread, lLabel.SetterThread);
-                Assert.Equal(3, lItem.ImageIndex);
-            }
+                    Task lSetter = Task.Run(() =>
+                    {
+                        ReflectionUtils.SetObjectToControl(lLabel, "Text", "done");
+                        ReflectionUtils.SetObjectWithSubObjectToControl(lView, lItem, "ImageIndex", 3);
+                    });
+                    WaitFor(() => lSetter.IsCompleted);
+                    Assert.Null(lSetter.Exception);
+
+                    Assert.Equal("done", lLabel.Text);
+                    Assert.Same(Thread.CurrentThread, lLabel.SetterThread);
+                    Assert.Equal(3, lItem.ImageIndex);
+                }
+            });
         }
 
         private class ThreadLabel : Label
@@ -141,6 +153,23 @@ namespace Jam.Tests
                 get { return base.Text; }
                 set { SetterThread = Thread.CurrentThread; base.Text = value; }
             }
+        }
+
+        // WinForms work runs on a thread of its own that ends with the test: under Mono a later window's
+        // timer ends no loop while the thread that first used WinForms still lives.
+        private static void RunSta(Action pAction)
+        {
+            Exception lError = null;
+            Thread lThread = new Thread(() =>
+            {
+                try { pAction(); }
+                catch (Exception e) { lError = e; }
+            });
+            lThread.SetApartmentState(ApartmentState.STA);
+            lThread.Start();
+            Assert.True(lThread.Join(TimeSpan.FromSeconds(60)), "timed out");
+            if (lError != null)
+                throw new Exception("on the test's WinForms thread", lError);
         }
 
         private static void WaitFor(Func<bool> pCondition)
