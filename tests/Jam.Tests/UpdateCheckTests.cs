@@ -4,10 +4,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Security;
 using System.Net.Sockets;
-using System.Security.Authentication;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -30,17 +27,13 @@ namespace Jam.Tests
     }
 
     /// <summary>
-    /// The update server of the tests, on 127.0.0.1. The update addresses are constants of the code, so the
-    /// requests reach it the way the code lets them: through the Internet Settings proxy it reads from the
-    /// (Mono) registry. It is that proxy: it answers plain requests itself and ends CONNECT tunnels with a
-    /// certificate for the update hosts, made for the tests and trusted (Mono's user trust folder) while they run.
+    /// The update server of the tests: an HttpListener on 127.0.0.1, which the update addresses of the code are set
+    /// to. The Internet Settings proxy, read from the (Mono) registry, is set to a small proxy beside it that
+    /// answers the requests sent through it the same way.
     /// </summary>
     public sealed class UpdateServer : IDisposable
     {
         public const string InternetSettingsKey = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
-
-        // The OpenSSL subject hash of UpdateCheckServer.pfx's certificate, the name Mono's trust folder needs.
-        private const string CertificateHash = "61b0586a";
 
         public sealed class Request
         {
@@ -50,40 +43,39 @@ namespace Jam.Tests
             public string Body;
         }
 
-        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-        private readonly X509Certificate2 _certificate;
-        private readonly string _trustFile;
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly TcpListener _proxy = new TcpListener(IPAddress.Loopback, 0);
         private readonly object _oldProxyEnable, _oldProxyServer;
         private readonly ApplicationSettingsBase _oldSettings;
         private readonly BrineFenObject _oldCoreObject;
+        private readonly string[] _oldBaseUrls;
         private readonly List<Request> _requests = new List<Request>();
 
         public UpdateServer()
         {
-            _certificate = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateCheckServer.pfx"), "test");
-            string lTrustFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "new-certs", "Trust");
-            Directory.CreateDirectory(lTrustFolder);
-            int lIndex = 0;
-            while (File.Exists(Path.Combine(lTrustFolder, CertificateHash + "." + lIndex)))
-                lIndex++;
-            _trustFile = Path.Combine(lTrustFolder, CertificateHash + "." + lIndex);
-            File.WriteAllText(_trustFile, "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(_certificate.RawData, Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
-
+            _proxy.Start();
+            var lFree = new TcpListener(IPAddress.Loopback, 0);
+            lFree.Start();
+            Port = ((IPEndPoint)lFree.LocalEndpoint).Port;
+            lFree.Stop();
+            _listener.Prefixes.Add(BaseUrl);
             _listener.Start();
-            Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
-            new Thread(Accept) { IsBackground = true }.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+            new Thread(ServeProxy) { IsBackground = true }.Start();
 
             using (RegistryKey lKey = Registry.CurrentUser.CreateSubKey(InternetSettingsKey))
             {
                 _oldProxyEnable = lKey.GetValue("ProxyEnable");
                 _oldProxyServer = lKey.GetValue("ProxyServer");
             }
-            SetProxy(1, "127.0.0.1:" + Port);
+            SetProxy(1, ProxyServer);
 
             _oldSettings = ReflectionUtils.Settings;
             ReflectionUtils.Settings = new UpdateCheckSettings();
             _oldCoreObject = BrineFen.CoreObject;
             BrineFen.CoreObject = NewCoreObject();
+            _oldBaseUrls = new[] { CheckForUpdate.UpdateBaseUrl, CheckForUpdate.CustomerBaseUrl };
+            CheckForUpdate.UpdateBaseUrl = CheckForUpdate.CustomerBaseUrl = BaseUrl;
         }
 
         /// <summary>The product data of the program under test.</summary>
@@ -101,6 +93,10 @@ namespace Jam.Tests
         }
 
         public int Port { get; }
+
+        public string BaseUrl => "http://127.0.0.1:" + Port + "/";
+
+        public string ProxyServer => "127.0.0.1:" + ((IPEndPoint)_proxy.LocalEndpoint).Port;
 
         /// <summary>Answers a request with a status code and a body.</summary>
         public Func<Request, Tuple<int, byte[]>> Respond { get; set; }
@@ -132,97 +128,70 @@ namespace Jam.Tests
             }
         }
 
-        private void Accept()
+        private Tuple<int, byte[]> Answer(Request pRequest)
+        {
+            lock (_requests)
+                _requests.Add(pRequest);
+            return Respond?.Invoke(pRequest) ?? Reply(404, "not found");
+        }
+
+        private void Serve()
+        {
+            while (true)
+            {
+                HttpListenerContext lContext;
+                try
+                {
+                    lContext = _listener.GetContext();
+                }
+                catch (Exception lException) when (lException is HttpListenerException || lException is ObjectDisposedException)
+                {
+                    return;
+                }
+                using (var lReader = new StreamReader(lContext.Request.InputStream))
+                {
+                    Tuple<int, byte[]> lReply = Answer(new Request { Method = lContext.Request.HttpMethod, Url = lContext.Request.Url.AbsoluteUri, UserAgent = lContext.Request.UserAgent, Body = lReader.ReadToEnd() });
+                    lContext.Response.StatusCode = lReply.Item1;
+                    lContext.Response.Close(lReply.Item2, false);
+                }
+            }
+        }
+
+        // The proxy: a GET with the full address, answered as the server does.
+        private void ServeProxy()
         {
             while (true)
             {
                 TcpClient lClient;
                 try
                 {
-                    lClient = _listener.AcceptTcpClient();
+                    lClient = _proxy.AcceptTcpClient();
                 }
-                catch (SocketException)
+                catch (Exception lException) when (lException is SocketException || lException is ObjectDisposedException)
                 {
                     return;
                 }
-                catch (ObjectDisposedException)
+                using (lClient)
                 {
-                    return;
-                }
-                new Thread(() => Serve(lClient)) { IsBackground = true }.Start();
-            }
-        }
-
-        private void Serve(TcpClient pClient)
-        {
-            using (pClient)
-            {
-                try
-                {
-                    Stream lStream = pClient.GetStream();
-                    string[] lHead = ReadHead(lStream);
-                    string lBase = string.Empty;
-
-                    if (lHead[0].StartsWith("CONNECT ", StringComparison.Ordinal))
-                    {
-                        lBase = "https://" + lHead[0].Split(' ')[1].Replace(":443", string.Empty);
-                        Write(lStream, "HTTP/1.1 200 Connection established\r\n\r\n", new byte[0]);
-                        var lSsl = new SslStream(lStream);
-                        lSsl.AuthenticateAsServer(_certificate, false, SslProtocols.Tls12, false);
-                        lStream = lSsl;
-                        lHead = ReadHead(lStream);
-                    }
-
-                    string[] lLine = lHead[0].Split(' ');
-                    string lLength = Header(lHead, "Content-Length");
-                    var lBody = new byte[lLength == null ? 0 : int.Parse(lLength)];
-                    for (int lRead = 0; lRead < lBody.Length;)
-                        lRead += lStream.Read(lBody, lRead, lBody.Length - lRead);
-
-                    var lRequest = new Request { Method = lLine[0], Url = lBase + lLine[1], UserAgent = Header(lHead, "User-Agent"), Body = Encoding.UTF8.GetString(lBody) };
-                    lock (_requests)
-                        _requests.Add(lRequest);
-
-                    Tuple<int, byte[]> lReply = Respond?.Invoke(lRequest) ?? Reply(404, "not found");
-                    Write(lStream, "HTTP/1.1 " + lReply.Item1 + " " + (lReply.Item1 == 200 ? "OK" : "Error") + "\r\nContent-Length: " + lReply.Item2.Length + "\r\nConnection: close\r\n\r\n", lReply.Item2);
-                }
-                catch (IOException)
-                {
-                    // The client went away.
+                    var lReader = new StreamReader(lClient.GetStream(), Encoding.ASCII);
+                    string[] lLine = lReader.ReadLine().Split(' ');
+                    var lRequest = new Request { Method = lLine[0], Url = lLine[1] };
+                    for (string lHeader = lReader.ReadLine(); lHeader != string.Empty; lHeader = lReader.ReadLine())
+                        if (lHeader.StartsWith("User-Agent:", StringComparison.OrdinalIgnoreCase))
+                            lRequest.UserAgent = lHeader.Substring(11).Trim();
+                    Tuple<int, byte[]> lReply = Answer(lRequest);
+                    byte[] lHead = Encoding.ASCII.GetBytes("HTTP/1.1 " + lReply.Item1 + " Answer\r\nContent-Length: " + lReply.Item2.Length + "\r\nConnection: close\r\n\r\n");
+                    lClient.GetStream().Write(lHead.Concat(lReply.Item2).ToArray(), 0, lHead.Length + lReply.Item2.Length);
                 }
             }
-        }
-
-        private static string Header(string[] pHead, string pName)
-        {
-            return pHead.Skip(1).Where(pLine => pLine.StartsWith(pName + ":", StringComparison.OrdinalIgnoreCase)).Select(pLine => pLine.Substring(pName.Length + 1).Trim()).FirstOrDefault();
-        }
-
-        private static string[] ReadHead(Stream pStream)
-        {
-            var lHead = new StringBuilder();
-            while (!lHead.ToString().EndsWith("\r\n\r\n", StringComparison.Ordinal))
-            {
-                int lByte = pStream.ReadByte();
-                if (lByte < 0)
-                    throw new IOException("The request ended early.");
-                lHead.Append((char)lByte);
-            }
-            return lHead.ToString().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-        }
-
-        private static void Write(Stream pStream, string pHead, byte[] pBody)
-        {
-            byte[] lHead = Encoding.ASCII.GetBytes(pHead);
-            pStream.Write(lHead, 0, lHead.Length);
-            pStream.Write(pBody, 0, pBody.Length);
-            pStream.Flush();
         }
 
         public void Dispose()
         {
-            _listener.Stop();
-            File.Delete(_trustFile);
+            _listener.Close();
+            _proxy.Stop();
+            CheckForUpdate.UpdateBaseUrl = _oldBaseUrls[0];
+            CheckForUpdate.CustomerBaseUrl = _oldBaseUrls[1];
             BrineFen.CoreObject = _oldCoreObject;
             ReflectionUtils.Settings = _oldSettings;
             if (Directory.Exists(UpdateCheckSettings.Folder))
@@ -256,7 +225,7 @@ namespace Jam.Tests
     [Collection("UpdateCheck")]
     public class UpdateCheckTests
     {
-        private const string VersionUrl = "https://update.vendor.example/functions/getCurrentVersion.php?version=1&article=4711&full=1";
+        private const string VersionPath = "functions/getCurrentVersion.php?version=1&article=4711&full=1";
 
         private readonly UpdateServer _server;
 
@@ -266,12 +235,13 @@ namespace Jam.Tests
             _server.Reset(null);
         }
 
-        // L1: the version reply of the server gives the new version; right after a check no automatic check is
-        // due, 16 days later it is.
+        // L1: the version reply of the server gives the new version (update available, or up to date), a failed
+        // request throws; right after a check no automatic check is due, 16 days later it is.
         [Fact]
         public void CheckReadsTheNewVersionAndTheCheckFallsDueAfter15Days()
         {
-            _server.Reset(pRequest => UpdateServer.Reply(200, "<update><version>3.14</version><build>7601</build></update>"));
+            string lVersion = "3.14";
+            _server.Reset(pRequest => lVersion == null ? UpdateServer.Reply(500, "") : UpdateServer.Reply(200, "<update><version>" + lVersion + "</version><build>7601</build></update>"));
 
             CheckForUpdate lCheck = CheckForUpdate.Check();
 
@@ -279,7 +249,11 @@ namespace Jam.Tests
             Assert.Equal(7601, lCheck.MinSupportedOsBuildNumber);
             Assert.True(lCheck.IsUpdateAvailable);
             Assert.Null(lCheck.LastKeyUpdate);
-            Assert.Equal(VersionUrl, _server.Requests.Single().Url);
+            Assert.Equal(_server.BaseUrl + VersionPath, _server.Requests.Single().Url);
+            lVersion = "3.12";
+            Assert.False(CheckForUpdate.Check().IsUpdateAvailable);
+            lVersion = null;
+            Assert.Throws<WebException>(() => CheckForUpdate.Check());
             Assert.False(CheckForUpdate.IsAutomaticCheckDue());
 
             ReflectionUtils.UserSettings["Cysaren.CheckForUpdate.LastCheck"] = DateTime.Now.AddDays(-16);
@@ -290,20 +264,29 @@ namespace Jam.Tests
         }
 
         // Slip: the HttpClient was made without the handler that carries the proxy, and setting UseProxy on each
-        // call threw from the second request on.
+        // call threw from the second request on. No proxy is asked for 127.0.0.1, so the update server is set to a
+        // name that only the proxy can answer for.
         [Fact]
         public async Task CheckAsyncGoesThroughTheProxyOnEveryCall()
         {
             _server.Reset(pRequest => UpdateServer.Reply(200, "<update><version>3.12</version><build>1</build><lastkeyupdate>3.10</lastkeyupdate></update>"));
-
-            CheckForUpdate lFirst  = await CheckForUpdate.CheckAsync(CancellationToken.None);
-            CheckForUpdate lSecond = await CheckForUpdate.CheckAsync(CancellationToken.None, CheckForUpdateQaOption.ForceNewMajorVersion);
+            CheckForUpdate lFirst, lSecond;
+            CheckForUpdate.UpdateBaseUrl = "http://update-server.test/";
+            try
+            {
+                lFirst  = await CheckForUpdate.CheckAsync(CancellationToken.None);
+                lSecond = await CheckForUpdate.CheckAsync(CancellationToken.None, CheckForUpdateQaOption.ForceNewMajorVersion);
+            }
+            finally
+            {
+                CheckForUpdate.UpdateBaseUrl = _server.BaseUrl;
+            }
 
             Assert.False(lFirst.IsUpdateAvailable);
             Assert.Equal(new Version(3, 1, 0), lFirst.LastKeyUpdate);
             Assert.Equal(new Version(4, 1, 2), lSecond.NewVersion);
             Assert.Equal(2, _server.Requests.Length);
-            Assert.All(_server.Requests, pRequest => Assert.Equal(VersionUrl, pRequest.Url));
+            Assert.All(_server.Requests, pRequest => Assert.Equal("http://update-server.test/" + VersionPath, pRequest.Url));
             Assert.All(_server.Requests, pRequest => Assert.Equal("UpdateSample/3.1.2.0", pRequest.UserAgent));
         }
 
@@ -319,8 +302,6 @@ namespace Jam.Tests
 
             using (var lCheck = CheckForUpdate.Check())
             {
-                // A host sets the download client's proxy; on Windows the WebClient follows the IE settings itself.
-                lCheck.DownloadClient.Proxy = new WebProxy(InternetSettingsProxy.HttpProxyURL);
                 var lDone = new TaskCompletionSource<Exception>();
                 lCheck.DownloadClient.DownloadFileCompleted += (pSender, pArgs) => lDone.TrySetResult(pArgs.Error);
 
@@ -329,11 +310,11 @@ namespace Jam.Tests
                 Assert.Same(lDone.Task, await Task.WhenAny(lDone.Task, Task.Delay(20000)));
                 Assert.Null(await lDone.Task);
                 Assert.Equal("installer bytes", File.ReadAllText(lFile));
-                Assert.Equal("https://update.vendor.example/functions/getUpdateDownloadURL.php?directDownloadUsername=123456&directDownloadKey=KEY-1", _server.Requests.Last().Url);
+                Assert.Equal(_server.BaseUrl + "functions/getUpdateDownloadURL.php?directDownloadUsername=123456&directDownloadKey=KEY-1", _server.Requests.Last().Url);
 
                 Assert.Equal("NEW-KEY-2", await lCheck.GetNewLicenseKeyAsync("secret"));
                 Assert.Equal("customerID=123456&password=secret&currentKey=KEY-1", _server.Requests.Last().Body);
-                Assert.Equal("https://update.vendor.example/functions/getUpdateDownloadKey.php", _server.Requests.Last().Url);
+                Assert.Equal(_server.BaseUrl + "functions/getUpdateDownloadKey.php", _server.Requests.Last().Url);
                 await Assert.ThrowsAsync<UnauthorizedAccessException>(() => lCheck.GetNewLicenseKeyAsync("wrong"));
             }
             File.Delete(lFile);
@@ -349,7 +330,7 @@ namespace Jam.Tests
             _server.Reset(pRequest => pRequest.Url.Contains("getCurrentVersion") && lReply != null ? UpdateServer.Reply(200, lReply) : UpdateServer.Reply(500, ""));
 
             Assert.Equal(new object[] { "Version 3.1.4 of UpdateSample is available. Do you want to open the download page now?", true }, InNewDomain(ShowXPFallbackInDomain, "Text", "YesVisible"));
-            Assert.Equal("http://www.vendor.example/functions/getCurrentVersion.php?article=4711&full=1", _server.Requests.Last().Url);
+            Assert.Equal(_server.BaseUrl + "functions/getCurrentVersion.php?article=4711&full=1", _server.Requests.Last().Url);
 
             lReply = "3.12";
             Assert.Equal(new object[] { "You are using the latest version (3.1.2) of UpdateSample.", false }, InNewDomain(ShowXPFallbackInDomain, "Text", "YesVisible"));
@@ -375,16 +356,17 @@ namespace Jam.Tests
             }
             finally
             {
-                UpdateServer.SetProxy(1, "127.0.0.1:" + _server.Port);
+                UpdateServer.SetProxy(1, _server.ProxyServer);
             }
         }
 
-        /// <summary>Runs pAction in a new AppDomain and gives back the data it set under pKeys.</summary>
-        private static object[] InNewDomain(CrossAppDomainDelegate pAction, params string[] pKeys)
+        /// <summary>Runs pAction in a new AppDomain (given the server's address) and gives back the data it set under pKeys.</summary>
+        private object[] InNewDomain(CrossAppDomainDelegate pAction, params string[] pKeys)
         {
             AppDomain lDomain = AppDomain.CreateDomain("UpdateCheckTests", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
+                lDomain.SetData("Server", "127.0.0.1:" + _server.Port);
                 lDomain.DoCallBack(pAction);
                 return pKeys.Select(lDomain.GetData).ToArray();
             }
@@ -397,6 +379,7 @@ namespace Jam.Tests
         private static void ShowXPFallbackInDomain()
         {
             BrineFen.CoreObject = UpdateServer.NewCoreObject();
+            CheckForUpdateXPFallback.Server = (string)AppDomain.CurrentDomain.GetData("Server");
             using (var lDialog = new CheckForUpdateXPFallback(true))
             {
                 lDialog.Show();

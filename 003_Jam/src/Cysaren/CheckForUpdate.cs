@@ -85,6 +85,11 @@ namespace Jam
             }
         }
 
+        /// <summary>
+        /// Builds a URL on the servers set in UpdateBaseUrl and CustomerBaseUrl.
+        /// </summary>
+        private static string OnServer(string pStrUrl) => pStrUrl.Replace(FStrUrlUpdateBase, UpdateBaseUrl).Replace(FStrUrlCustomerBase, CustomerBaseUrl);
+
         static CheckForUpdate()
         {
             FHttpClientHandler = new HttpClientHandler {Proxy = new WebProxy(InternetSettingsProxy.HttpProxyURL), UseProxy = InternetSettingsProxy.IsEnabled};
@@ -128,6 +133,16 @@ namespace Jam
                 ReflectionUtils.UserSettings.Save();
             }
         }
+
+        /// <summary>
+        /// Gets or sets the base address of the update server (by default https://update.vendor.example/).
+        /// </summary>
+        public static string UpdateBaseUrl { get; set; } = FStrUrlUpdateBase;
+
+        /// <summary>
+        /// Gets or sets the base address of the customer server (by default https://customers.vendor.example/).
+        /// </summary>
+        public static string CustomerBaseUrl { get; set; } = FStrUrlCustomerBase;
         #endregion
 
         /// <summary>
@@ -190,7 +205,7 @@ namespace Jam
         {
             LastCheckTime = DateTime.Now;
 
-            string lStrUrl = FStrUrlVersionInfo.FormatString(BrineFen.CoreObject.ArticleNumber, BrineFen.CoreObject.IsFullVersion ? 1 : 0);
+            string lStrUrl = OnServer(FStrUrlVersionInfo).FormatString(BrineFen.CoreObject.ArticleNumber, BrineFen.CoreObject.IsFullVersion ? 1 : 0);
             var    lUrlRequest = (HttpWebRequest)WebRequest.Create(new Uri(lStrUrl));
 
             lUrlRequest.UserAgent = BrineFen.CoreObject.Product + @"-" + (BrineFen.CoreObject.Version?.ToString());
@@ -257,7 +272,7 @@ namespace Jam
         {
             LastCheckTime = DateTime.Now;
 
-            string     lStrUrl = FStrUrlVersionInfo.FormatString(BrineFen.CoreObject.ArticleNumber, BrineFen.CoreObject.IsFullVersion ? 1 : 0);
+            string     lStrUrl = OnServer(FStrUrlVersionInfo).FormatString(BrineFen.CoreObject.ArticleNumber, BrineFen.CoreObject.IsFullVersion ? 1 : 0);
             Uri        lUrl = new Uri(lStrUrl);
             string     lStrBody;
 
@@ -316,8 +331,8 @@ namespace Jam
             }
 
             Uri lUrl = BrineFen.CoreObject.ProductType == ProductType.Full ? 
-                new Uri(string.Format(CultureInfo.InvariantCulture, FStrUrlDownloadNewVersion, FLicenseAdapter.CustomerID, lStrKey)) : 
-                new Uri(string.Format(CultureInfo.InvariantCulture, FStrUrlPurchase, BrineFen.CoreObject.ArticleNumber));
+                new Uri(string.Format(CultureInfo.InvariantCulture, OnServer(FStrUrlDownloadNewVersion), FLicenseAdapter.CustomerID, lStrKey)) : 
+                new Uri(string.Format(CultureInfo.InvariantCulture, OnServer(FStrUrlPurchase), BrineFen.CoreObject.ArticleNumber));
 
             DownloadClient.DownloadFileAsync(lUrl, FDownloadLocalFullName);
         }
@@ -349,7 +364,7 @@ namespace Jam
             string lStrResult = string.Empty;
 
             using (var lContent = new FormUrlEncodedContent(lValues))
-            using (HttpResponseMessage lResponse = await FHttpClient.PostAsync(new Uri("https://update.vendor.example/functions/getUpdateDownloadKey.php"), lContent))
+            using (HttpResponseMessage lResponse = await FHttpClient.PostAsync(new Uri(OnServer(FStrUrlNewKey)), lContent))
             {
                 lStrResult = await lResponse.Content.ReadAsStringAsync();
 
@@ -416,17 +431,17 @@ namespace Jam
                     break;
                 case ProductType.Full:
                     Process.Start(FLicenseAdapter != null ?
-                        string.Format(CultureInfo.InvariantCulture, FStrUrlUpdateBase + "customerArea.php?customerid={0}&key={1}&country={2}", FLicenseAdapter.CustomerID, FLicenseAdapter.LicenseKey, lStrHomeCode) :
-                        string.Format(CultureInfo.InvariantCulture, FStrUrlUpdateBase + "customerArea.php?country={0}", lStrHomeCode));
+                        string.Format(CultureInfo.InvariantCulture, UpdateBaseUrl + "customerArea.php?customerid={0}&key={1}&country={2}", FLicenseAdapter.CustomerID, FLicenseAdapter.LicenseKey, lStrHomeCode) :
+                        string.Format(CultureInfo.InvariantCulture, UpdateBaseUrl + "customerArea.php?country={0}", lStrHomeCode));
                     break;
                 case ProductType.Evaluate:
-                    Process.Start(string.Format(CultureInfo.InvariantCulture, FStrUrlPurchase + "&language={1}", BrineFen.CoreObject.ArticleNumber, lStrHomeCode));
+                    Process.Start(string.Format(CultureInfo.InvariantCulture, OnServer(FStrUrlPurchase) + "&language={1}", BrineFen.CoreObject.ArticleNumber, lStrHomeCode));
 
                     break;
                 case ProductType.Freeware:
                     {
                         string lStrCountry = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName == "de" ? "de" : "en";
-                        Process.Start(FStrUrlFree.FormatStringInv(lStrCountry, FCysarenUtilsObject.ProductVarName.ToLowerInvariant()));
+                        Process.Start(OnServer(FStrUrlFree).FormatStringInv(lStrCountry, FCysarenUtilsObject.ProductVarName.ToLowerInvariant()));
                     }
                     break;
             }

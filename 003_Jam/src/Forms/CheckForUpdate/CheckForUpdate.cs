@@ -50,6 +50,10 @@ namespace Jam.Forms.CheckForUpdate
         private static Version m_LatestVersion;
         private static bool? m_UpdateAvailable;
 
+        /// <summary>Die Basisadresse des Update-Servers, auf der die URLs gebildet werden.</summary>
+        /// <value>Standardmäßig https://www.vendor-updates.example/.</value>
+        public static string BaseUrl { get; set; } = cBaseUrl;
+
         #endregion
 
         #region Constructors
@@ -403,9 +407,9 @@ namespace Jam.Forms.CheckForUpdate
                 oCancelDialog.Opened += (pSender, pArgs) =>
                                   {
                                       if (CoreObject.ProductType != ProductType.Full)
-                                          oInnerModel.webClient.DownloadFileAsync(new Uri(cUrlTrialDDL.FormatStringInv(CoreObject.ArticleNumber)), oModel.filePath);
+                                          oInnerModel.webClient.DownloadFileAsync(new Uri(OnServer(cUrlTrialDDL).FormatStringInv(CoreObject.ArticleNumber)), oModel.filePath);
                                       else
-                                          oInnerModel.webClient.DownloadFileAsync(new Uri(cUrlFullDLL.FormatStringInv(Armadillo.Instance.EmbeddedUserIDAsString(), Armadillo.Instance.ProductKey())), oModel.filePath);
+                                          oInnerModel.webClient.DownloadFileAsync(new Uri(OnServer(cUrlFullDLL).FormatStringInv(Armadillo.Instance.EmbeddedUserIDAsString(), Armadillo.Instance.ProductKey())), oModel.filePath);
                                   };
 
                 oCancelDialog.Closing += (pSender, pArgs) =>
@@ -593,7 +597,7 @@ namespace Jam.Forms.CheckForUpdate
         {
             try
             {
-                var unsignedRequest = WebRequest.Create(new Uri(cUrlGetNewLicenseKey.FormatString(Armadillo.Instance.EmbeddedUserIDAsString(), Uri.EscapeDataString(pPassword ?? string.Empty), Armadillo.Instance.ProductKey())));
+                var unsignedRequest = WebRequest.Create(new Uri(OnServer(cUrlGetNewLicenseKey).FormatString(Armadillo.Instance.EmbeddedUserIDAsString(), Uri.EscapeDataString(pPassword ?? string.Empty), Armadillo.Instance.ProductKey())));
 
                 if (InternetSettingsProxy.IsEnabled)
                     unsignedRequest.Proxy = new WebProxy(InternetSettingsProxy.HttpProxyURL);
@@ -636,7 +640,7 @@ namespace Jam.Forms.CheckForUpdate
             // Download
             try
             {
-                var unsignedRequest = WebRequest.Create(new Uri(cUrlGetCurrentVersion.FormatString(CoreObject.ArticleNumber, CoreObject.IsFullVersion ? 1 : 0)));
+                var unsignedRequest = WebRequest.Create(new Uri(OnServer(cUrlGetCurrentVersion).FormatString(CoreObject.ArticleNumber, CoreObject.IsFullVersion ? 1 : 0)));
 
                 if (InternetSettingsProxy.IsEnabled)
                     unsignedRequest.Proxy = new WebProxy(InternetSettingsProxy.HttpProxyURL);
@@ -676,17 +680,19 @@ namespace Jam.Forms.CheckForUpdate
             {
                 case ProductType.Evaluate:
                 case ProductType.Freeware:
-                    Process.Start(string.Format(CultureInfo.InvariantCulture, cUrlTrialFreewareDownload, oLanguage, CoreObject.ArticleNumber));
+                    Process.Start(string.Format(CultureInfo.InvariantCulture, OnServer(cUrlTrialFreewareDownload), oLanguage, CoreObject.ArticleNumber));
                     break;
 
                 case ProductType.Full:
                     if (Armadillo.Instance.IsAvailable())
-                        Process.Start(string.Format(CultureInfo.InvariantCulture, cUrlFullDownload, Armadillo.Instance.EmbeddedUserIDAsString(), Armadillo.Instance.ProductKey(), oLanguage));
+                        Process.Start(string.Format(CultureInfo.InvariantCulture, OnServer(cUrlFullDownload), Armadillo.Instance.EmbeddedUserIDAsString(), Armadillo.Instance.ProductKey(), oLanguage));
                     else
-                        Process.Start(string.Format(CultureInfo.InvariantCulture, cUrlCustomersArea, oLanguage));
+                        Process.Start(string.Format(CultureInfo.InvariantCulture, OnServer(cUrlCustomersArea), oLanguage));
                     break;
             }
         }
+
+        private static string OnServer(string pUrl) => pUrl.Replace(cBaseUrl, BaseUrl);
 
         private static bool HttpsCheck(object pSender, X509Certificate pCertificate, X509Chain pChain, SslPolicyErrors pSslPolicyErrors)
         {

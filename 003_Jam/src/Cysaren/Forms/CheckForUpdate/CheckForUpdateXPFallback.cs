@@ -28,6 +28,13 @@ namespace Jam.Forms.CheckForUpdate
 
 		private Version m_LatestVersion;
 
+		/// <summary>
+		/// Die Adresse (Host[:Port]) des Update-Servers, auf der die URLs gebildet werden; standardmäßig www.vendor.example.
+		/// </summary>
+		public static string Server { get; set; } = "www.vendor.example";
+
+		private static string OnServer( string pUrl ) => pUrl.Replace( "//www.vendor.example/", "//" + Server + "/" );
+
 		public CheckForUpdateXPFallback()
 		{
 			InitializeComponent();
@@ -71,7 +78,7 @@ namespace Jam.Forms.CheckForUpdate
 			{
 				WebRequest lWebRequest;
 				// The article number and full flag select which release line the server reports.
-				lWebRequest = WebRequest.Create( new Uri( cUrlGetCurrentVersion.FormatString( CoreObject.ArticleNumber, CoreObject.IsFullVersion ? 1 : 0 )));
+				lWebRequest = WebRequest.Create( new Uri( OnServer( cUrlGetCurrentVersion ).FormatString( CoreObject.ArticleNumber, CoreObject.IsFullVersion ? 1 : 0 )));
 				
 				if( InternetSettingsProxy.IsEnabled )
 				{
@@ -160,18 +167,18 @@ namespace Jam.Forms.CheckForUpdate
 					// customer area.
 					if( Armadillo.Instance.IsAvailable() )
 					{
-						Process.Start( String.Format( System.Globalization.CultureInfo.InvariantCulture, cUrlFullDownload, Armadillo.Instance.EmbeddedUserIDAsString(), Armadillo.Instance.ProductKey(), lLanguage ) );
+						Process.Start( String.Format( System.Globalization.CultureInfo.InvariantCulture, OnServer( cUrlFullDownload ), Armadillo.Instance.EmbeddedUserIDAsString(), Armadillo.Instance.ProductKey(), lLanguage ) );
 					}
 					else
 					{
-						Process.Start( String.Format( System.Globalization.CultureInfo.InvariantCulture, cUrlCustomersArea, lLanguage ) );
+						Process.Start( String.Format( System.Globalization.CultureInfo.InvariantCulture, OnServer( cUrlCustomersArea ), lLanguage ) );
 					}
 					break;
 				case ProductType.Freeware:
-					Process.Start( String.Format( System.Globalization.CultureInfo.InvariantCulture, cUrlTrialFreewareDownload, lLanguage, CoreObject.ArticleNumber ) );
+					Process.Start( String.Format( System.Globalization.CultureInfo.InvariantCulture, OnServer( cUrlTrialFreewareDownload ), lLanguage, CoreObject.ArticleNumber ) );
 					break;
 				case ProductType.Full:
-					Process.Start( String.Format( System.Globalization.CultureInfo.InvariantCulture, cUrlCustomersArea, lLanguage ) );
+					Process.Start( String.Format( System.Globalization.CultureInfo.InvariantCulture, OnServer( cUrlCustomersArea ), lLanguage ) );
 					break;
 			}
 		}
