@@ -49,10 +49,30 @@ namespace Jam.Tests
             return true;
         }
 
+        // Mono's WinForms stays bound to the first thread that used it in a domain (a timer on a later thread
+        // never ticks), so each splash test runs in an AppDomain of its own.
+        private static void InNewDomain(CrossAppDomainDelegate pAction)
+        {
+            AppDomain lDomain = AppDomain.CreateDomain("SplashTests", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                lDomain.DoCallBack(pAction);
+            }
+            finally
+            {
+                AppDomain.Unload(lDomain);
+            }
+        }
+
         // J1: the splash screen comes up on its own thread with the product data, the executable's icon (the
         // Mono bridge) and "Loading...", takes a new status message and is gone after Close(0).
         [Fact]
         public void SplashScreenShowsTheProductAndCloses()
+        {
+            InNewDomain(ShowTheProductAndClose);
+        }
+
+        private static void ShowTheProductAndClose()
         {
             WithCoreObject(new BrineFenObject { Product = "Sample", ProductVarName = "Sample", Edition = "Standard Edition" }, () =>
             {
@@ -82,6 +102,11 @@ namespace Jam.Tests
         // Close with a delay starts the splash screen's timer on its own thread; the tick closes it.
         [Fact]
         public void SplashScreenClosesAfterTheDelay()
+        {
+            InNewDomain(CloseAfterTheDelay);
+        }
+
+        private static void CloseAfterTheDelay()
         {
             SplashScreen.Show();
             SplashScreen.Close(300);
