@@ -339,6 +339,16 @@ namespace Jam.Tests
             Assert.Equal(new object[] { "The check for updates could not be completed. Please try again later.", false }, InNewDomain(ShowXPFallbackInDomain, "Text", "YesVisible"));
         }
 
+        // L4: before Vista, and so on Linux, ShowDialog shows the XP-fallback dialog with the check result (the
+        // TaskDialog path is Windows-only).
+        [Fact]
+        public void ShowDialogFallsBackToTheXPDialogBeforeVista()
+        {
+            _server.Reset(pRequest => UpdateServer.Reply(200, "3.14"));
+
+            Assert.Equal(new object[] { "Version 3.1.4 of UpdateSample is available. Do you want to open the download page now?" }, InNewDomain(ShowDialogInDomain, "Text"));
+        }
+
         // L5 and the Mono bridge: the proxy comes from the Internet Settings key of the registry; without the key
         // there is no proxy. Each reading runs in a new AppDomain, as the reader keeps the key it found.
         [Fact]
@@ -388,6 +398,29 @@ namespace Jam.Tests
                 AppDomain.CurrentDomain.SetData("YesVisible", lDialog.Controls.Find("yesButton", true).Single().Visible);
                 lDialog.Close();
             }
+        }
+
+        private static void ShowDialogInDomain()
+        {
+            BrineFen.CoreObject = UpdateServer.NewCoreObject();
+            ReflectionUtils.Settings = new UpdateCheckSettings();
+            CheckForUpdateXPFallback.Server = (string)AppDomain.CurrentDomain.GetData("Server");
+            using (var lTimer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                lTimer.Tick += (pSender, pArgs) =>
+                {
+                    CheckForUpdateXPFallback lDialog = Application.OpenForms.OfType<CheckForUpdateXPFallback>().SingleOrDefault();
+                    if (lDialog == null || !lDialog.Visible)
+                        return;
+                    lTimer.Stop();
+                    AppDomain.CurrentDomain.SetData("Text", lDialog.Controls.Find("textLabel", true).Single().Text);
+                    lDialog.Close();
+                };
+                lTimer.Start();
+                global::Jam.Forms.CheckForUpdate.CheckForUpdate.ShowDialog(IntPtr.Zero);
+            }
+            if (Directory.Exists(UpdateCheckSettings.Folder))
+                Directory.Delete(UpdateCheckSettings.Folder, true);
         }
 
         private static void ReadProxyInDomain()
