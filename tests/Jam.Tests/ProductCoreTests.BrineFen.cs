@@ -59,10 +59,10 @@ namespace Jam.Tests
             Assert.Throws<InvalidOperationException>(() => BrineFen.Initialize());
         }
 
-        // C4: the edition flag comes from the product's settings key under HKLM; without trial days
-        // left the trial licence is not valid.
+        // C4: the edition flag comes from the product's settings key under HKLM ("True" gives 2,
+        // anything else 0).
         [Fact]
-        public void TrialLicenseReadsTheEditionAndRefusesWithoutDaysLeft()
+        public void TrialLicenseReadsTheEditionFromTheSettingsKey()
         {
             const string lProductKey = @"SOFTWARE\Cysaren Software\ProductCoreTrial";
             WithCoreObject(new BrineFenObject { Product = "ProductCoreTrial" }, () =>
