@@ -16,15 +16,14 @@ namespace Jam.Tests
             Assert.Equal(@"C:\Windows\System32\WindowsPowerShell\v1.0\powershell.exe", process.StartInfo.FileName);
             Assert.Equal("-NoProfile -ExecutionPolicy ByPass -File \"C:\\jobs\\x.ps1\" -a", process.StartInfo.Arguments);
 
-            // Extended streams are rewound when Exited is raised (EnableRaisingEvents).
-            using (var echo = ProcessEx.Start(new ProcessStartInfo("/bin/echo", "hi") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }, true))
-            {
-                echo.WaitForExit();
-                var watch = Stopwatch.StartNew();
-                while (echo.StandardOutputEx.BaseStream.Position != 0 && watch.ElapsedMilliseconds < 5000)
-                    Thread.Sleep(20);
-                Assert.Equal("hi", echo.StandardOutputEx.ReadToEnd().Trim());
-            }
+            // Extended streams are rewound at their end, which WaitForExit() waits for (a race
+            // with the Exited thread before; a few runs show it).
+            for (int i = 0; i < 20; i++)
+                using (var echo = ProcessEx.Start(new ProcessStartInfo("/bin/echo", "hi") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }, true))
+                {
+                    echo.WaitForExit();
+                    Assert.Equal("hi", echo.StandardOutputEx.ReadToEnd().Trim());
+                }
 
             Assert.Throws<InvalidOperationException>(() => ProcessEx.Start(new ProcessStartInfo("/bin/echo") { UseShellExecute = true }, true));
         }

@@ -366,8 +366,8 @@ namespace Jam.Diagnostics {
             };
 
             // Each reader shares its memory stream with the matching writer, so they share one
-            // position. The readers see the written data only once Process_Exited has moved that
-            // position back to the start.
+            // position. The readers see the written data only once the end of each stream has moved
+            // that position back to the start (see the DataReceived handlers).
             this.StandardErrorEx = new StreamReader((Stream)this.mErrorMemoryStream);
             this.StandardOutputEx = new StreamReader((Stream)this.mMemoryStream);
 
@@ -518,8 +518,12 @@ namespace Jam.Diagnostics {
                 // Data is null once the stream has ended. Writing null adds only a line break, so
                 // the captured text ends with an empty line.
                 this.mStreamWriter.WriteLine( pDataReceived.Data );
-                if( pDataReceived.Data == null )
+                if( pDataReceived.Data == null ) {
+                    // Rewound at the end of the stream, which WaitForExit() waits for; Exited may
+                    // come later, on another thread.
+                    this.mMemoryStream.Seek( 0, SeekOrigin.Begin );
                     this.mOutputEnded.Set();
+                }
             } catch( OutOfMemoryException ) {
                 // Ignored
             } catch( ObjectDisposedException ) {
@@ -542,8 +546,10 @@ namespace Jam.Diagnostics {
                 // AutoFlush on the writer makes each line reach the memory stream as soon as it is
                 // written.
                 this.mErrorStreamWriter.WriteLine( pDataReceived.Data );
-                if( pDataReceived.Data == null )
+                if( pDataReceived.Data == null ) {
+                    this.mErrorMemoryStream.Seek( 0, SeekOrigin.Begin );
                     this.mErrorEnded.Set();
+                }
             } catch( OutOfMemoryException ) {
                 // Ignored
             } catch( ObjectDisposedException ) {
@@ -558,13 +564,10 @@ namespace Jam.Diagnostics {
         /// </summary>
         private void Process_Exited( object pSender, EventArgs pArgs ) {
             // Exited can come before the last redirected lines are written: wait (up to five
-            // seconds) for the end of both streams, so no line is written after the rewind.
+            // seconds) for the end of both streams, where each stream is rewound so that reading
+            // starts from the first captured line; later Exited handlers then see both rewound.
             this.mOutputEnded.Wait( 5000 );
             this.mErrorEnded.Wait( 5000 );
-            // Both streams are rewound so that reading starts from the first captured line rather
-            // than from the end of the data.
-            this.mErrorMemoryStream.Seek( 0, SeekOrigin.Begin );
-            this.mMemoryStream.Seek( 0, SeekOrigin.Begin );
         }
     }
 
