@@ -560,7 +560,7 @@ namespace Jam.Diagnostics {
         }
 
         /// <summary>
-        /// When the Process has exited we need to seek pack to the start of our memory stream
+        /// When the Process has exited, waits until both streams have ended and are rewound
         /// </summary>
         private void Process_Exited( object pSender, EventArgs pArgs ) {
             // Exited can come before the last redirected lines are written: wait (up to five
