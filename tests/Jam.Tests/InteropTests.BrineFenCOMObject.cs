@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Threading;
 using System.Windows.Threading;
 using Jam.Interop;
@@ -20,6 +22,13 @@ namespace Jam.Tests
                 Received = pException;
                 ThreadId = Thread.CurrentThread.ManagedThreadId;
             }
+        }
+
+        // Without a sink the exception is written to the event log, which Mono keeps only in its file-backed form.
+        static BrineFenCOMObjectTests()
+        {
+            if (Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE") == null)
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "jam_eventlog_" + Process.GetCurrentProcess().Id));
         }
 
         // The COM object's product data lives on BrineFen.CoreObject: each test works on its own.
@@ -72,6 +81,8 @@ namespace Jam.Tests
                 var lComObject = new BrineFenCOMObject { Product = "JamInteropTest" };
                 var lException = new InvalidOperationException("no sink");
                 Assert.Same(lException, Assert.Throws<InvalidOperationException>(() => lComObject.HandleException(lException)));
+                Assert.Contains(DiagnosticsEventLogTests.Entries(EventLog.LogNameFromSourceName("JamInteropTest", ".")),
+                    e => e.Source == "JamInteropTest" && e.EntryType == EventLogEntryType.Error && e.Message.Contains("no sink"));
             });
         }
 
