@@ -264,13 +264,11 @@ namespace Jam.Tests
         }
 
         /// <summary>
-        /// Mono's default event log drops entries; the file-backed one keeps them. Set before the first use.
+        /// The file-backed event log, and a log name as a program gives one. Set before the first use.
         /// </summary>
         internal static void UseFileBackedEventLog()
         {
-            if (Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE") == null)
-                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE",
-                    "local:" + Path.Combine(Path.GetTempPath(), "jam_eventlog_" + Process.GetCurrentProcess().Id));
+            TestEnvironment.UseFileBackedEventLog();
             if (string.IsNullOrEmpty(SimpleWindowsEventLog.Name))
                 SimpleWindowsEventLog.Name = "MyApp";
         }

@@ -29,8 +29,7 @@ namespace Jam.Tests
         // folder (its default one fails); the same folder as the logging tests use.
         static ErrorReportingTests()
         {
-            if (Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE") == null)
-                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "jam_eventlog_" + Process.GetCurrentProcess().Id));
+            TestEnvironment.UseFileBackedEventLog();
         }
 
         public ErrorReportingTests()

@@ -14,7 +14,7 @@ namespace Jam.Tests
         // dialog's height before it was shown.
         private static void ShowAbout(ProductType pType, Action<InformationForm, AboutControl, int> pCheck)
         {
-            WithCoreObject(new BrineFenObject { Product = "Sample", ProductVarName = "Sample", Edition = "Standard Edition", Version = new Version(2, 5, 1, 300), ProductType = pType }, () =>
+            TestEnvironment.WithCoreObject(new BrineFenObject { Product = "Sample", ProductVarName = "Sample", Edition = "Standard Edition", Version = new Version(2, 5, 1, 300), ProductType = pType }, () =>
                 RunSta(() =>
                 {
                     using (AboutControl lAbout = new AboutControl())

@@ -10,20 +10,6 @@ namespace Jam.Tests
     // The tests that need SplashForm in Jam.dll, which reads BrineFen.CoreObject (see Jam.Tests.csproj).
     public partial class FormsTests
     {
-        private static void WithCoreObject(BrineFenObject pCoreObject, Action pAction)
-        {
-            BrineFenObject lOld = BrineFen.CoreObject;
-            BrineFen.CoreObject = pCoreObject;
-            try
-            {
-                pAction();
-            }
-            finally
-            {
-                BrineFen.CoreObject = lOld;
-            }
-        }
-
         private static Form FindOpenForm(string pName)
         {
             foreach (Form lForm in Application.OpenForms)
@@ -74,7 +60,7 @@ namespace Jam.Tests
 
         private static void ShowTheProductAndClose()
         {
-            WithCoreObject(new BrineFenObject { Product = "Sample", ProductVarName = "Sample", Edition = "Standard Edition" }, () =>
+            TestEnvironment.WithCoreObject(new BrineFenObject { Product = "Sample", ProductVarName = "Sample", Edition = "Standard Edition" }, () =>
             {
                 SplashScreen.Show();
                 try

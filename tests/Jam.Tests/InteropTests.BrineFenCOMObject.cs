@@ -27,19 +27,10 @@ namespace Jam.Tests
         // Without a sink the exception is written to the event log, which Mono keeps only in its file-backed form.
         static BrineFenCOMObjectTests()
         {
-            if (Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE") == null)
-                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "jam_eventlog_" + Process.GetCurrentProcess().Id));
+            TestEnvironment.UseFileBackedEventLog();
         }
 
         // The COM object's product data lives on BrineFen.CoreObject: each test works on its own.
-        private static void WithCoreObject(Action pAction)
-        {
-            BrineFenObject lOld = BrineFen.CoreObject;
-            BrineFen.CoreObject = new BrineFenObject();
-            try { pAction(); }
-            finally { BrineFen.CoreObject = lOld; }
-        }
-
         // I1: the sink is called on the thread that set Events.
         [Fact]
         public void HandleExceptionReachesTheSinkOnTheThreadThatSetEvents()
@@ -76,7 +67,7 @@ namespace Jam.Tests
         [Fact]
         public void HandleExceptionWithoutSinkRethrows()
         {
-            WithCoreObject(() =>
+            TestEnvironment.WithCoreObject(new BrineFenObject(), () =>
             {
                 var lComObject = new BrineFenCOMObject { Product = "JamInteropTest" };
                 var lException = new InvalidOperationException("no sink");
@@ -121,7 +112,7 @@ namespace Jam.Tests
         public void ProductDataReachesTheCoreObjectAndLanguageIsSet()
         {
             CultureInfo lOldCulture = Thread.CurrentThread.CurrentUICulture;
-            WithCoreObject(() =>
+            TestEnvironment.WithCoreObject(new BrineFenObject(), () =>
             {
                 var lComObject = new BrineFenCOMObject
                 {

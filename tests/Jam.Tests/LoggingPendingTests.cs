@@ -21,16 +21,7 @@ namespace Jam.Tests
         // at every EventLog use, so it is set before the first.
         static LoggingEventLogTests()
         {
-            if (Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE") == null)
-                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "jam_eventlog_" + Process.GetCurrentProcess().Id));
-        }
-
-        private static void WithProduct(string pProduct, Action pAction)
-        {
-            BrineFenObject lOld = BrineFen.CoreObject;
-            BrineFen.CoreObject = new BrineFenObject { Product = pProduct };
-            try { pAction(); }
-            finally { BrineFen.CoreObject = lOld; }
+            TestEnvironment.UseFileBackedEventLog();
         }
 
         private static EventLogEntry[] Entries()
@@ -42,7 +33,7 @@ namespace Jam.Tests
         [Fact]
         public void EventLogAppenderWritesIntoTheProductLog()
         {
-            WithProduct("My App", () =>
+            TestEnvironment.WithCoreObject(new BrineFenObject { Product = "My App" }, () =>
             {
                 EventLogAppender.LogName = null;
                 EventLogAppender.LogNameAlternative = null;
@@ -62,7 +53,7 @@ namespace Jam.Tests
         [Fact]
         public void GenericEventLogAppenderNamesTheLogAfterTheProductWithoutLogTag()
         {
-            WithProduct("My App", () =>
+            TestEnvironment.WithCoreObject(new BrineFenObject { Product = "My App" }, () =>
             {
                 GenericEventLogAppender.LogName = null;
                 GenericEventLogAppender.LogNameAlternative = null;

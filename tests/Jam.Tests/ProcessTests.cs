@@ -25,10 +25,7 @@ namespace Jam.Tests
         // event log and, as in a program, a log name.
         static ProcessTests()
         {
-            if (Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE") == null)
-                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "jam_eventlog_" + Process.GetCurrentProcess().Id));
-            if (string.IsNullOrEmpty(SimpleWindowsEventLog.Name))
-                SimpleWindowsEventLog.Name = "MyApp";
+            DiagnosticsEventLogTests.UseFileBackedEventLog();
         }
 
         public ProcessTests()

@@ -13,25 +13,11 @@ namespace Jam.Tests
     // The tests that need BrineFen.cs in Jam.dll (see Jam.Tests.csproj).
     public partial class ProductCoreTests
     {
-        private static void WithCoreObject(BrineFenObject pCoreObject, Action pAction)
-        {
-            BrineFenObject lOld = BrineFen.CoreObject;
-            BrineFen.CoreObject = pCoreObject;
-            try
-            {
-                pAction();
-            }
-            finally
-            {
-                BrineFen.CoreObject = lOld;
-            }
-        }
-
         // C1: the product data set by the host; the addresses built from hidden strings are empty.
         [Fact]
         public void CoreObjectCarriesTheProductData()
         {
-            WithCoreObject(new BrineFenObject { Product = "Sample", ProductVarName = "Sample", Version = new Version(1, 2, 3, 4) }, () =>
+            TestEnvironment.WithCoreObject(new BrineFenObject { Product = "Sample", ProductVarName = "Sample", Version = new Version(1, 2, 3, 4) }, () =>
             {
                 Assert.False(BrineFen.CoreObject.IsFullVersion);
                 BrineFen.CoreObject.ProductType = ProductType.Full;
@@ -65,7 +51,7 @@ namespace Jam.Tests
         public void TrialLicenseReadsTheEditionFromTheSettingsKey()
         {
             const string lProductKey = @"SOFTWARE\Cysaren Software\ProductCoreTrial";
-            WithCoreObject(new BrineFenObject { Product = "ProductCoreTrial" }, () =>
+            TestEnvironment.WithCoreObject(new BrineFenObject { Product = "ProductCoreTrial" }, () =>
             {
                 var lLicense = new TrialLicense();
                 Assert.Equal(0, lLicense.FeatureFlags);
@@ -90,7 +76,7 @@ namespace Jam.Tests
         [Fact]
         public void DebugLicenseOnTheCoreObjectIsValid()
         {
-            WithCoreObject(new BrineFenObject(), () =>
+            TestEnvironment.WithCoreObject(new BrineFenObject(), () =>
             {
                 Assert.Equal(LicenseKeyState.Invalid, BrineFen.CoreObject.LicenseAdapter.Validate());
                 BrineFen.CoreObject.LicenseAdapter = new DebugLicense();
