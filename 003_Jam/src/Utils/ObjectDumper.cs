@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 
@@ -66,10 +67,13 @@ namespace Jam.Utils
             WriteIndent();
             _writer.Write(pPrefix);
             var lFirst = true;
+            var lChildren = new List<KeyValuePair<string, object>>();
             foreach (var lMember in lMembers)
             {
                 if (!TryGetValue(pElement, lMember, out var lValue, out var lType))
                     continue;
+                if (lValue != null && !IsSimple(lValue))
+                    lChildren.Add(new KeyValuePair<string, object>(lMember.Name, lValue));
                 if (!lFirst)
                     _writer.Write("  ");
                 lFirst = false;
@@ -84,12 +88,10 @@ namespace Jam.Utils
 
             if (_level >= _depth)
                 return;
-            foreach (var lMember in lMembers)
+            foreach (var lChild in lChildren)
             {
-                if (!TryGetValue(pElement, lMember, out var lValue, out _) || lValue == null || IsSimple(lValue))
-                    continue;
                 _level++;
-                WriteObject(lMember.Name + ": ", lValue);
+                WriteObject(lChild.Key + ": ", lChild.Value);
                 _level--;
             }
         }
