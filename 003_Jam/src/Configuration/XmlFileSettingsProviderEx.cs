@@ -573,8 +573,8 @@ namespace Jam.Configuration
 		{
 			// Prepare FileSystemWatcher timer
 			_writeTimer = new System.Timers.Timer();
-			// 3000 ms is the suppression window after each save; the timer ticks on a thread-pool
-			// thread (System.Threading.Timer), so it needs no message loop.
+			// 3000 ms is the suppression window after each save; without a SynchronizingObject this
+			// System.Timers.Timer raises Elapsed on a thread-pool thread, so it needs no message loop.
 			_writeTimer.Interval = 3000;
 			_writeTimer.Elapsed += OnWriteTimerElapsed;
 

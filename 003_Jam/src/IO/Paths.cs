@@ -5,9 +5,8 @@ namespace Jam.IO
 {
     /// <summary>
     /// Folder helpers: the product folders under the special folders, and UNC path checks.
-    /// The overload that takes the product from BrineFen.CoreObject is in Paths.2.cs.
     /// </summary>
-    public static partial class Paths
+    public static class Paths
     {
         /// <summary>
         /// The folder name under a special folder that holds the folders of the products.
@@ -32,6 +31,14 @@ namespace Jam.IO
         public static string GetProductPath(Environment.SpecialFolder pFolder, string pProduct)
         {
             return Path.Combine(Environment.GetFolderPath(pFolder), cCompanyFolderName, pProduct ?? string.Empty);
+        }
+
+        /// <summary>
+        /// &lt;pFolder&gt;\Cysaren\&lt;BrineFen.CoreObject.Product&gt;.
+        /// </summary>
+        public static string GetProductPath(Environment.SpecialFolder pFolder)
+        {
+            return GetProductPath(pFolder, BrineFen.CoreObject.Product);
         }
 
         /// <summary>

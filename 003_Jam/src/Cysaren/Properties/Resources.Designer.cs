@@ -1144,24 +1144,6 @@ namespace Jam.Properties {
             }
         }
         
-        public static string Jam_TemplateEngine_TimeTemplateObject_Date {
-            get {
-                return ResourceManager.GetString("Jam_TemplateEngine_TimeTemplateObject_Date", resourceCulture);
-            }
-        }
-        
-        public static string Jam_TemplateEngine_TimeTemplateObject_DateAndTime {
-            get {
-                return ResourceManager.GetString("Jam_TemplateEngine_TimeTemplateObject_DateAndTime", resourceCulture);
-            }
-        }
-        
-        public static string Jam_TemplateEngine_TimeTemplateObject_Time {
-            get {
-                return ResourceManager.GetString("Jam_TemplateEngine_TimeTemplateObject_Time", resourceCulture);
-            }
-        }
-        
         public static string LastXEntries {
             get {
                 return ResourceManager.GetString("LastXEntries", resourceCulture);
