@@ -36,7 +36,7 @@ namespace Jam.Tests
             return Path.Combine(lDir, pName);
         }
 
-        // D5: item changes reach the collection's listeners; the deep collection round-trips as XML.
+        // Item changes reach the collection's listeners; the deep collection round-trips as XML.
         [Fact]
         public void CollectionsReportItemChanges()
         {
@@ -64,7 +64,7 @@ namespace Jam.Tests
             Assert.False(lLoaded.IsModified);
         }
 
-        // D6: the observable dictionary raises one event per change; AddRange raises one for all.
+        // The observable dictionary raises one event per change; AddRange raises one for all.
         [Fact]
         public void ObservableDictionaryAndRangeCollectionRaiseEvents()
         {
@@ -89,7 +89,7 @@ namespace Jam.Tests
             Assert.Equal(new[] { 1, 2, 3 }, lRange);
         }
 
-        // D7: property sort with nulls first and "A_B" paths; dictionary to XML and back.
+        // Property sort with nulls first and "A_B" paths; dictionary to XML and back.
         [Fact]
         public void PropertyComparerAndSerializableDictionary()
         {
@@ -117,7 +117,7 @@ namespace Jam.Tests
             public decimal Amount { get; set; }
         }
 
-        // D9: the description attribute reads the property's text from the type's .resources
+        // The description attribute reads the property's text from the type's .resources
         // (Jam.Tests.LocalizedOrder.resources, key Property_Amount_Description).
         [Fact]
         public void LocalizedDescriptionReadsTheResourceText()
@@ -126,7 +126,7 @@ namespace Jam.Tests
             Assert.Throws<ArgumentException>(() => new LocalizedDescriptionAttribute(typeof(LocalizedOrder), "Missing"));
         }
 
-        // D10: converters and list elements.
+        // Converters and list elements.
         [Fact]
         public void ConvertersAndListElements()
         {
@@ -152,7 +152,7 @@ namespace Jam.Tests
             public void Reset() => _index = -1;
         }
 
-        // D11: a hierarchical walker used as an IEnumerator.
+        // A hierarchical walker used as an IEnumerator.
         [Fact]
         public void DotNetEnumeratorWrapsAWalker()
         {
@@ -186,7 +186,7 @@ namespace Jam.Tests
             Assert.Equal(2, lDictionary["b"]);
         }
 
-        // D8: sort, filter, find and XML save/load of the binding list.
+        // Sort, filter, find and XML save/load of the binding list.
         [Fact]
         public void SortableBindingListSortsFiltersAndFinds()
         {
@@ -234,13 +234,6 @@ namespace Jam.Tests
             public void FailureReporting(Exception pException) { lock (Reported) Reported.Add(pException); }
         }
 
-        private static bool WaitFor(Func<bool> pCondition)
-        {
-            for (int i = 0; i < 200 && !pCondition(); i++)
-                Thread.Sleep(50);
-            return pCondition();
-        }
-
         // Queues a failing object: it lands in <QueuePath>/<ticks>.qob; then the queue's timer
         // (started by the next QueueObject call, first tick after one second) works the folder.
         private static string QueueToFile<T>(T pFailing, Action pBeforeTimer, T pNext) where T : IQueuedObjects
@@ -248,7 +241,7 @@ namespace Jam.Tests
             string lFolder = Path.GetDirectoryName(TempFile("x"));
             MessageQueue<T>.Instance = new MessageQueue<T> { QueuePath = lFolder, Timer = new Timer(_ => { }) };
             MessageQueue<T>.Instance.QueueObject(pFailing);
-            Assert.True(WaitFor(() => Directory.GetFiles(lFolder, "*.qob").Length == 1));
+            Assert.True(TestEnvironment.WaitUntil(() => Directory.GetFiles(lFolder, "*.qob").Length == 1));
             pBeforeTimer();
             MessageQueue<T>.Instance.Timer.Dispose();
             MessageQueue<T>.Instance.Timer = null;
@@ -256,7 +249,7 @@ namespace Jam.Tests
             return lFolder;
         }
 
-        // D12: a failed operation is saved to the queue folder and retried from there.
+        // A failed operation is saved to the queue folder and retried from there.
         [Fact]
         public void MessageQueueRetriesSavedObjects()
         {
@@ -264,7 +257,7 @@ namespace Jam.Tests
             string lFolder = QueueToFile(new QueuedJob { Id = "first" }, () => QueuedJob.Fail = false, new QueuedJob { Id = "second" });
             try
             {
-                Assert.True(WaitFor(() => Directory.GetFiles(lFolder, "*.qob").Length == 0));
+                Assert.True(TestEnvironment.WaitUntil(() => Directory.GetFiles(lFolder, "*.qob").Length == 0));
                 lock (QueuedJob.Performed) Assert.Equal(new[] { "first", "second" }, QueuedJob.Performed.OrderBy(s => s));
             }
             finally { MessageQueue<QueuedJob>.Instance.Timer.Dispose(); }
@@ -277,8 +270,8 @@ namespace Jam.Tests
             string lFolder = QueueToFile(new DoomedJob { Id = "doomed" }, () => MessageQueue<DoomedJob>.Instance.MaxAttempsToPerformOperation = 0, new DoomedJob { Id = "next" });
             try
             {
-                Assert.True(WaitFor(() => { lock (DoomedJob.Reported) return DoomedJob.Reported.OfType<QueueFailedException>().Any(); }));
-                Assert.True(WaitFor(() => Directory.GetFiles(lFolder, "*.qob").Length == 0));
+                Assert.True(TestEnvironment.WaitUntil(() => { lock (DoomedJob.Reported) return DoomedJob.Reported.OfType<QueueFailedException>().Any(); }));
+                Assert.True(TestEnvironment.WaitUntil(() => Directory.GetFiles(lFolder, "*.qob").Length == 0));
             }
             finally { MessageQueue<DoomedJob>.Instance.Timer.Dispose(); }
         }

@@ -56,7 +56,6 @@ namespace Jam.Tests
             }
         }
 
-        // G1
         [Fact]
         public void SuiteReportsTheWorstStateAndTheCounts()
         {
@@ -89,7 +88,6 @@ namespace Jam.Tests
             Assert.Equal(pRun, lSuite.ExecuteAllTests().TestResults.Count);
         }
 
-        // G2
         [Fact]
         public void FileSuiteChecksExistenceAndAccessOfEachFile()
         {
@@ -102,7 +100,6 @@ namespace Jam.Tests
             Assert.Equal("File Access", ((IDiagnosticTest)lSuite.Tests[1]).Name);
         }
 
-        // G3
         [Fact]
         public void FreeDiskspaceTestComparesTheDriveWithTheMinimum()
         {
@@ -119,7 +116,6 @@ namespace Jam.Tests
             Assert.Equal("Drive NoSuchDrive" + Path.DirectorySeparatorChar + " not available", lMissing.Message);
         }
 
-        // G4
         [Fact]
         public void PortTestsReportAListeningPortAsUsed()
         {
@@ -161,7 +157,7 @@ namespace Jam.Tests
             }
         }
 
-        // G7 (RebootPendingTest runs: the registry is kept in files under Mono)
+        // RebootPendingTest runs: the registry is kept in files under Mono.
         [Fact]
         public void RebootPendingTestReadsThePendingFileRenames()
         {
@@ -186,7 +182,6 @@ namespace Jam.Tests
             Assert.Equal("A reboot is pending", lPending.Message);
         }
 
-        // G8
         [Fact]
         public void RecurringTestWarnsUntilTheThresholdIsPassed()
         {
@@ -216,7 +211,6 @@ namespace Jam.Tests
             Assert.Equal("Failed 1 of 2 times: disk full", lAfter.Message);
         }
 
-        // G13
         [Fact]
         public void EntryTypesMapToEventLogLevels()
         {
@@ -226,7 +220,6 @@ namespace Jam.Tests
             Assert.Equal(EventLogLevel.Information, EventLogEntryType.SuccessAudit.ConvertToEventLogLevel());
         }
 
-        // G14
         [Fact]
         public void EventLogSourcesAreListedSortedFromTheRegistry()
         {
@@ -279,7 +272,6 @@ namespace Jam.Tests
                 return lLog.Entries.Cast<EventLogEntry>().ToArray();
         }
 
-        // G9
         [Fact]
         public void SimpleEventLogWritesToTheProductLogAndErrorsAlsoToApplication()
         {
@@ -295,7 +287,6 @@ namespace Jam.Tests
             Assert.Contains(Entries("Application"), e => e.Message == lError && e.EntryType == EventLogEntryType.Error);
         }
 
-        // G10
         [Fact]
         public void TypedRecordIsCutTo500CharactersAndItsDataReadBack()
         {
@@ -313,7 +304,6 @@ namespace Jam.Tests
             Assert.Equal(lMessage, lRead.EventMessage);
         }
 
-        // G15
         [Fact]
         public void EventLogListLoadsTheEntriesNewestFirst()
         {

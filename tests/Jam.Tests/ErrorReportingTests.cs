@@ -68,7 +68,7 @@ namespace Jam.Tests
             return lReport;
         }
 
-        // H2: the report carries the application, the exception chain and the assemblies, and is saved as
+        // The report carries the application, the exception chain and the assemblies, and is saved as
         // ErrorReport_{id}.xml, from which it loads back.
         [Fact]
         public void CreateReportBuildsAReportThatSavesAndLoadsBack()
@@ -111,7 +111,7 @@ namespace Jam.Tests
             Assert.Equal("caught", Assert.Single(ErrorReport.SavedErrorReports).ExceptionInfo.ExceptionData.Message);
         }
 
-        // H3: the saved reports go zipped to the web service at URL_API, and their files are deleted.
+        // The saved reports go zipped to the web service at URL_API, and their files are deleted.
         [Fact]
         public void SendSavedReportsPostsTheArchiveToTheWebService()
         {
@@ -141,7 +141,7 @@ namespace Jam.Tests
             Assert.Empty(Directory.GetFiles(_folder));
         }
 
-        // H3: when the web service refuses, the report goes by SMTP to POSTBOX_URL:25.
+        // When the web service refuses, the report goes by SMTP to POSTBOX_URL:25.
         [Fact]
         public void SendReportMailFallsBackToSmtpWhenTheWebServiceRefuses()
         {
@@ -174,7 +174,7 @@ namespace Jam.Tests
             Assert.Single(ErrorReport.SavedErrorReports);
         }
 
-        // H5 and the HttpForm slips: both parts arrive under CRLF headers, the file byte for byte, and the
+        // Both parts arrive under CRLF headers, the file byte for byte, and the
         // body ends with the closing delimiter.
         [Fact]
         public void HttpFormPostsAValueAndAFileAsMultipartForm()
@@ -198,7 +198,7 @@ namespace Jam.Tests
             }
         }
 
-        // H6: each temp file is a unique name under the application temp folder, deleted on Dispose.
+        // Each temp file is a unique name under the application temp folder, deleted on Dispose.
         [Fact]
         public void TempFileIsUniqueAndDeletedOnDispose()
         {

@@ -29,7 +29,6 @@ namespace Jam.Tests
         // A self-signed test certificate (CN=test), DER in Base64.
         private const string TestCertificate = "MIIBczCCARmgAwIBAgIUFeDwZkJphXarGJ+8TiWWciOFeG4wCgYIKoZIzj0EAwIwDzENMAsGA1UEAwwEdGVzdDAeFw0yNjEyMTMyMjEwMTRaFw0zNjEyMTAyMjEwMTRaMA8xDTALBgNVBAMMBHRlc3QwWTATBgcqhkjOPQIBBggqhkjOPQMBBwNCAAQZ292OBLYfReoOLvON7JvQ95CQ5NEU30P+kKx6hugu+ZPGMEcKb+F/VVBk1+ORaFoHgwY0fjdGtp9JiEhI5J6Fo1MwUTAdBgNVHQ4EFgQUSC413q0pf4rY2swbBGlSZWxiVcEwHwYDVR0jBBgwFoAUSC413q0pf4rY2swbBGlSZWxiVcEwDwYDVR0TAQH/BAUwAwEB/zAKBggqhkjOPQQDAgNIADBFAiBiVgJ7t/c+CudlH02Nj0d99DyxGSap3f3XmpajQJDAFwIhAO68Nnttvdl2/JVyanB/MlhGW8UV2xvnuYkzCOyOFBkz";
 
-        // B1
         [Fact]
         public void StringHelpersSplitFormatTruncateAndSecure()
         {
@@ -40,7 +39,6 @@ namespace Jam.Tests
             Assert.Equal("geheim", "geheim".ToSecureString().ConvertToUnsecureString());
         }
 
-        // B2
         [Fact]
         public void QuotedPrintableEncodesAndDecodes()
         {
@@ -59,7 +57,6 @@ namespace Jam.Tests
             Assert.Equal(lText, lEncoded.DecodeFromQuotedPrintable());
         }
 
-        // B3
         [Fact]
         public void StringEncryptionRoundTrips()
         {
@@ -72,7 +69,6 @@ namespace Jam.Tests
             Assert.Throws<ArgumentException>(() => "hello".EncryptAES("short"));
         }
 
-        // B4
         [Fact]
         public void XmlAttributesAndElementsAreReadTyped()
         {
@@ -96,7 +92,6 @@ namespace Jam.Tests
             Assert.Equal(7, lSrv.GetValueFromAttributeOrDefault("absent", 7));
         }
 
-        // B8
         [Fact]
         public void CollectionHelpersGetOrAddMoveAndFlags()
         {
@@ -110,7 +105,6 @@ namespace Jam.Tests
                          (AttributeTargets.Class | AttributeTargets.Method).GetFlags<AttributeTargets>().ToArray());
         }
 
-        // B5
         [Fact]
         public void ObjectToXmlFileAndBack()
         {
@@ -129,7 +123,6 @@ namespace Jam.Tests
             }
         }
 
-        // B6
         [Fact]
         public void IPv4PrivateAddresses()
         {
@@ -138,7 +131,7 @@ namespace Jam.Tests
             Assert.False(IPAddress.IPv6Loopback.IsIPv4PrivateAddress());
         }
 
-        // B8: one typed column per property (nullable as its underlying type), null as DBNull;
+        // One typed column per property (nullable as its underlying type), null as DBNull;
         // Browsable(false) cells stay empty when asked.
         [Fact]
         public void BindingListToDataTable()
@@ -153,7 +146,6 @@ namespace Jam.Tests
             Assert.Equal("s", lList.GetDataTable().Rows[0]["Secret"]);
         }
 
-        // B9
         [Fact]
         public void TimeSpanAsWords()
         {
@@ -162,7 +154,6 @@ namespace Jam.Tests
             Assert.Equal("1 d, 0 h, And, 5 min", new TimeSpan(1, 0, 5, 0).ToString(3, true, true));
         }
 
-        // B11
         [Fact]
         public void ReflectionAndObjectHelpers()
         {
@@ -183,7 +174,7 @@ namespace Jam.Tests
             Assert.Throws<ArgumentException>(() => lCert.GetCertHashSha256String());
         }
 
-        // B10: parameters are added to the query, existing ones kept; the other two helpers
+        // Parameters are added to the query, existing ones kept; the other two helpers
         // return the Uri unchanged because their scheme and slash texts are hidden strings ("").
         [Fact]
         public void UriHelpers()
@@ -196,7 +187,7 @@ namespace Jam.Tests
             Assert.Same(lUri, lUri.EnsureTrailingSlash());
         }
 
-        // B12: directories are skipped.
+        // Directories are skipped.
         [Fact]
         public void ZipEntryNames()
         {
@@ -218,7 +209,6 @@ namespace Jam.Tests
             }
         }
 
-        // B15
         [Fact]
         public void EventDataHolders()
         {
@@ -226,7 +216,6 @@ namespace Jam.Tests
             Assert.Equal("x", new EventArgs<string>("x").ReferencedObject);
         }
 
-        // B17
         [Fact]
         public void TypeTests()
         {
@@ -236,7 +225,6 @@ namespace Jam.Tests
             Assert.False(typeof(double).IsInteger());
         }
 
-        // B19
         [Fact]
         public void ExtendedStringList()
         {
@@ -248,7 +236,6 @@ namespace Jam.Tests
             Assert.Equal("beta,gamma", lNames.ToString(","));
         }
 
-        // B22
         [Fact]
         public void FileDialogFilterText()
         {

@@ -15,7 +15,7 @@ namespace Jam.Tests
         private static void ShowAbout(ProductType pType, Action<InformationForm, AboutControl, int> pCheck)
         {
             TestEnvironment.WithCoreObject(new BrineFenObject { Product = "Sample", ProductVarName = "Sample", Edition = "Standard Edition", Version = new Version(2, 5, 1, 300), ProductType = pType }, () =>
-                RunSta(() =>
+                TestEnvironment.RunSta(() =>
                 {
                     using (AboutControl lAbout = new AboutControl())
                     using (InformationForm lForm = new InformationForm(lAbout) { ShowInTaskbar = false })
@@ -29,7 +29,7 @@ namespace Jam.Tests
                 }));
         }
 
-        // J2: the about box of a trial shows the product, its version and addresses with Copy/Open URL, and the
+        // The about box of a trial shows the product, its version and addresses with Copy/Open URL, and the
         // trial panel with no days left (the trial stand-in has none).
         [Fact]
         public void AboutBoxShowsTheProductAndTheTrialPanel()

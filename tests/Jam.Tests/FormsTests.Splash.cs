@@ -1,6 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.Threading;
 using System.Windows.Forms;
 using Jam.Forms.UserForms;
 using Xunit;
@@ -23,18 +21,6 @@ namespace Jam.Tests
             return pParent.Controls.Find(pName, true)[0];
         }
 
-        private static bool WaitUntil(Func<bool> pCondition)
-        {
-            Stopwatch lWatch = Stopwatch.StartNew();
-            while (!pCondition())
-            {
-                if (lWatch.Elapsed > TimeSpan.FromSeconds(20))
-                    return false;
-                Thread.Sleep(50);
-            }
-            return true;
-        }
-
         // Mono's WinForms stays bound to the first thread that used it in a domain (a timer on a later thread
         // never ticks), so each splash test runs in an AppDomain of its own.
         private static void InNewDomain(CrossAppDomainDelegate pAction)
@@ -50,7 +36,7 @@ namespace Jam.Tests
             }
         }
 
-        // J1: the splash screen comes up on its own thread with the product data, the executable's icon (the
+        // The splash screen comes up on its own thread with the product data, the executable's icon (the
         // Mono bridge) and "Loading...", takes a new status message and is gone after Close(0).
         [Fact]
         public void SplashScreenShowsTheProductAndCloses()
@@ -81,7 +67,7 @@ namespace Jam.Tests
                 {
                     SplashScreen.Close(0);
                 }
-                Assert.True(WaitUntil(() => FindOpenForm("SplashForm") == null));
+                Assert.True(TestEnvironment.WaitUntil(() => FindOpenForm("SplashForm") == null));
             });
         }
 
@@ -98,7 +84,7 @@ namespace Jam.Tests
             SplashScreen.Close(300);
 
             Assert.NotNull(FindOpenForm("SplashForm"));
-            Assert.True(WaitUntil(() => FindOpenForm("SplashForm") == null));
+            Assert.True(TestEnvironment.WaitUntil(() => FindOpenForm("SplashForm") == null));
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Jam.Forms;
 using Jam.Forms.UserControls;
@@ -9,27 +8,11 @@ using Xunit;
 
 namespace Jam.Tests
 {
-    // The WinForms screens of section J, each run on an STA thread of its own and bounded in time (the test
+    // The WinForms screens, each run on an STA thread of its own and bounded in time (the test
     // command runs under xvfb-run). The splash and about tests read BrineFen.CoreObject, hence the collection.
     [Collection("BrineFen")]
     public partial class FormsTests
     {
-        private static void RunSta(Action pAction)
-        {
-            Exception lError = null;
-            Thread lThread = new Thread(() =>
-            {
-                try { pAction(); }
-                catch (Exception e) { lError = e; }
-            });
-            lThread.SetApartmentState(ApartmentState.STA);
-            lThread.IsBackground = true;
-            lThread.Start();
-            Assert.True(lThread.Join(TimeSpan.FromSeconds(60)), "the screen did not finish within 60 s");
-            if (lError != null)
-                throw new Exception("on the screen's thread", lError);
-        }
-
         // Paints the bar as the window would and returns the picture.
         private static Bitmap Paint(Control pControl)
         {
@@ -52,11 +35,11 @@ namespace Jam.Tests
             return pBar.Text + (string)lPercentage.Invoke(pBar, null);
         }
 
-        // J3: {Width=200, Text="Copying ", Value=40} reads "Copying 40%" and fills 40 % of the bar (about 80 px).
+        // {Width=200, Text="Copying ", Value=40} reads "Copying 40%" and fills 40 % of the bar (about 80 px).
         [Fact]
         public void ProgressBarShowsTheTextAndFillsToThePercentage()
         {
-            RunSta(() =>
+            TestEnvironment.RunSta(() =>
             {
                 using (LabelledProgressBar lBar = new LabelledProgressBar { Width = 200, Height = 23, Text = "Copying ", Value = 40 })
                 using (Bitmap lPicture = Paint(lBar))
@@ -73,7 +56,7 @@ namespace Jam.Tests
         [Fact]
         public void ProgressBarMeasuresFromMinimum()
         {
-            RunSta(() =>
+            TestEnvironment.RunSta(() =>
             {
                 using (LabelledProgressBar lBar = new LabelledProgressBar { Width = 200, Height = 23, Maximum = 150, Minimum = 50, Value = 100, Text = "" })
                 {
@@ -89,12 +72,12 @@ namespace Jam.Tests
             });
         }
 
-        // J4: the control shows the wait cursor inside the block and its old cursor after it; without a
+        // The control shows the wait cursor inside the block and its old cursor after it; without a
         // control the application's cursor is switched.
         [Fact]
         public void CursorSwitchShowsTheWaitCursorAroundWork()
         {
-            RunSta(() =>
+            TestEnvironment.RunSta(() =>
             {
                 using (Panel lPanel = new Panel())
                 {
@@ -114,11 +97,11 @@ namespace Jam.Tests
             });
         }
 
-        // J5: the pages of a TablessControl are switched by code; only the selected one is shown.
+        // The pages of a TablessControl are switched by code; only the selected one is shown.
         [Fact]
         public void TablessControlSwitchesPagesByCode()
         {
-            RunSta(() =>
+            TestEnvironment.RunSta(() =>
             {
                 using (Form lForm = new Form { ShowInTaskbar = false })
                 {

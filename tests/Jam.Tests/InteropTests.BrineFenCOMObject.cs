@@ -31,7 +31,7 @@ namespace Jam.Tests
         }
 
         // The COM object's product data lives on BrineFen.CoreObject: each test works on its own.
-        // I1: the sink is called on the thread that set Events.
+        // The sink is called on the thread that set Events.
         [Fact]
         public void HandleExceptionReachesTheSinkOnTheThreadThatSetEvents()
         {
@@ -63,7 +63,7 @@ namespace Jam.Tests
             Assert.Equal(lHostThreadId, lSink.ThreadId);
         }
 
-        // I1 without a sink: the exception goes to the event log and is thrown again.
+        // Without a sink the exception goes to the event log and is thrown again.
         [Fact]
         public void HandleExceptionWithoutSinkRethrows()
         {
@@ -77,7 +77,7 @@ namespace Jam.Tests
             });
         }
 
-        // I2, and the slip: the handlers report through the object the host initialized. The host's
+        // The handlers report through the object the host initialized. The host's
         // UI thread sets the sink, initializes and keeps pumping, as the handlers stay for the process.
         [Fact]
         public void InitializeRoutesUnhandledWinFormsExceptionsToTheSink()
@@ -107,7 +107,7 @@ namespace Jam.Tests
             Assert.Equal(lHostThreadId, lSink.ThreadId);
         }
 
-        // I3, and the slip: product data set on the COM object is what BrineFen.CoreObject reads.
+        // Product data set on the COM object is what BrineFen.CoreObject reads.
         [Fact]
         public void ProductDataReachesTheCoreObjectAndLanguageIsSet()
         {

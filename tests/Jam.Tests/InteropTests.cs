@@ -14,7 +14,6 @@ namespace Jam.Tests
 {
     public class InteropTests
     {
-        // I4
         [Fact]
         public void CryptProviderEncryptsToRijndaelFormatAndDecryptsBack()
         {
@@ -36,7 +35,7 @@ namespace Jam.Tests
             Assert.NotEqual("secret", lResult);
         }
 
-        // I5, and the separator slip: a HashPassword result must verify.
+        // A HashPassword result must verify.
         [Fact]
         public void HashPasswordVerifiesOnlyTheSamePassword()
         {
@@ -46,7 +45,6 @@ namespace Jam.Tests
             Assert.False(lHash.VerifyPasswordHash("pW"));
         }
 
-        // I6
         [Fact]
         public void EnumConvertPassesEnumsAndRefusesOtherTypes()
         {
@@ -55,7 +53,7 @@ namespace Jam.Tests
             Assert.Throws<ArgumentException>(() => COMConverter.EnumConvert<DayOfWeek>(1));
         }
 
-        // What ADGroupHelper (I7) hands out: Current past the end refuses, GetEnumerator starts afresh.
+        // What ADGroupHelper hands out: Current past the end refuses, GetEnumerator starts afresh.
         [Fact]
         public void StringEnumeratorStopsAtTheEndAndRestartsFresh()
         {
@@ -72,7 +70,7 @@ namespace Jam.Tests
             Assert.Equal("Users", lFresh.Current);
         }
 
-        // I10: [enc][gz][n][key blob][index][AES(gzip(plain))]
+        // Layout: [enc][gz][n][key blob][index][AES(gzip(plain))]
         [Fact]
         public void PayloadDecryptorUnpacksAnEncryptedCompressedPayload()
         {

@@ -8,7 +8,6 @@ namespace Jam.Tests
 {
     public class ProcessExTests
     {
-        // F1
         [Fact]
         public void ProcessExStartsScriptsThroughTheirHostAndCapturesOutput()
         {

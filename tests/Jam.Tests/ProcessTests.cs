@@ -47,18 +47,6 @@ namespace Jam.Tests
             return path;
         }
 
-        private static bool WaitUntil(Func<bool> pCondition, int pMilliseconds = 10000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!pCondition())
-            {
-                if (watch.ElapsedMilliseconds > pMilliseconds)
-                    return false;
-                Thread.Sleep(50);
-            }
-            return true;
-        }
-
         private SingleConsoleProcessController ConsoleController(string pScript, string pReadySignal, int pWaitSeconds = 10)
         {
             return new SingleConsoleProcessController(new SingleConsoleProcessControllerConfig
@@ -71,7 +59,6 @@ namespace Jam.Tests
             });
         }
 
-        // F3
         [Fact]
         public void ProcessHostControllerRestartsAnExitedChildUntilDeclined()
         {
@@ -81,8 +68,8 @@ namespace Jam.Tests
             {
                 host.UnexpectedExit += (s, e) => e.Value = Interlocked.Increment(ref exits) < 2;
                 var first = host.Process;
-                Assert.True(WaitUntil(() => host.Process != first));
-                Assert.True(WaitUntil(() => exits == 2));
+                Assert.True(TestEnvironment.WaitUntil(() => host.Process != first));
+                Assert.True(TestEnvironment.WaitUntil(() => exits == 2));
                 Thread.Sleep(300);
                 Assert.True(host.Process.HasExited);
                 Assert.Equal(2, exits);
@@ -100,7 +87,6 @@ namespace Jam.Tests
             host.Dispose();
         }
 
-        // F4
         [Fact]
         public void ConsoleControllerIsReadyOnTheReadyLineAndStops()
         {
@@ -190,7 +176,6 @@ namespace Jam.Tests
             }
         }
 
-        // F5
         private sealed class Pool : MultiProcessControllerBase<ControlledConsoleProcess>
         {
             private readonly string _script;
@@ -234,7 +219,7 @@ namespace Jam.Tests
         private Guid WaitForOneProcessOtherThan(Pool pPool, Guid pOld)
         {
             Guid[] ids = null;
-            Assert.True(WaitUntil(() => { pPool.Poke(); ids = pPool.Ids; return ids.Length == 1 && ids[0] != pOld; }));
+            Assert.True(TestEnvironment.WaitUntil(() => { pPool.Poke(); ids = pPool.Ids; return ids.Length == 1 && ids[0] != pOld; }));
             return ids[0];
         }
 
@@ -266,7 +251,7 @@ namespace Jam.Tests
                 using (var pool = new Pool(Script("exec sleep 30"), config))
                 {
                     Assert.True(pool.Start());
-                    Assert.True(WaitUntil(() => pool.FirstId != Guid.Empty));
+                    Assert.True(TestEnvironment.WaitUntil(() => pool.FirstId != Guid.Empty));
                     WaitForOneProcessOtherThan(pool, pool.FirstId);
                     Assert.Equal(0, pool.UnexpectedProcessExitCount);
                     Assert.True(pool.KillAndWaitForExit());
@@ -274,7 +259,6 @@ namespace Jam.Tests
             }
         }
 
-        // F6
         private sealed class Worker : QueuedCommandWorker
         {
             public Worker(string pId, int pThreads = 1, bool pStopOnError = true) : base(pId, pStopOnError)
@@ -305,7 +289,7 @@ namespace Jam.Tests
                     worker.Enqueue(() => done.Enqueue(n + "@" + Thread.CurrentThread.Name), "Work");
                 }
                 worker.Enqueue(() => throw new FormatException("bad"), "Broken");
-                Assert.True(WaitUntil(() => error != null));
+                Assert.True(TestEnvironment.WaitUntil(() => error != null));
                 Assert.Equal(new[] { "0@id-Thread#0", "1@id-Thread#0", "2@id-Thread#0" }, done.ToArray());
                 var handlingException = Assert.IsType<CommandHandlingException>(error.Exception);
                 Assert.Equal("Broken", handlingException.CommandName);
@@ -324,7 +308,7 @@ namespace Jam.Tests
             Assert.True(worker.Start());
             for (var i = 0; i < 2; i++)
                 worker.Enqueue(() => { Interlocked.Increment(ref busy); gate.Wait(); }, "Block");
-            Assert.True(WaitUntil(() => busy == 2));
+            Assert.True(TestEnvironment.WaitUntil(() => busy == 2));
             for (var i = 0; i < 3; i++)
                 worker.Enqueue(() => { Interlocked.Increment(ref runs); Thread.Sleep(50); }, "Count");
             new Thread(() => { Thread.Sleep(200); gate.Set(); }).Start();
@@ -333,7 +317,6 @@ namespace Jam.Tests
             Assert.Equal(3, runs);
         }
 
-        // F7
         [Fact]
         public void ThreadPoolRunsTasksAndCancelsARunningOne()
         {
@@ -353,7 +336,7 @@ namespace Jam.Tests
             for (var i = 0; i < 5; i++)
                 pool.QueueTask(r => Interlocked.Increment(ref count));
             // Dispose joins only the idle workers, so the results are awaited first.
-            Assert.True(WaitUntil(() => sawCancel && count == 5, 5000));
+            Assert.True(TestEnvironment.WaitUntil(() => sawCancel && count == 5, 5000));
             Thread.Sleep(100);
             pool.Dispose();
             Assert.Equal(5, count);

@@ -13,7 +13,7 @@ namespace Jam.Tests
     // The tests that need BrineFen.cs in Jam.dll (see Jam.Tests.csproj).
     public partial class ProductCoreTests
     {
-        // C1: the product data set by the host; the addresses built from hidden strings are empty.
+        // The product data set by the host; the addresses built from hidden strings are empty.
         [Fact]
         public void CoreObjectCarriesTheProductData()
         {
@@ -29,7 +29,7 @@ namespace Jam.Tests
             });
         }
 
-        // C2: start-up registers the mappings and leaves the UI language alone (the host's company
+        // Start-up registers the mappings and leaves the UI language alone (the host's company
         // name is null under Mono); a second start-up is refused.
         [Fact]
         public void InitializeRegistersTheMappingsOnce()
@@ -45,7 +45,7 @@ namespace Jam.Tests
             Assert.Throws<InvalidOperationException>(() => BrineFen.Initialize());
         }
 
-        // C4: the edition flag comes from the product's settings key under HKLM ("True" gives 2,
+        // The edition flag comes from the product's settings key under HKLM ("True" gives 2,
         // anything else 0).
         [Fact]
         public void TrialLicenseReadsTheEditionFromTheSettingsKey()
@@ -71,7 +71,7 @@ namespace Jam.Tests
             });
         }
 
-        // C5: a debug licence set on the core object answers with its fixed values; the default
+        // A debug licence set on the core object answers with its fixed values; the default
         // licence of a core object still refuses.
         [Fact]
         public void DebugLicenseOnTheCoreObjectIsValid()

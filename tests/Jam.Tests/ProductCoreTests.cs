@@ -61,7 +61,7 @@ namespace Jam.Tests
     [Collection("BrineFen")]
     public partial class ProductCoreTests
     {
-        // C3: with no key installed the Armadillo licence is invalid and the customer falls back to 123.
+        // With no key installed the Armadillo licence is invalid and the customer falls back to 123.
         [Fact]
         public void ArmadilloLicenseRefusesWithoutAKey()
         {
@@ -73,14 +73,14 @@ namespace Jam.Tests
             Assert.Equal(false, lLicense.OpenLicenseKeyDialog());
         }
 
-        // C6: a file without a signature does not pass the check.
+        // A file without a signature does not pass the check.
         [Fact]
         public void SignCheckRefusesAnUnsignedFile()
         {
             Assert.False(SignCheck.Verify(typeof(SignCheck).Assembly.Location));
         }
 
-        // C7: switches come from the featuretoggle section of the application configuration file;
+        // Switches come from the featuretoggle section of the application configuration file;
         // a feature without "enabled" or missing from the file is off, and Load fills every flag.
         [Fact]
         public void FeatureToggleReadsTheApplicationConfiguration()
@@ -104,7 +104,7 @@ namespace Jam.Tests
             }
         }
 
-        // C8: a registered code mapping gives its text; an unmapped value, property or type gives its name.
+        // A registered code mapping gives its text; an unmapped value, property or type gives its name.
         [Fact]
         public void CodeMappingsGiveTheMappedTextOrTheName()
         {
@@ -118,7 +118,7 @@ namespace Jam.Tests
             Assert.Throws<ArgumentException>(() => lProvider.Register(new TimeUnitResourceMapping()));
         }
 
-        // C9: the TimeUnit .resources give the display name; there is no description or icon. A value
+        // The TimeUnit .resources give the display name; there is no description or icon. A value
         // with no enum member (here a number) falls back to its name instead of throwing.
         [Fact]
         public void ResourceFilesGiveDisplayNamesAndFallBackForValuesWithoutMember()
@@ -131,7 +131,7 @@ namespace Jam.Tests
             Assert.Equal("99", lProvider.GetDisplayName((TimeUnit)99));
         }
 
-        // C10: strings, images and enum translations from the assemblies' .resources; a missing key
+        // Strings, images and enum translations from the assemblies' .resources; a missing key
         // gives the element name.
         [Fact]
         public void RemoteResourceFindsStringsImagesAndEnumTranslations()
@@ -144,7 +144,7 @@ namespace Jam.Tests
             Assert.Equal("Green", lResources.GetEnumTranslation(typeof(Color), "Green"));
         }
 
-        // C11: the resource attributes name the keys that a display tag shows.
+        // The resource attributes name the keys that a display tag shows.
         [Fact]
         public void DisplayNameTagShowsTheResourceDisplayName()
         {

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -16,7 +15,7 @@ namespace Jam.Tests
     {
         private const BindingFlags cPrivate = BindingFlags.Instance | BindingFlags.NonPublic;
 
-        // K3: a prerequisite with alternatives below it, as RemoteInstallerControl.AddPrerequisite takes it.
+        // A prerequisite with alternatives below it, as RemoteInstallerControl.AddPrerequisite takes it.
         [Fact]
         public void PrerequisiteTree()
         {
@@ -37,11 +36,11 @@ namespace Jam.Tests
         [Fact]
         public void ControlOpensAndListsComputersOnce()
         {
-            RunSta(() =>
+            TestEnvironment.RunSta(() =>
             {
                 using (var lControl = new RemoteInstallerControl())
                 {
-                    WaitFor(() => lControl.ListPopulated);
+                    Assert.True(TestEnvironment.WaitUntil(() => lControl.ListPopulated, pDoEvents: true));
 
                     var lView = (NetComputerListView)typeof(RemoteInstallerControl).GetField("ComputersView", cPrivate).GetValue(lControl);
                     var lPanel = (ProgressPanel)typeof(RemoteInstallerControl).GetField("progressPanel", cPrivate).GetValue(lControl);
@@ -62,14 +61,14 @@ namespace Jam.Tests
         [Fact]
         public void CheckMarksAComputerItCannotAsk()
         {
-            RunSta(() =>
+            TestEnvironment.RunSta(() =>
             {
                 using (var lForm = new Form())
                 {
                     var lControl = new RemoteInstallerControl { Dock = DockStyle.Fill };
                     lForm.Controls.Add(lControl);
                     lForm.Show();
-                    WaitFor(() => lControl.ListPopulated);
+                    Assert.True(TestEnvironment.WaitUntil(() => lControl.ListPopulated, pDoEvents: true));
                     lControl.InstallerPath = typeof(RemoteInstallerControl).Assembly.Location;
                     var lView = (NetComputerListView)typeof(RemoteInstallerControl).GetField("ComputersView", cPrivate).GetValue(lControl);
                     var lPanel = (ProgressPanel)typeof(RemoteInstallerControl).GetField("progressPanel", cPrivate).GetValue(lControl);
@@ -77,7 +76,7 @@ namespace Jam.Tests
 
                     lControl.CheckIfProductIsInstalled();
                     Assert.True(lPanel.Visible);
-                    WaitFor(() => !lPanel.Visible);
+                    Assert.True(TestEnvironment.WaitUntil(() => !lPanel.Visible, pDoEvents: true));
 
                     Assert.Equal(4, lItem.ImageIndex);
                     Assert.Equal(System.Drawing.Color.LightGray, lItem.BackColor);
@@ -92,11 +91,11 @@ namespace Jam.Tests
         [Fact]
         public void InstallFirstReadsTheProductName()
         {
-            RunSta(() =>
+            TestEnvironment.RunSta(() =>
             {
                 using (var lControl = new RemoteInstallerControl())
                 {
-                    WaitFor(() => lControl.ListPopulated);
+                    Assert.True(TestEnvironment.WaitUntil(() => lControl.ListPopulated, pDoEvents: true));
                     lControl.InstallerPath = typeof(RemoteInstallerControl).Assembly.Location;
                     var lView = (NetComputerListView)typeof(RemoteInstallerControl).GetField("ComputersView", cPrivate).GetValue(lControl);
                     string lHost = new string('h', 300);
@@ -115,7 +114,7 @@ namespace Jam.Tests
         [Fact]
         public void SetObjectToControlSetsOnTheControlThread()
         {
-            RunSta(() =>
+            TestEnvironment.RunSta(() =>
             {
                 using (var lForm = new Form())
                 {
@@ -134,7 +133,7 @@ namespace Jam.Tests
                         ReflectionUtils.SetObjectToControl(lLabel, "Text", "done");
                         ReflectionUtils.SetObjectWithSubObjectToControl(lView, lItem, "ImageIndex", 3);
                     });
-                    WaitFor(() => lSetter.IsCompleted);
+                    Assert.True(TestEnvironment.WaitUntil(() => lSetter.IsCompleted, pDoEvents: true));
                     Assert.Null(lSetter.Exception);
 
                     Assert.Equal("done", lLabel.Text);
@@ -155,32 +154,5 @@ namespace Jam.Tests
             }
         }
 
-        // WinForms work runs on a thread of its own that ends with the test: under Mono a later window's
-        // timer ends no loop while the thread that first used WinForms still lives.
-        private static void RunSta(Action pAction)
-        {
-            Exception lError = null;
-            Thread lThread = new Thread(() =>
-            {
-                try { pAction(); }
-                catch (Exception e) { lError = e; }
-            });
-            lThread.SetApartmentState(ApartmentState.STA);
-            lThread.Start();
-            Assert.True(lThread.Join(TimeSpan.FromSeconds(60)), "timed out");
-            if (lError != null)
-                throw new Exception("on the test's WinForms thread", lError);
-        }
-
-        private static void WaitFor(Func<bool> pCondition)
-        {
-            Stopwatch lWatch = Stopwatch.StartNew();
-            while (!pCondition())
-            {
-                Assert.True(lWatch.Elapsed < TimeSpan.FromSeconds(20), "timed out");
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-        }
     }
 }

@@ -84,7 +84,6 @@ namespace Jam.Tests
             if (Directory.Exists(lCompanyFolder) && !Directory.EnumerateFileSystemEntries(lCompanyFolder).Any()) Directory.Delete(lCompanyFolder);
         }
 
-        // M1
         [Fact]
         public void XmlFileSettingsProviderExSavesToProductFolderAndReloads()
         {
@@ -106,7 +105,7 @@ namespace Jam.Tests
             }
         }
 
-        // M2, and the slip: the value was written as <Name> but read from /Settings/Setting[@name], and each save appended an element
+        // Slip: the value was written as <Name> but read from /Settings/Setting[@name], and each save appended an element
         [Fact]
         public void XmlFileSettingsProviderReadsBackTheSavedValueAndReplacesIt()
         {
@@ -134,7 +133,6 @@ namespace Jam.Tests
             }
         }
 
-        // M3
         [Fact]
         public void SettingsSwitcherCopiesOrgFileOverUserConfigAndRestoresAtExit()
         {
@@ -171,7 +169,6 @@ namespace Jam.Tests
             }
         }
 
-        // M4
         [Fact]
         public void DelphiGlobalOptionsAreReadIntoProperties()
         {
@@ -194,7 +191,6 @@ namespace Jam.Tests
             }
         }
 
-        // M5
         [Fact]
         public void XmlEscaperEscapesAndUnescapes()
         {

@@ -32,7 +32,7 @@ namespace Jam.Tests
             public List<string> Items { get; set; } = new List<string>();
         }
 
-        // B7: the tree is copied into the target parent; a second copy to the same place fails.
+        // The tree is copied into the target parent; a second copy to the same place fails.
         [Fact]
         public void DirectoryCopyToCopiesTheTreeAndRefusesAnExistingTarget()
         {
@@ -48,7 +48,7 @@ namespace Jam.Tests
             Assert.Throws<IOException>(() => lSource.CopyTo(lTarget));
         }
 
-        // B13: the Windows version checks say false on this machine.
+        // The Windows version checks say false on this machine.
         [Fact]
         public void OsVersionChecksAreFalseOffWindows()
         {
@@ -56,7 +56,7 @@ namespace Jam.Tests
             Assert.False(Environment.OSVersion.IsWindows7WindowsServer2008R2OrNewer());
         }
 
-        // B14: the function runs in a throw-away domain; a by-reference result is refused.
+        // The function runs in a throw-away domain; a by-reference result is refused.
         [Fact]
         public void AppDomainExecutorRunsTheFunctionAndRefusesByReferenceResults()
         {
@@ -64,7 +64,7 @@ namespace Jam.Tests
             Assert.Throws<ArgumentException>(() => AppDomainExecutor.Execute(() => new ByReference()));
         }
 
-        // B16: type, message and inner messages, without the hidden separators; TestException
+        // Type, message and inner messages, without the hidden separators; TestException
         // reads its text under the designer's key.
         [Fact]
         public void PrintableExceptionTextsHoldTypeAndMessages()
@@ -76,7 +76,7 @@ namespace Jam.Tests
             Assert.Equal("This is a CYSAREN Software test exception.", new TestException().Message);
         }
 
-        // B18 follows StrCmpLogicalW (shlwapi); the null rules are decided before that call.
+        // The order follows StrCmpLogicalW (shlwapi); the null rules are decided before that call.
         [Fact]
         public void LogicalComparerOrdersNullFirst()
         {
@@ -88,7 +88,7 @@ namespace Jam.Tests
             Assert.False(lComparer.Equals("Folder8", "Folder10"));
         }
 
-        // B20: deep copies through the binary and the XML serializers, XML and binary (Base64)
+        // Deep copies through the binary and the XML serializers, XML and binary (Base64)
         // round trips, and property access by name.
         [Fact]
         public void ReflectionUtilsCloneSerializeAndAccessByName()
@@ -108,7 +108,7 @@ namespace Jam.Tests
             Assert.Equal("m", ReflectionUtils.GetFromObject(lNode, "Name"));
         }
 
-        // B21: mscorlib is an assembly; a native ELF file and a file too short for the PE offsets
+        // mscorlib is an assembly; a native ELF file and a file too short for the PE offsets
         // are not (neither throws).
         [Fact]
         public void IsAssemblyTellsManagedFromNativeAndShortFiles()

@@ -29,7 +29,7 @@ namespace Jam.Tests
             File.Delete(mExePath);
         }
 
-        // O1: started without arguments (as the service manager starts it) the executable is meant to
+        // Started without arguments (as the service manager starts it) the executable is meant to
         // run as a service; an unknown switch shows the usage hint, waits for a line and is refused.
         [Fact]
         public void HandleServiceExeParamsTellsServiceRunFromWrongParameters()

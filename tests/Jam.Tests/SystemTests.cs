@@ -16,14 +16,14 @@ namespace Jam.Tests
 {
     public class SystemTests
     {
-        // O8: the LDAP escapes and quotes go, the attribute type stays.
+        // The LDAP escapes and quotes go, the attribute type stays.
         [Fact]
         public void RemoveLDIFTokensStripsEscapesAndQuotes()
         {
             Assert.Equal("CN=a,b", ADUtils.RemoveLDIFTokens("CN=\"a\\,b\""));
         }
 
-        // O9: a CIDR range knows its bounds, size and members; a dash range enumerates its addresses.
+        // A CIDR range knows its bounds, size and members; a dash range enumerates its addresses.
         [Fact]
         public void IPAddressRangeParsesCidrAndDashRanges()
         {
@@ -46,7 +46,7 @@ namespace Jam.Tests
                 IPAddressRange.Parse("255.255.255.254/31").Take(3).Select(a => a.ToString()).ToArray());
         }
 
-        // O10: a port with an established TCP connection is in use; once closed it is free again.
+        // A port with an established TCP connection is in use; once closed it is free again.
         [Fact]
         public void NetAddressIsPortOpenSeesAnActiveConnection()
         {
@@ -67,7 +67,7 @@ namespace Jam.Tests
             Assert.Equal("192.168.1.0255.255.255.0", (string)new NetAddress("192.168.1.0", "255.255.255.0"));
         }
 
-        // O11: error codes map to their Win32 and HRESULT values; a formatted value carries its unit.
+        // Error codes map to their Win32 and HRESULT values; a formatted value carries its unit.
         [Fact]
         public void ErrorCodesAndFormattedObjectGiveTheirValues()
         {
@@ -77,7 +77,7 @@ namespace Jam.Tests
             Assert.Equal("5 MB", new FormattedObject("5", typeof(ByteUnit)) { Index = 2 }.ToString());
         }
 
-        // O11 and slip: a health record read from bytes decodes its counters and temperatures, and two
+        // A health record read from bytes decodes its counters and temperatures, and two
         // records read from equal bytes are equal (the byte[] fields were compared by reference).
         [Fact]
         public void NvmeHealthInfoLogDecodesAndComparesByContent()

@@ -13,7 +13,7 @@ namespace Jam.Tests
             public string Name { get; set; }
         }
 
-        // E1: the date of the built-in time template and a context object's property.
+        // The date of the built-in time template and a context object's property.
         [Fact]
         public void ApplyFillsTheDateAndAContextObjectsProperty()
         {
@@ -24,7 +24,7 @@ namespace Jam.Tests
             Assert.Equal("Hi Alice", lHello);
         }
 
-        // E2: a user text template fills its variable.
+        // A user text template fills its variable.
         [Fact]
         public void ApplyFillsAUserTextTemplate()
         {

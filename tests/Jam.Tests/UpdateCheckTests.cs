@@ -235,7 +235,7 @@ namespace Jam.Tests
             _server.Reset(null);
         }
 
-        // L1: the version reply of the server gives the new version (update available, or up to date), a failed
+        // The version reply of the server gives the new version (update available, or up to date), a failed
         // request throws; right after a check no automatic check is due, 16 days later it is.
         [Fact]
         public void CheckReadsTheNewVersionAndTheCheckFallsDueAfter15Days()
@@ -290,7 +290,7 @@ namespace Jam.Tests
             Assert.All(_server.Requests, pRequest => Assert.Equal("UpdateSample/3.1.2.0", pRequest.UserAgent));
         }
 
-        // L2: the download lands in %TEMP%\{Product}_Update.exe; the new key is asked for with the customer's data
+        // The download lands in %TEMP%\{Product}_Update.exe; the new key is asked for with the customer's data
         // and "unauthorized" becomes UnauthorizedAccessException.
         [Fact]
         public async Task DownloadAndNewKeyComeFromTheServer()
@@ -320,7 +320,7 @@ namespace Jam.Tests
             File.Delete(lFile);
         }
 
-        // L3: the XP-fallback dialog reads "X.YZ" and offers the download page, says the version is current, or
+        // The XP-fallback dialog reads "X.YZ" and offers the download page, says the version is current, or
         // says the check failed. Mono's WinForms stays bound to the first thread that used it, so the dialog runs
         // in an AppDomain of its own and leaves nothing behind for the other tests.
         [Fact]
@@ -339,7 +339,7 @@ namespace Jam.Tests
             Assert.Equal(new object[] { "The check for updates could not be completed. Please try again later.", false }, InNewDomain(ShowXPFallbackInDomain, "Text", "YesVisible"));
         }
 
-        // L4: before Vista, and so on Linux, ShowDialog shows the XP-fallback dialog with the check result (the
+        // Before Vista, and so on Linux, ShowDialog shows the XP-fallback dialog with the check result (the
         // TaskDialog path is Windows-only).
         [Fact]
         public void ShowDialogFallsBackToTheXPDialogBeforeVista()
@@ -349,7 +349,7 @@ namespace Jam.Tests
             Assert.Equal(new object[] { "Version 3.1.4 of UpdateSample is available. Do you want to open the download page now?" }, InNewDomain(ShowDialogInDomain, "Text"));
         }
 
-        // L5 and the Mono bridge: the proxy comes from the Internet Settings key of the registry; without the key
+        // The proxy comes from the Internet Settings key of the registry; without the key
         // there is no proxy. Each reading runs in a new AppDomain, as the reader keeps the key it found.
         [Fact]
         public void ProxySettingsComeFromTheRegistry()

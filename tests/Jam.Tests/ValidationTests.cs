@@ -11,7 +11,7 @@ namespace Jam.Tests
 {
     public class ValidationTests
     {
-        // D1: single validators and a chain that stops at the first failure.
+        // Single validators and a chain that stops at the first failure.
         [Fact]
         public void PortValidatorAndChainGiveResultObjects()
         {
@@ -37,7 +37,7 @@ namespace Jam.Tests
             Assert.Throws<InvalidOperationException>(() => new MinMaxValidator(null, null));
         }
 
-        // D2: lists of hosts and addresses, one message line per bad entry.
+        // Lists of hosts and addresses, one message line per bad entry.
         [Fact]
         public void MultiValidatorsReportEachBadEntry()
         {
@@ -67,7 +67,7 @@ namespace Jam.Tests
             Assert.Equal("'10.0.0.1' is not a valid IPv6 address.", lV6.ErrorMessage);
         }
 
-        // D3: IsValid + ErrorMessage validators.
+        // IsValid + ErrorMessage validators.
         [Fact]
         public void PathValidatorsSetErrorMessage()
         {
@@ -97,7 +97,7 @@ namespace Jam.Tests
             public string Nickname { get => _nickname; set { _nickname = value; OnPropertyChanged(); } }
         }
 
-        // D4: a bindable object validates on change and publishes errors.
+        // A bindable object validates on change and publishes errors.
         [Fact]
         public void ObservableObjectValidatesOnChange()
         {
