@@ -190,12 +190,11 @@ namespace Jam.Forms.UserControls
                     methodArgs[2] = allUsers;
 
                     uint ret;
-                    // An existing file of the same name on the target is reused as it stands and
-                    // is not overwritten, so a stale package there would be installed instead.
-                    if ((!(m_Localhost)) &&
-                        (!File.Exists(@"\\" + m_ComputerName + @"\c$\" + Path.GetFileName(pMsiFilePath))))
+                    // An existing file of the same name on the target is overwritten, so the
+                    // supplied package is always the one installed.
+                    if (!(m_Localhost))
                     {
-                        File.Copy(pMsiFilePath, @"\\" + m_ComputerName + @"\c$\" + Path.GetFileName(pMsiFilePath));
+                        File.Copy(pMsiFilePath, @"\\" + m_ComputerName + @"\c$\" + Path.GetFileName(pMsiFilePath), true);
                     }
                     // Install on Win32_Product returns a Windows Installer code, where 0 means
                     // success; any other code is turned into an exception, and the remote copy is
