@@ -28,6 +28,7 @@ namespace Jam.Interop.UI
     private ElementHost mElementHost;
     private bool mIsMappingForDesigner;
     private readonly bool useWPF;
+    private static bool sLanguageMetadataOverridden;
 
     #endregion
 
@@ -103,9 +104,13 @@ namespace Jam.Interop.UI
       // However, WPF related resources - the framework resources - already get the right culture
       // setting this way. The ientries of the WPF controls are not served by WPF-Framework Resources;
       // they always use the settings for default culture of the running instance of a control.
-      FrameworkElement.LanguageProperty.OverrideMetadata(
-        typeof (FrameworkElement),
-        new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
+      if ((!sLanguageMetadataOverridden))
+      {
+        FrameworkElement.LanguageProperty.OverrideMetadata(
+          typeof (FrameworkElement),
+          new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
+        sLanguageMetadataOverridden = true;
+      }
 
       // WpfControl is read only once, at Load. The base class returns null, so subclasses must
       // override it and have the element ready by then.
