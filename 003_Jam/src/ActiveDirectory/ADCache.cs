@@ -22,8 +22,8 @@ namespace Jam.ActiveDirectory
    public class ADCache
    {
       /// <summary>
-      /// Shared lock used only by GetGroupsOfAdUser. The synchronized members lock on the instance
-      /// instead.
+      /// Shared lock used only by GetGroupsOfAdUser, which also locks on the instance like the other
+      /// synchronized members.
       /// </summary>
       private static readonly object mLock = new object();
       /// <summary>
@@ -44,6 +44,7 @@ namespace Jam.ActiveDirectory
       private readonly int mLastMailAddressesCount;
       private StringCollectionEx mMailAddresses;
       private StringCollectionEx mMailAddressesWithSystemMails;
+      private StringCollectionEx mMailAddressesWithoutSystemMails;
       private Dictionary<string, Collection<string>> mMailboxesOfServers;
       private int? mMailboxesCount;
       private Dictionary<string, StringCollectionEx> mSendAsFullAccessUsers;
@@ -156,7 +157,7 @@ namespace Jam.ActiveDirectory
             {
                // Only a SystemException from the query is caught and logged. The empty fallback is
                // returned without being cached, so the next call queries again.
-               results = ADQuery("(&(msExchLastExchangeChangedTime=*)(msExchInconsistentState!=*))", new[] { "name" });
+               results = ADQuery("(&(msExchLastExchangeChangedTime=*)(!(msExchInconsistentState=*)))", new[] { "name" });
             }
             catch (SystemException se)
             {
@@ -203,8 +204,8 @@ namespace Jam.ActiveDirectory
              System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
          get
          {
-            // Goes through GetAllMailAddresses and so shares its cache. If that was first filled
-            // with system addresses kept, this property returns them too.
+            // Goes through GetAllMailAddresses and so shares its cache for the list without system
+            // addresses.
             return mMailAddresses ?? (mMailAddresses = GetAllMailAddresses(true));
          }
          protected set { mMailAddresses = value; }
@@ -240,17 +241,17 @@ namespace Jam.ActiveDirectory
       /// </summary>
       /// <param name="pUpn">the user principal name of the user to process</param>
       /// <returns>a generic List of the ADGroup type, a null reference, if the user has no group refences</returns>
+      [System.Runtime.CompilerServices.MethodImpl(
+          System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
       public List<ADGroup> GetGroupsOfAdUser(string pUpn)
       {
          // A null pUpn makes ContainsKey throw. A user without groups is cached as whatever
          // GetGroupsOfAdUserStandard returns, which may be null.
          CheckLastRequeryInterval();
-         // This method is not synchronized, so two threads can both see null here and each create
-         // a map, and one of them will be lost.
+         // This method is synchronized on the instance, so only one thread creates the map.
          if (mAdGroupsOfUsers == null) mAdGroupsOfUsers = new Dictionary<string, List<ADGroup>>();
 
-         // Checked again inside the lock because another thread may have added the key in the
-         // meantime. Dictionary.Add would throw on a duplicate key.
+         // Checked again inside the lock. Dictionary.Add would throw on a duplicate key.
          if (!mAdGroupsOfUsers.ContainsKey(pUpn))
          {
             lock (mLock)
@@ -264,8 +265,7 @@ namespace Jam.ActiveDirectory
             }
          }
 
-         // The map can be set to null by a reset on another thread between the check and this
-         // lookup.
+         // A reset runs under the same instance lock, so the map stays set until this lookup.
          return mAdGroupsOfUsers[pUpn];
       }
 
@@ -304,18 +304,20 @@ namespace Jam.ActiveDirectory
       public StringCollectionEx GetAllMailAddresses(bool pRemoveSystemAddresses)
       {
          CheckLastRequeryInterval();
-         if (mMailAddressesWithSystemMails == null)
+         var cached = pRemoveSystemAddresses ? mMailAddressesWithoutSystemMails : mMailAddressesWithSystemMails;
+         if (cached == null)
          {
             using (var results = ADQuery(
                 "(&(mail=*)(objectCategory=user))", new[] { "mail", "mailNickname" }))
             {
-               // The first call decides whether system addresses are removed. Later calls return
-               // the cached list whatever pRemoveSystemAddresses is, until the next reset.
-               mMailAddressesWithSystemMails = GetMailAddressesFromADSearchResults(results, pRemoveSystemAddresses);
+               // One list is cached for each value of pRemoveSystemAddresses until the next reset.
+               cached = GetMailAddressesFromADSearchResults(results, pRemoveSystemAddresses);
             }
+            if (pRemoveSystemAddresses) mMailAddressesWithoutSystemMails = cached;
+            else mMailAddressesWithSystemMails = cached;
          }
 
-         return mMailAddressesWithSystemMails;
+         return cached;
       }
 
       [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
@@ -484,6 +486,8 @@ namespace Jam.ActiveDirectory
       /// AllMailboxes, ExchangeStoreServers and the per-server mailbox map are not cleared here, so
       /// once filled they stay filled until their setters are used.
       /// </summary>
+      [System.Runtime.CompilerServices.MethodImpl(
+          System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
       public void Reset()
       {
          mMailAddressesOfUsers = null;
@@ -494,6 +498,7 @@ namespace Jam.ActiveDirectory
          mDomainAdminMailAdresses = null;
          mLastMailAdresses = null;
          mMailAddressesWithSystemMails = null;
+         mMailAddressesWithoutSystemMails = null;
          mAdGroupsOfUsers = null;
       }
    }
