@@ -52,7 +52,7 @@ namespace Jam.ActiveDirectory
 
           if (mEnumarateUsersAndGroups)
             {
-            if (lValues.Contains(EvtaLin.Utils.ConvertX("5i5zCueHEEueKZSNvrNaTvBe", -231285633)) && !lValues.Contains("top"))
+            if (lValues.Contains(EvtaLin.Utils.ConvertX("5i5zCueHEEueKZSNvrNaTvBe", -231285633)))
               {
               // Keyed by the path property, so two results with the same path, or several without
               // one (empty key), make Add throw.
@@ -71,9 +71,9 @@ namespace Jam.ActiveDirectory
             }
           else
             {
-            // Without user and group enumeration, only entries whose class list holds neither
-            // "top" nor "group" are added, and always as groups.
-            if (!lValues.Contains("top") && !lValues.Contains("group"))
+            // Without user and group enumeration, only entries whose class list does not hold
+            // "group" are added, and always as groups.
+            if (!lValues.Contains("group"))
               {
               Children.Add(lPath, new ADObjectInfo(lName, lDisplayName, item.Path, ADObjectType.Group));
               }
