@@ -47,6 +47,8 @@ namespace Jam.ActiveDirectory
         pReader.ReadEndElement();
         lPropertyIndex++;
         }
+
+      pReader.ReadEndElement();
       }
 
     public void WriteXml(XmlWriter pWriter)
