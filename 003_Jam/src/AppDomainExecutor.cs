@@ -25,13 +25,16 @@ namespace Jam
 
             AppDomain lAppDomain = AppDomain.CreateDomain(lDomainName, null, lAppDomainSetup);
 
-            var lResult = ((RemoteInvoker)lAppDomain.CreateInstanceAndUnwrap(Assembly.GetExecutingAssembly().FullName, typeof(RemoteInvoker).FullName)).InvokeFunc(pFunction);
-
-            // Unloading happens only after the result has returned. The type check above keeps
-            // that result usable here.
-            AppDomain.Unload(lAppDomain);
-
-            return lResult;
+            try
+            {
+                return ((RemoteInvoker)lAppDomain.CreateInstanceAndUnwrap(Assembly.GetExecutingAssembly().FullName, typeof(RemoteInvoker).FullName)).InvokeFunc(pFunction);
+            }
+            finally
+            {
+                // Unloading happens only after the call has finished. The type check above keeps
+                // that result usable here.
+                AppDomain.Unload(lAppDomain);
+            }
         }
 
         public static TResult Execute<T1, TResult>(T1 pParam1, Func<T1, TResult> pFunction)
@@ -46,11 +49,14 @@ namespace Jam
 
             AppDomain lAppDomain = AppDomain.CreateDomain(lDomainName, null, lAppDomainSetup);
 
-            var lResult = ((RemoteInvoker)lAppDomain.CreateInstanceAndUnwrap(Assembly.GetExecutingAssembly().FullName, typeof(RemoteInvoker).FullName)).InvokeWithArg(pParam1, pFunction);
-
-            AppDomain.Unload(lAppDomain);
-
-            return lResult;
+            try
+            {
+                return ((RemoteInvoker)lAppDomain.CreateInstanceAndUnwrap(Assembly.GetExecutingAssembly().FullName, typeof(RemoteInvoker).FullName)).InvokeWithArg(pParam1, pFunction);
+            }
+            finally
+            {
+                AppDomain.Unload(lAppDomain);
+            }
         }
 
         public static TResult Execute<T1, T2, TResult>(T1 pParam1, T2 pParam2, Func<T1, T2, TResult> pFunction)
@@ -65,11 +71,14 @@ namespace Jam
 
             AppDomain lAppDomain = AppDomain.CreateDomain(lDomainName, null, lAppDomainSetup);
 
-            var lResult = ((RemoteInvoker)lAppDomain.CreateInstanceAndUnwrap(Assembly.GetExecutingAssembly().FullName, typeof(RemoteInvoker).FullName)).InvokeWithTwoArgs(pParam1, pParam2, pFunction);
-
-            AppDomain.Unload(lAppDomain);
-
-            return lResult;
+            try
+            {
+                return ((RemoteInvoker)lAppDomain.CreateInstanceAndUnwrap(Assembly.GetExecutingAssembly().FullName, typeof(RemoteInvoker).FullName)).InvokeWithTwoArgs(pParam1, pParam2, pFunction);
+            }
+            finally
+            {
+                AppDomain.Unload(lAppDomain);
+            }
         }
 
         /// <summary>
