@@ -344,6 +344,15 @@ namespace Jam.ComponentModel
           typeof(T),
           GetType()
         }));
+        if (!string.IsNullOrEmpty(m_IndexedObjectProperty))
+        {
+          foreach (var item in Items)
+          {
+            var key = item.GetType().GetProperty(m_IndexedObjectProperty).GetValue(item, null);
+            if (!IndexDictionary.ContainsKey(key))
+              IndexDictionary.Add(key, item);
+          }
+        }
         // The path is kept only when the file exists; a missing file leaves an empty list and the
         // previous path.
         m_SavePath = pFilename;
@@ -363,8 +372,7 @@ namespace Jam.ComponentModel
       // With no snapshot the list was never filtered, so there is nothing to restore.
       if (m_Unfiltered != null)
       {
-        // An empty snapshot leaves the filtered contents and the snapshot in place, so a later
-        // filter still starts from it.
+        // An empty snapshot leaves the filtered contents in place.
         if (m_Unfiltered.Count > 0)
         {
           base.ClearItems();
@@ -374,11 +382,11 @@ namespace Jam.ComponentModel
             // raise per-item events; one Reset follows instead.
             Items.Add(obj);
           }
-          // The snapshot is dropped only after restoring, so the next filter takes a fresh copy
-          // that includes any edits made since.
-          m_Unfiltered = null;
           OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
+        // The snapshot is dropped only after restoring, so the next filter takes a fresh copy
+        // that includes any edits made since.
+        m_Unfiltered = null;
       }
     }
 
@@ -455,6 +463,7 @@ namespace Jam.ComponentModel
     protected override void ClearItems()
     {
       base.ClearItems();
+      IndexDictionary.Clear();
       m_Unfiltered = null;
     }
 
@@ -528,6 +537,8 @@ namespace Jam.ComponentModel
       // The item is inserted before it is indexed, so a key lookup that throws leaves the item in
       // the list but not in the dictionary.
       base.InsertItem(index, item);
+      if (m_Unfiltered != null)
+        m_Unfiltered.Items.Add(item);
 
       if (!string.IsNullOrEmpty(m_IndexedObjectProperty))
       {
@@ -558,6 +569,8 @@ namespace Jam.ComponentModel
           GetProperty(m_IndexedObjectProperty).GetValue(delete, null));
       }
 
+      if (m_Unfiltered != null)
+        m_Unfiltered.Items.Remove(this[index]);
       base.RemoveItem(index);
     }
 
