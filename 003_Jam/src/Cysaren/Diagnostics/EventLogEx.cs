@@ -182,9 +182,11 @@ namespace Jam.Diagnostics
             using (var searcher = new ManagementObjectSearcher(new ManagementScope(host + NAMESPACE), new ObjectQuery(query)))
                 foreach (ManagementObject item in searcher.Get())
                 {
-                    // Sources is read as a string array; the loop assumes every returned log
-                    // object carries a non-null value.
+                    // Sources is read as a string array; a log object without a value is
+                    // skipped.
                     string[] messages = (string[])item.Properties["Sources"].Value;
+                    if (messages == null)
+                        continue;
                     for (int index = 0; index < messages.Length; index++)
                     {
                         string source = messages[index];
