@@ -216,6 +216,7 @@ namespace Jam.Diagnostics
             if (m_PreInitialized)
                 return true;
 
+            base.ClearItems();
             InitBackgroundThread();
 
             // The first min(50, Number) entries load synchronously. Any failure leaves
