@@ -100,8 +100,8 @@ namespace Jam.Forms.CheckForUpdate
 					string[] lVersionParts = lResponseBytesAsString.Split( '.' );
 					
 					// A reply without a dot or with nothing after it throws
-					// IndexOutOfRangeException here, which the bare catch logs and rethrows past
-					// the outer handlers to the caller.
+					// IndexOutOfRangeException here, which is reported like an unparsable
+					// version number.
 					try
 					{
 						// dabei Trennen wird den String in MajorDigit, MinorDigit, Build auf 
@@ -124,6 +124,22 @@ namespace Jam.Forms.CheckForUpdate
 						
 						Trace.WriteLine( "Version number could not be parsed! System.FormatException : {0}", lEx.Message );
 												
+						return false;
+					}
+					catch( IndexOutOfRangeException lEx )
+					{
+						this.m_LatestVersion = null;
+						
+						Trace.WriteLine( "Version number could not be parsed! System.IndexOutOfRangeException : {0}", lEx.Message );
+						
+						return false;
+					}
+					catch( OverflowException lEx )
+					{
+						this.m_LatestVersion = null;
+						
+						Trace.WriteLine( "Version number could not be parsed! System.OverflowException : {0}", lEx.Message );
+						
 						return false;
 					}
 					catch
