@@ -103,13 +103,15 @@ namespace Jam.Net.Mail
         }
 
         /// <summary>
-        /// Reads the addresses back out of an existing message. The collection properties start out
-        /// null and are not created here, so they must be set before a message with To, Cc or Bcc
-        /// entries is passed in.
+        /// Reads the addresses back out of an existing message. The collection properties are
+        /// created here as empty collections before the addresses are added.
         /// </summary>
         public MailMessageInfo(Mail_Message pMail)
         {
             Mail = pMail;
+            Recipients = new StringCollectionEx();
+            CCRecipients = new StringCollectionEx();
+            BCCRecipients = new StringCollectionEx();
             foreach (Mail_t_Mailbox lTO in pMail.To)
             {
                 Recipients.Add(lTO.Address);
