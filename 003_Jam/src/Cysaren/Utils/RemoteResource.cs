@@ -232,10 +232,8 @@ namespace Jam.Utils
 				{
 					if (resourceHandlers[pAssembly].LastUsedResourceManager != null)
 					{
-						T val3 = (T) Convert.ChangeType(
-							resourceHandlers[pAssembly].LastUsedResourceManager.GetObject(pResourceValue,
-								CultureInfo.CurrentUICulture), typeof(T),
-							CultureInfo.CurrentCulture);
+						T val3 = resourceHandlers[pAssembly].LastUsedResourceManager.GetObject(pResourceValue,
+								CultureInfo.CurrentUICulture) as T;
 						if (val3 is Bitmap)
 						{
 							return val3;
@@ -249,9 +247,7 @@ namespace Jam.Utils
 					while (enumerator3.MoveNext())
 					{
 						ResourceManager current2 = enumerator3.Current;
-						T val4 = (T) Convert.ChangeType(
-							current2.GetObject(pResourceValue, CultureInfo.CurrentUICulture),
-							typeof(T), CultureInfo.CurrentCulture);
+						T val4 = current2.GetObject(pResourceValue, CultureInfo.CurrentUICulture) as T;
 						if (val4 is Bitmap)
 						{
 							resourceHandlers[pAssembly].LastUsedResourceManager = current2;
