@@ -42,15 +42,17 @@ namespace Jam.Utils
     }
 
     /// <summary>
-    /// The chained constructor adds the split entries before this body runs, so pTrim and
-    /// pTrimPrecedingZero affect only later additions. The entries already added were trimmed under
-    /// the default settings.
+    /// pTrim and pTrimPrecedingZero are set before the split entries are added, so they apply to
+    /// those entries and to later additions.
     /// </summary>
     public StringCollectionEx(string pContent, string[] pSeparator, bool pTrim, bool pTrimPrecedingZero)
-      : this(pContent, pSeparator, StringSplitOptions.RemoveEmptyEntries)
     {
       this.TrimLines = pTrim;
       this.TrimPrecedingZero = pTrimPrecedingZero;
+      if (string.IsNullOrEmpty(pContent))
+        return;
+      this.Separators = pSeparator;
+      this.AddRange(pContent.Split(this.Separators, StringSplitOptions.RemoveEmptyEntries));
     }
 
     public StringCollectionEx(string pContent, string[] pSeparator, StringSplitOptions pStringSplitOptions)
@@ -183,13 +185,15 @@ namespace Jam.Utils
     public int Add(string value)
     {
       // An empty or null value is dropped unless split options are None, and with duplicates
-      // disallowed the check runs on the value as given, before trimming and lower-casing.
-      if (this.TextStringSplitOptions != StringSplitOptions.None && string.IsNullOrEmpty(value) || !this.AllowDuplicates && this.Contains(value))
+      // disallowed the check runs on the value after trimming and lower-casing.
+      if (this.TextStringSplitOptions != StringSplitOptions.None && string.IsNullOrEmpty(value))
         return -1;
       if (this.TrimLines)
         value = value.TrimEx(this.TrimPrecedingZero);
       if (this.ConvertToLower)
         value = value.ToLower(CultureInfo.CurrentCulture);
+      if (!this.AllowDuplicates && this.Contains(value))
+        return -1;
       if (!this.Sorted)
         return base.Add(value);
       base.Add(value);
@@ -261,9 +265,9 @@ namespace Jam.Utils
     public int IndexOf(string pValue)
     {
       // When sorted, the search runs on a copied array and returns a negative number if the value
-      // is absent. With IgnoreCase the lower-cased value is looked up.
+      // is absent. With IgnoreCase the lower-cased value is looked up with a case-insensitive comparer.
       if (this.Sorted)
-        return this.IgnoreCase ? Array.BinarySearch<string>(this.ToArray(), pValue.ToLower(CultureInfo.CurrentCulture)) : Array.BinarySearch<string>(this.ToArray(), pValue);
+        return this.IgnoreCase ? Array.BinarySearch<string>(this.ToArray(), pValue.ToLower(CultureInfo.CurrentCulture), StringComparer.CurrentCultureIgnoreCase) : Array.BinarySearch<string>(this.ToArray(), pValue);
       for (int index = 0; index < this.Count; ++index)
       {
         if (string.Equals(this[index], pValue, this.StringComparisonType))
