@@ -94,11 +94,28 @@ namespace Jam.Data
       /// <summary>
       /// overriden to support equal operators
       /// </summary>
+      /// <param name="obj">the object to compare to</param>
+      /// <returns>true if Id and Name are equal, otherwise false</returns>
+      public override bool Equals(object obj)
+      {
+         IdNameListElement<TId, TName> other = obj as IdNameListElement<TId, TName>;
+         if ((object)other == null)
+         {
+            return false;
+         }
+
+         return object.Equals(_mId, other._mId) && object.Equals(_mName, other._mName);
+      }
+
+      /// <summary>
+      /// overriden to support equal operators
+      /// </summary>
       /// <returns>the HashCode</returns>
       public override int GetHashCode()
       {
-         // Uses the object hash, not a hash of Id or Name.
-         return base.GetHashCode();
+         // Combines the hashes of Id and Name.
+         int hash = _mId == null ? 0 : _mId.GetHashCode();
+         return hash * 31 + (_mName == null ? 0 : _mName.GetHashCode());
       }
 
       /// <summary>
