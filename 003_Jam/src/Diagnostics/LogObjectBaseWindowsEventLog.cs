@@ -33,10 +33,9 @@ namespace Jam.Diagnostics
 
 			// An entry with attached bytes is rebuilt from its serialized data, and the message
 			// and source come from that data. An entry without bytes falls back to its text and
-			// the default source.
-			if (pEventLogEntry.Data.Length > 0)
+			// the default source, as does an entry whose bytes cannot be read back.
+			if (pEventLogEntry.Data.Length > 0 && (Data = DeserializeData(pEventLogEntry)) != null)
 			{
-				Data = DeserializeData(pEventLogEntry);
 				Data.EventLogEntry = pEventLogEntry;
 				EventSource = pEventLogEntry.Source;
 				EventMessage = Data.LogMessage;
