@@ -165,10 +165,11 @@ namespace Jam.Diagnostics.Logging
                 }
 
                 var lPatternReplaced = GetPatternFieldValue(lPatternField, pMessage, pSection, pLevel, pException);
+                var lRightLength = lParseMessage.Length - lEndPos - EndPatternChar.Length;
                 lParseMessage = InsertFixingLength(lParseMessage, lPatternReplaced, lStartPos, lEndPos, lPaddingSpace);
-                // The search resumes at the replaced position. If an inserted value holds
-                // "{$...$}", it is parsed as a field too.
-                lStartPos = lParseMessage.IndexOf(StartPatternChar, lStartPos, StringComparison.OrdinalIgnoreCase);
+                // The search resumes after the inserted value, so "{$...$}" text inside it is
+                // not parsed as a field.
+                lStartPos = lParseMessage.IndexOf(StartPatternChar, lParseMessage.Length - lRightLength, StringComparison.OrdinalIgnoreCase);
             }
 
             // Trim removes the trailing newline the default format leaves when there is no

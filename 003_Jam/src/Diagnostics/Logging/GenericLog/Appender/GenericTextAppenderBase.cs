@@ -111,8 +111,8 @@ namespace Jam.Diagnostics.Logging.GenericLog.Appender
       #region Private Methods
 
       /// <summary>
-      /// Replaces each {$...$} placeholder in MessageFormat one at a time until no start marker is
-      /// left, then trims the result.
+      /// Replaces each {$...$} placeholder in MessageFormat one at a time, left to right, then trims
+      /// the result.
       /// </summary>
       private string Format(string message, string category, LogLevel level, Exception exception)
       {
@@ -172,7 +172,11 @@ namespace Jam.Diagnostics.Logging.GenericLog.Appender
             //now replace this placeholder
             string newValue = ParsePlaceholders(currentValue, message, category, level, exception);
 
+            int postfixLength = result.Length - indexEnd - MIDDLETEMPLATE_ENDING.Length;
             result = ReplacePlaceholder(result, newValue, indexStart, indexEnd, padLeft);
+            // The search resumes after the inserted value, so "{$...$}" text inside it is not
+            // parsed as a placeholder.
+            indexStart = result.Length - postfixLength;
          }
 
          // Trim removes the trailing line break when the exception part is empty.
