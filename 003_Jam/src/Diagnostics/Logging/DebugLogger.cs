@@ -34,13 +34,13 @@ namespace Jam.Diagnostics.Logging
             if (pException != null)
             {
                 var exceptionAsString = pException != null ? pException.ToString() : null;
-                var message = String.Empty;
+                var message = String.Format("[{0}] {1}: {2}{3}{4}", pLogLevel, _loggerName, pMessage, Environment.NewLine, exceptionAsString);
                 System.Diagnostics.Debug.WriteLine(message);
             }
             else
             {
                 var message = Environment.NewLine +
-                              String.Empty;
+                              String.Format("[{0}] {1}: {2}", pLogLevel, _loggerName, pMessage);
                 System.Diagnostics.Debug.WriteLine(message);
             }
         }
