@@ -119,14 +119,14 @@ namespace Jam.Diagnostics.Logging.GenericLog.Appender {
                                 // None mode keeps a single file: once the next entry would push it
                                 // past MaxFileSize, the same number of bytes as the new entry is
                                 // cut from the start.
-                                if (vInfo.Length + Encoding.GetByteCount(pMessage) > MaxFileSize) {
-                                    PerformBackupCopyTruncate(Encoding.GetByteCount(pMessage));
+                                if (vInfo.Length + Encoding.GetByteCount(pMessage + Environment.NewLine) > MaxFileSize) {
+                                    PerformBackupCopyTruncate(Encoding.GetByteCount(pMessage + Environment.NewLine));
                                 }
 
                                 break;
                             case FileBackupMode.Size:
 
-                                if (vInfo.Length + Encoding.GetByteCount(pMessage) > MaxFileSize) {
+                                if (vInfo.Length + Encoding.GetByteCount(pMessage + Environment.NewLine) > MaxFileSize) {
                                     PerformBackupMove(FileBackupMode.Size);
                                 }
 
@@ -157,7 +157,7 @@ namespace Jam.Diagnostics.Logging.GenericLog.Appender {
                     // The oldest copy is deleted first so the shift below can move each numbered
                     // copy up by one without a name clash; e.g. with 5, "log.txt.4" becomes
                     // "log.txt.5" and the current file becomes "log.txt.1".
-                    File.Delete(string.Format(CultureInfo.InvariantCulture, "{0}.{1}", FilePath, MaxBackupFiles));
+                    File.Delete(string.Format(CultureInfo.InvariantCulture, "{0}.{1}", FilePath, Math.Max(MaxBackupFiles, 1)));
 
                     for (int vIterator = MaxBackupFiles - 1; vIterator > 0; vIterator--) {
                         if (!File.Exists(string.Format(CultureInfo.InvariantCulture, "{0}.{1}", FilePath, vIterator))) {
