@@ -36,9 +36,14 @@ namespace Jam.Diagnostics.Logging
 
     public override void TraceEvent(TraceEventCache pEventCache, string pSource, TraceEventType pEventType, int pID, string pMessage)
     {
-      // Forwards with no format arguments, so both TraceEvent overloads share one filter check and
-      // one level mapping.
-      this.TraceEvent(pEventCache, pSource, pEventType, pID, pMessage, new object[0]);
+      // Checks the filter with no format arguments and logs the message as a format argument, so
+      // both TraceEvent overloads share one level mapping.
+      if (this.ShouldLogTrace(pEventCache, pSource, pEventType, pID, pMessage) == false)
+      {
+        return;
+      }
+
+      this.LogTrace(pEventType, "{0}", pMessage);
     }
 
     public override void TraceEvent(TraceEventCache pEventCache, string pSource, TraceEventType pEventType, int pID, string pFormat, params object[] pArgs)
@@ -72,7 +77,7 @@ namespace Jam.Diagnostics.Logging
         formatString = pDataArray.ToString("{0}", null);
       }
 
-      this.LogTrace(pEventType, formatString);
+      this.LogTrace(pEventType, "{0}", formatString);
     }
 
     private bool ShouldLogTrace(TraceEventCache pEventCache, string pSource, TraceEventType pEventType, int pID, string pMessage, object[] pFormatArgs = null, object pData = null, object[] pDataArray = null)
