@@ -19,7 +19,7 @@ namespace Jam.Diagnostics.Logging.WindowsEventLog
     public static string GetRecentErrorsFromEventLog<T>(int pLogAgeInMilliseconds)
     {
       long logAgeInMs = pLogAgeInMilliseconds;
-      string queryString = "*[System/TimeCreated/@SystemTime >= timediff(current-time()) - timediff({1})]".FormatString(SimpleWindowsEventLog.WindowsEventLog.Log, logAgeInMs);
+      string queryString = "*[System[TimeCreated[timediff(@SystemTime) <= {1}]]]".FormatString(SimpleWindowsEventLog.WindowsEventLog.Log, logAgeInMs);
       
       // ReverseDirection makes the reader return the newest events first, so the text lists the
       // most recent entry first.
