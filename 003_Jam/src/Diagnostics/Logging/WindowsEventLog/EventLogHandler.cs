@@ -305,9 +305,9 @@ namespace Jam.Diagnostics.Logging.WindowsEventLog
         }
         private void _eventWatcher_EventRecordWritten(object pDummy, EventRecordWrittenEventArgs e)
         {
-            // Invoke is synchronous, so the watcher's callback thread waits until the UI thread
-            // has added the entry.
-            _uiDispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate
+            // BeginInvoke is asynchronous, so the watcher's callback thread queues the entry for
+            // the UI thread and does not wait for it to be added.
+            _uiDispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
             {
                 _AddTheEvent(e);
             });
@@ -423,9 +423,10 @@ namespace Jam.Diagnostics.Logging.WindowsEventLog
             // UI thread. ContinueReading restores the cursor through the dispatcher.
             Mouse.OverrideCursor = Cursors.Wait;
 
-            // StartNew with an async lambda yields Task<Task>. ContinueWith runs when that outer
-            // task ends, faulted or not, so the busy flag is cleared either way.
+            // StartNew with an async lambda yields Task<Task>, which is unwrapped. ContinueWith runs
+            // when the inner read task ends, faulted or not, so the busy flag is cleared either way.
             await Task.Factory.StartNew(() => ReadEventsAsync(pItemsToRead), TaskCreationOptions.LongRunning)
+                .Unwrap()
                 .ContinueWith<Task>(t => ContinueReading())
                 .ConfigureAwait(false);
         }
@@ -506,7 +507,7 @@ namespace Jam.Diagnostics.Logging.WindowsEventLog
                 // Details load on another long-running thread only after the entries are shown, so
                 // rows appear before their details.
                 await Task.Factory.StartNew(() => LoadBatchDetailsAsync(pEntries), TaskCreationOptions.LongRunning)
-                    .ConfigureAwait(false);
+                    .Unwrap().ConfigureAwait(false);
             }
         }
 
