@@ -140,7 +140,14 @@ namespace Jam.Diagnostics
                 for (Int32 index = 0; index < processes.Length; index++)
                 {
                     Process runningProcess = processes[index];
-                    CloseProcess(runningProcess);
+                    try
+                    {
+                        CloseProcess(runningProcess);
+                    }
+                    catch (Win32Exception)
+                    {
+                        // the process belongs to another user or session and cannot be accessed. skip it.
+                    }
                 }
                 return;
             }

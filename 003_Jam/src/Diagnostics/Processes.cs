@@ -54,7 +54,14 @@ namespace Jam.Diagnostics
             {
                 using (lProcess)
                 {
-                    lProcess.Kill();
+                    try
+                    {
+                        lProcess.Kill();
+                    }
+                    catch (System.ComponentModel.Win32Exception)
+                    {
+                        // the process belongs to another user or session and cannot be accessed. skip it.
+                    }
                 }
             }
         }
