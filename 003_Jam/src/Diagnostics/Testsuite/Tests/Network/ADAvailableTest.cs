@@ -19,8 +19,11 @@ namespace Jam.Diagnostics.Testsuite.Tests.Network {
             try {
                 Domain.GetCurrentDomain();
             } catch (ActiveDirectoryObjectNotFoundException e) {
-                // Only a not-found error becomes Failure; any other exception from the lookup
+                // Not-found and directory operation errors become Failure; any other exception from the lookup
                 // propagates to the caller instead of producing a result.
+                return new DiagnosticDefaultTestResult(DiagnosticTestState.Failure,
+                    Resources.ADIsNotAvailable0.FormatString(e.Message));
+            } catch (ActiveDirectoryOperationException e) {
                 return new DiagnosticDefaultTestResult(DiagnosticTestState.Failure,
                     Resources.ADIsNotAvailable0.FormatString(e.Message));
             }

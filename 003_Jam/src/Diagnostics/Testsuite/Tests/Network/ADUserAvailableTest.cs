@@ -26,13 +26,19 @@ namespace Jam.Diagnostics.Testsuite.Tests.Network {
         /// </summary>
         public override IDiagnosticTestResult Execute() {
             // Enumerates every user in the directory, so run time grows with directory size.
-            foreach (string user in ADUtils.GetAllUsers()) {
-                // Exact ordinal comparison: differing case or a domain prefix reports the user as
-                // missing.
-                if (user == this.Username) {
-                    return new DiagnosticDefaultTestResult(
-                        DiagnosticTestState.Success, Resources.User0WasFoundInTheDomain.FormatString(this.Username));
+            try {
+                foreach (string user in ADUtils.GetAllUsers()) {
+                    // Exact ordinal comparison: differing case or a domain prefix reports the user as
+                    // missing.
+                    if (user == this.Username) {
+                        return new DiagnosticDefaultTestResult(
+                            DiagnosticTestState.Success, Resources.User0WasFoundInTheDomain.FormatString(this.Username));
+                    }
                 }
+            } catch (System.Runtime.InteropServices.COMException e) {
+                // No reachable domain.
+                return new DiagnosticDefaultTestResult(DiagnosticTestState.Failure,
+                    Resources.ADIsNotAvailable0.FormatString(e.Message));
             }
 
             // Also the result when the user list is empty.
