@@ -152,7 +152,7 @@ namespace Jam.Diagnostics.Testsuite.Tests.OperatingSystem
 
         /// <summary>
         /// Checks the thresholds from highest to lowest, so a value maps to the highest version
-        /// whose threshold it reaches; e.g. 394900 gives "4.7.2".
+        /// whose threshold it reaches; e.g. 394900 gives "4.6.2".
         /// </summary>
         private static string getNetVersionFromInt(int pVersion)
         {
@@ -162,23 +162,32 @@ namespace Jam.Diagnostics.Testsuite.Tests.OperatingSystem
             if (pVersion >= 528040)
                 return "4.8";
 
-            if (pVersion >= 394802)
+            if (pVersion >= 461808)
                 return "4.7.2";
 
-            if (pVersion >= 394254)
+            if (pVersion >= 461308)
                 return "4.7.1";
 
-            if (pVersion >= 393295)
+            if (pVersion >= 460798)
                 return "4.7";
 
-            if (pVersion >= 379893)
+            if (pVersion >= 394802)
                 return "4.6.2";
 
-            if (pVersion >= 378675)
+            if (pVersion >= 394254)
                 return "4.6.1";
 
-            if (pVersion >= 378389)
+            if (pVersion >= 393295)
                 return "4.6";
+
+            if (pVersion >= 379893)
+                return "4.5.2";
+
+            if (pVersion >= 378675)
+                return "4.5.1";
+
+            if (pVersion >= 378389)
+                return "4.5";
 
             // A release number below every threshold adds nothing to the list.
             return String.Empty;
