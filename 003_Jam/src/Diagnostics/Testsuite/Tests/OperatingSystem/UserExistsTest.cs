@@ -48,9 +48,9 @@ namespace Jam.Diagnostics.Testsuite.Tests.OperatingSystem
             result.State = DiagnosticTestState.Failure;
             result.Message = Resources.User0NotFound.FormatString(Username);
 
-            // Queries every Win32_UserAccount instance, which can include domain accounts as well
-            // as local ones.
-            using (var directoryEntrys = new ManagementObjectSearcher(new SelectQuery("Win32_UserAccount")))
+            // Queries only the Win32_UserAccount instances of local accounts, leaving domain
+            // accounts out.
+            using (var directoryEntrys = new ManagementObjectSearcher(new SelectQuery("Win32_UserAccount", "LocalAccount = True")))
             using (var objectCollection = directoryEntrys.Get())
                 foreach (var managementObject in objectCollection)
                     using (var directoryEntry = (ManagementObject)managementObject)
