@@ -132,10 +132,9 @@ namespace Jam.ErrorReporting
         public ErrorReportViewModel()
         {
             this.isMainVisible = true;
-            // The field initializer copied ErrorReport.TakesScreenshot, but this line overrides
-            // it, so every instance starts with screenshots disallowed until
+            // Every instance starts with the global ErrorReport.TakesScreenshot setting until
             // IsAppendScreenshotIsAllowed is set.
-            this.isAppendScreenshotIsAllowed = false;
+            this.isAppendScreenshotIsAllowed = ErrorReport.TakesScreenshot;
             try
             {
                 // GetEntryAssembly can return null when hosted from unmanaged code, and extracting
