@@ -450,12 +450,19 @@ namespace Jam.ErrorReporting
       reportCount++;
       lastReportTime = DateTime.Now;
 
+      // Without a window callback the report is handled as in silent mode.
+      if (errorReportWindowCallback == null)
+      {
+        HandleReportError(pReport);
+        return;
+      }
+
       // The window runs on its own STA thread with its own dispatcher, because WPF windows need an
       // STA thread and the failing thread may have none or may be unusable.
       var thread = new Thread(() =>
       {
         // errorReportWindowCallback is set only by the InitErrorReporting overload that takes it;
-        // without that call this line throws on the report thread.
+        // the check above ensures it is set here.
         var lErrorHandler = errorReportWindowCallback();
         lErrorHandler.Closed += delegate
         {
@@ -509,9 +516,9 @@ namespace Jam.ErrorReporting
 
     private static void TaskScheduler_UnobservedTaskException(object pSender, UnobservedTaskExceptionEventArgs pEventArgs)
     {
-      // The report is fatal when the task exception was still unobserved; SetObserved afterwards
+      // The report is never fatal for an unobserved task exception; SetObserved afterwards
       // keeps the runtime from treating it as an unhandled error.
-      OnCurrentDomainUnhandledException(pSender, new UnhandledExceptionEventArgs(pEventArgs.Exception, !pEventArgs.Observed));
+      OnCurrentDomainUnhandledException(pSender, new UnhandledExceptionEventArgs(pEventArgs.Exception, false));
       pEventArgs.SetObserved();
     }
 

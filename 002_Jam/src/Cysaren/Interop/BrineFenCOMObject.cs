@@ -479,9 +479,9 @@ namespace Jam.Interop
       object sender,
       System.Threading.Tasks.UnobservedTaskExceptionEventArgs e)
     {
-      // Observed is false unless an earlier handler called SetObserved, so such exceptions are
-      // normally reported as terminating.
-      HandleDO_Exception(sender, new UnhandledExceptionEventArgs(e.Exception, !e.Observed));
+      // An unobserved task exception does not end the process, so it is never reported as
+      // terminating.
+      HandleDO_Exception(sender, new UnhandledExceptionEventArgs(e.Exception, false));
     }
   } //BrineFenCOMObject
 
