@@ -88,7 +88,7 @@ namespace Jam.ExtensionMethods
     }
     public static List<string> ToList(this Enum pEnum)
     {
-      return pEnum.ToString().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+      return pEnum.ToString().Split(new[] { ", " }, StringSplitOptions.RemoveEmptyEntries).ToList();
     }
   }
 }
