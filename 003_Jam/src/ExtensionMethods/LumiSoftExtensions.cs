@@ -109,7 +109,7 @@ namespace Jam.ExtensionMethods
                 return null;
             }
 
-            return response.Answers.Cast<DNS_rr_MX>().OrderBy(e => e.Preference).ToList();
+            return response.Answers.OfType<DNS_rr_MX>().OrderBy(e => e.Preference).ToList();
         }
     }
 #pragma warning restore 612,618
