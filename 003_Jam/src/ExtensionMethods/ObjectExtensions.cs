@@ -106,10 +106,9 @@ namespace Jam.ExtensionMethods
         /// <returns>Returns negative number if was not successful.</returns>
         public static long GetSizeXML(this object pObject)
         {
-            XmlSerializer xmlSerializer = pObject.GetType().GetXmlSerializer();
-
             try
             {
+                XmlSerializer xmlSerializer = pObject.GetType().GetXmlSerializer();
                 using (var ms = new MemoryStream())
                 {
                     xmlSerializer.Serialize(ms, pObject);
@@ -117,6 +116,10 @@ namespace Jam.ExtensionMethods
                 }
             }
             catch (SerializationException)
+            {
+                return -1;
+            }
+            catch (InvalidOperationException)
             {
                 return -1;
             }
