@@ -288,10 +288,10 @@ namespace Jam.ExtensionMethods
 			else
 			{
 				tStrToRet = pStr.ToString(0, tSearchIndex);
-				// The 2 skips the separator, which is taken to be the two characters CR LF. The
+				// The length of Environment.NewLine skips the separator that was searched for. The
 				// separator is consumed but not returned, so repeated calls walk the builder line
 				// by line.
-				pStr.Remove(0, tSearchIndex + 2);
+				pStr.Remove(0, tSearchIndex + Environment.NewLine.Length);
 			}
 
 			pLineNo++;
@@ -409,6 +409,8 @@ namespace Jam.ExtensionMethods
 			else
 			{
 				int tStartIndex = pSourceString.IndexOf(pValue, pStartIndex, pComparison) + 1;
+				if (tStartIndex == 0)
+					return -1;
 				return IndexOfNth(pSourceString, pValue, tStartIndex, --pXth, pComparison);
 			}
 		}
