@@ -15,14 +15,22 @@ namespace Jam.ExtensionMethods {
         public static void Register(this TemplateEngineProcessor pTemplateEngineProcessor, Assembly pAssembly) {
             // Creates one instance per matching type through its parameterless constructor and
             // registers each. A type without such a constructor makes Activator throw, and
-            // registration stops partway. IsSubclassOf against the open generic
-            // MappingBasedVariableProvider<> compares with the generic definition itself, so
-            // closed subclasses may not match.
+            // registration stops partway. A type matches when one of its base types is a closed
+            // form of the generic MappingBasedVariableProvider<>.
             pAssembly
                 .GetTypes()
-                .Where(e => e.IsSubclassOf(typeof(MappingBasedVariableProvider<>)))
+                .Where(DerivesFromMappingProvider)
                 .Select(e => (ITemplateEngineVariableProvider) Activator.CreateInstance(e))
                 .ForEach(pTemplateEngineProcessor.Register);
+        }
+
+        private static bool DerivesFromMappingProvider(Type pType) {
+            for (var t = pType.BaseType; t != null; t = t.BaseType) {
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(MappingBasedVariableProvider<>)) {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>
