@@ -107,7 +107,7 @@ namespace Jam.ExtensionMethods
             if(Int32.TryParse(attribute.Value,
                 out foundValue))
             {
-                if (!Enum.IsDefined(typeof(TEnum), foundValue))
+                if (!Enum.IsDefined(typeof(TEnum), Enum.ToObject(typeof(TEnum), foundValue)))
                 {
                     throw new XmlSchemaException(String.Format(
                         CultureInfo.CurrentCulture,
@@ -500,7 +500,7 @@ namespace Jam.ExtensionMethods
             // part of the parsed string.
             if(Int32.TryParse(childElement.Value,
                 out foundEnumAsNumber) &&
-                !Enum.IsDefined(typeof(TEnum), foundEnumAsNumber))
+                !Enum.IsDefined(typeof(TEnum), Enum.ToObject(typeof(TEnum), foundEnumAsNumber)))
             {
                 throw new XmlSchemaException(String.Format(
                     CultureInfo.CurrentCulture,
