@@ -34,6 +34,7 @@ namespace Jam.Forms
         public CursorSwitch(bool pUseWinAPI)
         {
             this._useAPI = pUseWinAPI;
+            this._currentCursor = Cursor.Current;
             this.SetWaitCursor();
         }
 
@@ -41,7 +42,7 @@ namespace Jam.Forms
         {
             if (pControl != null) {
                 this._control = pControl;
-                this._currentCursor = Cursor.Current;
+                this._currentCursor = pControl.Cursor;
                 this.SetWaitCursor();
                 return;
             }
