@@ -28,26 +28,29 @@ namespace Jam.Net
 
         public void SpawnThread(FinishedEnumeratingDelegate pFinishDelegate)
         {
-            // A new search starts only when no search is flagged running and no earlier thread is
-            // still alive; otherwise the caller is just queued.
-            if (mThreadAlive == false && (mEnumeratingThread == null || mEnumeratingThread.IsAlive == false))
+            lock (mSyncRoot)
             {
-                // Must run before the Add below, because it replaces the callback list with a new
-                // empty one.
-                InitializeThread();
-                pFinishedEnumeratingDelegates().Add(pFinishDelegate);
+                // A new search starts only when no search is flagged running; otherwise the caller is
+                // just queued.
+                if (mThreadAlive == false)
+                {
+                    // Must run before the Add below, because it replaces the callback list with a new
+                    // empty one.
+                    InitializeThread();
+                    pFinishedEnumeratingDelegates().Add(pFinishDelegate);
 
-                ParameterizedThreadStart pEnumerating = NetworkBrowser.EnumerateNetworkComputers;
-                ThreadParameter tp = new ThreadParameter();
-                // The thread reports to TaskFinished, which fans the list out to every queued
-                // caller.
-                tp.FinishedEnumeratingDelegate = new FinishedEnumeratingDelegate(TaskFinished);
+                    ParameterizedThreadStart pEnumerating = NetworkBrowser.EnumerateNetworkComputers;
+                    ThreadParameter tp = new ThreadParameter();
+                    // The thread reports to TaskFinished, which fans the list out to every queued
+                    // caller.
+                    tp.FinishedEnumeratingDelegate = new FinishedEnumeratingDelegate(TaskFinished);
 
-                mEnumeratingThread = new Thread(pEnumerating);
-                mEnumeratingThread.Start(tp);
+                    mEnumeratingThread = new Thread(pEnumerating);
+                    mEnumeratingThread.Start(tp);
+                }
+                else
+                    pFinishedEnumeratingDelegates().Add(pFinishDelegate);
             }
-            else
-                pFinishedEnumeratingDelegates().Add(pFinishDelegate);
         }
 
         private void InitializeThread()
@@ -60,17 +63,31 @@ namespace Jam.Net
 
         private void TaskFinished(SortableBindingList<string> paths)
         {
-            if (pFinishedEnumeratingDelegates() != null)
+            while (true)
             {
-                foreach (FinishedEnumeratingDelegate d in pFinishedEnumeratingDelegates())
+                List<FinishedEnumeratingDelegate> pending;
+                lock (mSyncRoot)
+                {
+                    pending = pFinishedEnumeratingDelegates() != null
+                        ? new List<FinishedEnumeratingDelegate>(pFinishedEnumeratingDelegates())
+                        : new List<FinishedEnumeratingDelegate>();
+
+                    // Each batch is taken and cleared under the lock, so each queued caller gets
+                    // the list exactly once.
+                    if (pFinishedEnumeratingDelegates() != null)
+                        pFinishedEnumeratingDelegates().Clear();
+
+                    if (pending.Count == 0)
+                    {
+                        // Reset before AfterEnumerating so a handler there can start a new search.
+                        mThreadAlive = false;
+                        break;
+                    }
+                }
+
+                foreach (FinishedEnumeratingDelegate d in pending)
                     d(paths);
             }
-
-            // Clearing happens after all callbacks run, so each queued caller gets the list
-            // exactly once.
-            pFinishedEnumeratingDelegates().Clear();
-            // Reset before AfterEnumerating so a handler there can start a new search.
-            mThreadAlive = false;
 
             AfterEnumerating?.Invoke(this, null);
         }
@@ -80,6 +97,7 @@ namespace Jam.Net
         private Thread mEnumeratingThread;
         private bool mThreadAlive;
         private List<FinishedEnumeratingDelegate> mFinishedEnumeratingDelegates;
+        private readonly object mSyncRoot = new object();
 
         #endregion // Private members
     }
