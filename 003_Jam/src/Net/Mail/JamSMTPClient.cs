@@ -345,10 +345,10 @@ namespace Jam.Net.Mail
                 LumiSoft.Net.Mail.Mail_t_AddressList.Parse(pSendMailInfo.Recipient);
 
                 string[] source = Array.Empty<string>();
-                // Only commas split the string into individual recipients.
-                if (pSendMailInfo.Recipient.Contains(","))
+                // Commas and semicolons split the string into individual recipients.
+                if (pSendMailInfo.Recipient.IndexOfAny(new[] { ';', ',' }) != -1)
                 {
-                    source = (pSendMailInfo.Recipient.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
+                    source = (pSendMailInfo.Recipient.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries));
                 }
 
                 foreach (var recipient in source)
