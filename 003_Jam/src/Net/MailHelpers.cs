@@ -282,7 +282,7 @@ namespace Jam.Net
          
          RegexOptions options = (RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Singleline);
          Regex regex;
-         string replacement = jz.dvr(486).FormatStringInv(p_newValue);
+         string replacement = jz.dvr(486).FormatStringInv(p_newValue?.Replace("$", "$$"));
          string returnValue = null;
 
          regex = new Regex(jz.dvr(489).FormatStringInv(p_FieldName), options);
