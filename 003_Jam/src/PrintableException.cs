@@ -84,7 +84,7 @@ namespace Jam
 			} else
 			{
 				builder.Append(pExp.GetType().FullName + ResourceStrings.GetString(22118));
-				builder.AppendLine(pExp.Message);
+				builder.AppendLine(pExp is PrintableException lPrintable ? lPrintable.MessageOnly : pExp.Message);
 			}
 			BuildInnerMessage(pExp, builder, pMessageOnly);
 
@@ -105,7 +105,7 @@ namespace Jam
 			{
 				builder.AppendLine();
 				if (pMessageOnly) {
-					builder.AppendLine(e.InnerException.Message);
+					builder.AppendLine(e.InnerException is PrintableException lPrintable ? lPrintable.MessageOnly : e.InnerException.Message);
 				} else {
 					builder.AppendLine(e.InnerException.ToString());
 				}
