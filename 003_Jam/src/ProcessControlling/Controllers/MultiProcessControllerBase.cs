@@ -392,6 +392,10 @@ namespace Jam.ProcessControlling.Controllers
             {
                 SimpleWindowsEventLog.Write(string.Format(CultureInfo.CurrentCulture, Resources.ProcessManagerBase_ProcessSpawningFailed, StartupConfig.ProcessControllerId, ex), System.Diagnostics.EventLogEntryType.Error);
                 newControlledProcess.Dispose();
+                NumberOfProcessesRequestedToSpawn--;
+                // Counts toward the spawn failure threshold, so a program that cannot start is not
+                // respawned without end.
+                UnexpectedProcessExitCount++;
                 return;
             }
             // If the ID is already present the new process is disposed, yet the exit handler below
@@ -413,8 +417,7 @@ namespace Jam.ProcessControlling.Controllers
                 UnexpectedProcessExitCount++;
             };
             // Balances the increment in EnqueueSpawnNewProcessCommand. A failed start returns
-            // early above without reaching this line, so the pending count stays raised and
-            // CheckIsStopped cannot report stopped afterwards.
+            // early above after lowering the pending count there instead.
             var initialValue = NumberOfProcessesRequestedToSpawn;
             NumberOfProcessesRequestedToSpawn = initialValue - 1;
         }
