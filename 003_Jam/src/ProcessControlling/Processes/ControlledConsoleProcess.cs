@@ -72,6 +72,10 @@ namespace Jam.ProcessControlling.Processes
 
 		protected override void OnProcessExitedHandler(object pSender, EventArgs pE)
 		{
+			// Waits until the asynchronous readers have reached the end of both streams, so the
+			// last lines are still delivered before the handlers are detached. A child that keeps
+			// the streams open is waited for no longer than a stop.
+			System.Threading.Tasks.Task.Run(() => this.Process.WaitForExit()).Wait(StopWaitTime);
 			this.Process.OutputDataReceived -= OutputDataReceivedHandler;
 			this.Process.ErrorDataReceived -= ErrorDataReceivedHandler;
 			// Cancelling throws InvalidOperationException when no asynchronous read is running,
