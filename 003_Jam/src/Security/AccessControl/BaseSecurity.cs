@@ -249,7 +249,7 @@ namespace Jam.Security.AccessControl
             StandardAccessRights changedRights = _right;
             bool needSetRight = false;
 
-            if (pModifySections.HasFlag(AccessControlSections.Access) || pModifySections.HasFlag(AccessControlSections.Group))
+            if (pModifySections.HasFlag(AccessControlSections.Access))
             {
                 if (!_right.HasFlag(StandardAccessRights.WriteDac))
                 {
@@ -258,7 +258,7 @@ namespace Jam.Security.AccessControl
                 }
             }
 
-            if (pModifySections.HasFlag(AccessControlSections.Owner))
+            if (pModifySections.HasFlag(AccessControlSections.Owner) || pModifySections.HasFlag(AccessControlSections.Group))
             {
                 if (!_right.HasFlag(StandardAccessRights.WriteOwner))
                 {
