@@ -234,10 +234,11 @@ namespace Jam.ServiceModel
 
             Thread.Sleep(400);
 
-            // Every start with AutoRestart on creates a new timer without disposing the previous
+            // Every start with AutoRestart on disposes the previous timer and creates a new
             // one; the default interval is 3,600,000 ms, one hour.
             if (AutoRestart)
             {
+                _RestartTimerInstance?.Dispose();
                 _RestartTimerInstance = new System.Timers.Timer(AutoRestartIntervall);
                 _RestartTimerInstance.Elapsed += RestartTimerInstance_Elapsed;
                 _RestartTimerInstance.Start();
