@@ -324,19 +324,19 @@ namespace Jam.ServiceProcess
 							Console.WriteLine(
 								"Service '{0}' started under Account: '{1}' ...".FormatString(PropertyInfoInstance["Name"],
 								                                                               PropertyInfoInstance["StartName"]));
-							// The comparisons are exact and case-sensitive. Any other spelling of
-							// these accounts yields Other.
+							// LocalSystem is compared exactly, the NT Authority accounts ignoring
+							// case. Any other account yields Other.
 							if (UserName == "LocalSystem")
 							{
 								return ServiceLogOnType.LocalSystem;
 							}
 
-							if (UserName == @"NT Authority\LocalService")
+							if (string.Equals(UserName, @"NT Authority\LocalService", StringComparison.OrdinalIgnoreCase))
 							{
 								return ServiceLogOnType.LocalService;
 							}
 
-							if (UserName == @"NT Authority\NetworkService")
+							if (string.Equals(UserName, @"NT Authority\NetworkService", StringComparison.OrdinalIgnoreCase))
 							{
 								return ServiceLogOnType.NetworkService;
 							}
@@ -1042,12 +1042,12 @@ namespace Jam.ServiceProcess
             #endregion
 
             /// <summary>
-            /// Only controller.ServiceName is used. The null machine name passed to OpenSCManagerW
-            /// always targets the local Service Control Manager.
+            /// The controller's service name and machine name are used. The local machine is
+            /// passed to OpenSCManagerW as null.
             /// </summary>
             internal static void Set(ServiceController controller, ServiceStartMode pStartMode)
             {
-                var handle = OpenSCManagerW(null, null, cScManagerAllAccess);
+                var handle = OpenSCManagerW(controller.MachineName == cLocalMachineName ? null : controller.MachineName, null, cScManagerAllAccess);
                 if (handle == IntPtr.Zero)
                 {
                     throw new ExternalException(@"Open service manager Failed");
@@ -1124,10 +1124,22 @@ namespace Jam.ServiceProcess
         {
             var serviceSourceName = GetServiceNameOfAssembly(pPathToServiceExe);
             // A second stop attempt is made before falling back to killing the process.
-            var stopped = SimpleStopService(serviceSourceName);
-            if (!stopped)
+            var stopped = false;
+            try
             {
                 stopped = SimpleStopService(serviceSourceName);
+                if (!stopped)
+                {
+                    stopped = SimpleStopService(serviceSourceName);
+                }
+            }
+            catch (InvalidOperationException ex)
+            {
+                LogMessage(Resources.ServiceExceptionOccured + ex);
+            }
+            catch (System.ServiceProcess.TimeoutException ex)
+            {
+                LogMessage(Resources.ServiceExceptionOccured + ex);
             }
 
             if (!stopped)
@@ -1143,11 +1155,22 @@ namespace Jam.ServiceProcess
             // 4000, 7000 ms and so on, because each step adds 1000 times the attempt index.
             for (Int32 attempt = 0; attempt < cMaxServiceRestartAttempts; attempt++)
             {
-                if (SimpleStartService(serviceSourceName))
+                try
                 {
-                    // The restarting helper process exits with 0 as soon as the service reports
-                    // Running.
-                    Environment.Exit(0);
+                    if (SimpleStartService(serviceSourceName))
+                    {
+                        // The restarting helper process exits with 0 as soon as the service reports
+                        // Running.
+                        Environment.Exit(0);
+                    }
+                }
+                catch (InvalidOperationException ex)
+                {
+                    LogMessage(Resources.ServiceExceptionOccured + ex);
+                }
+                catch (System.ServiceProcess.TimeoutException ex)
+                {
+                    LogMessage(Resources.ServiceExceptionOccured + ex);
                 }
 
                 //If we are here, something went wrong restarting the service. Increment it's delay time between two restart attempts.
