@@ -42,18 +42,17 @@ namespace Jam.Synchronization.CommandQueue.Commands
         #region Public Methods
 
         /// <summary>
-        /// Because this method is async void, the caller gets no task to await. Control returns to
-        /// the caller when the delegate's task first yields. Any exception raised after that point
-        /// is not thrown to the caller.
+        /// Runs the delegate and waits for its task to complete, so any exception it raises
+        /// is thrown to the caller.
         /// </summary>
-        public virtual async void Execute()
+        public virtual void Execute()
         {
             if (_commandHandlingActionAsyncDelegate == null)
             {
                 throw new InvalidOperationException(Resources.QueuedCommandAction_ActionWasNotSetError);
             }
 
-            await _commandHandlingActionAsyncDelegate();
+            _commandHandlingActionAsyncDelegate().GetAwaiter().GetResult();
         }
 
         #endregion // Public Methods
