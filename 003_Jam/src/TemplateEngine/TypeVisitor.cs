@@ -60,6 +60,7 @@ namespace Jam.TemplateEngine
                     TemplateEngineSourceAttribute.FindTemplateEngineSourceAttribute(propertyInfo) != null)
                 {
                     yield return propertyInfo;
+                    continue;
                 }
 
                 // With the PublicProperties option, every readable public property is yielded
