@@ -24,8 +24,8 @@ namespace Jam.Utils
                 if (resourceClassName != null)
                 {
                     // The resource base name is the full name of the class named in the attribute,
-                    // looked up in pType's assembly rather than the resource class's own assembly.
-                    return new ResourceManager(resourceClassName, pType.Assembly);
+                    // looked up in the resource class's own assembly.
+                    return new ResourceManager(resourceClassName, attribute.ResourceClass.Assembly);
                 }
 
                 logger.DebugFormat("Für den Typ '{0}' konnte kein Resource-Klassen-Name ermittelt werden.", pType.FullName);
