@@ -98,9 +98,9 @@ namespace Jam.Utils
             }
             catch (System.Exception)
             {
-                // On any failure the text is built from whatever UnitString holds. Its getter can
-                // throw again here, and that exception is not caught.
-                result = this.Value + @" " + this.UnitString;
+                // On any failure the text is built from whatever the stored unit string holds,
+                // read directly so that the lookup is not repeated.
+                result = this.Value + @" " + this.unitString;
                 return result;
             }
             // Without a unit string the value is returned alone, with no trailing space.
