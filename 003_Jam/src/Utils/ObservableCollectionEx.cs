@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 
@@ -32,16 +33,27 @@ namespace Jam.Utils
             }
             // An empty sequence raises no event.
             if (mChanged)
+            {
+                OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+                OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, pCollection.ToList()));
+            }
         }
 
         public void RemoveRange(IEnumerable<T> pCollection)
         {
+            var mRemoved = false;
             foreach (var mItem in pCollection)
             {
-                Items.Remove(mItem);
+                if (Items.Remove(mItem))
+                    mRemoved = true;
             }
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, pCollection.ToList()));
+            if (mRemoved)
+            {
+                OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+                OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
         }
 
         public void Replace(T item)
@@ -59,6 +71,8 @@ namespace Jam.Utils
             }
             // Reset tells views to reload everything, and it is raised even when the list was and
             // stays empty.
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
     }
