@@ -129,7 +129,14 @@ namespace Jam.Utils
             // Only an explicit Dispose touches the mutex; the finalizer path leaves it alone.
             if (pDisposing && (_singleProcessMutex != null))
             {
-                _singleProcessMutex.ReleaseMutex();
+                try
+                {
+                    _singleProcessMutex.ReleaseMutex();
+                }
+                catch (ApplicationException)
+                {
+                    // The calling thread does not own the mutex, so there is nothing to release.
+                }
                 _singleProcessMutex.Dispose();
             }
             IsDisposed = true;
