@@ -26,6 +26,7 @@ namespace Jam.Utils {
                 c.SetApartmentState(pApartmentState);
                 c.Start();
                 m_workers.AddLast(c);
+                m_allWorkers.Add(c);
             }
         }
 
@@ -67,7 +68,7 @@ namespace Jam.Utils {
                 if (lockTaken) { Monitor.Exit(m_tasks); }
             }
             if (!lockWorkTaken) { return; }
-            foreach (Thread a in m_workers) { a.Join(); }
+            foreach (Thread a in m_allWorkers) { a.Join(); }
         }
 
         /// <summary>
@@ -97,6 +98,7 @@ namespace Jam.Utils {
         private readonly List<CancellableActionWrapper> m_RunningTasks = new List<CancellableActionWrapper>();
         private readonly LinkedList<CancellableActionWrapper> m_tasks = new LinkedList<CancellableActionWrapper>();
         private readonly LinkedList<Thread> m_workers;
+        private readonly List<Thread> m_allWorkers = new List<Thread>();
         private bool m_disallowAdd;
         private bool m_disposed;
 
@@ -118,7 +120,8 @@ namespace Jam.Utils {
                     if (lockTaken) { Monitor.Exit(m_tasks); }
                 }
                 while (true) {
-                    task.Action(task.CancelRequestObject);
+                    try { task.Action(task.CancelRequestObject); }
+                    catch (Exception) { }
                     lock (m_tasks) { m_RunningTasks.Remove(task); }
                     break;
                 }
