@@ -14,12 +14,21 @@ namespace Jam.Win32Wrapper
         {
             SHFILEINFO psfi = new SHFILEINFO();
             Win32Api.SHGetFileInfo(path, 0, ref psfi, (uint)Marshal.SizeOf(psfi), (uint)type);
-            return Icon.FromHandle(psfi.hIcon);
+            Icon icon = (Icon)Icon.FromHandle(psfi.hIcon).Clone();
+            DestroyIcon(psfi.hIcon);
+            return icon;
         }
+
+        [DllImport("user32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DestroyIcon(IntPtr hIcon);
 
         public static Image GetImage(string path, IconType type)
         {
-            return GetIcon(path, type).ToBitmap();
+            using (var icon = GetIcon(path, type))
+            {
+                return icon.ToBitmap();
+            }
         }
 
         public static Icon GetLargeIcon(string path)
