@@ -210,6 +210,12 @@ namespace Jam.Tests
             var lLoaded = new SortableBindingList<Row>();
             lLoaded.LoadFromXML(lPath);
             Assert.Equal(new[] { "abc", "mm", "zz" }, lLoaded.Select(r => r.Name));
+
+            // A row added while filtered is still there once the filter is removed.
+            lLoaded.Filter = "Name=abc";
+            lLoaded.Add(new Row { Name = "new" });
+            lLoaded.Filter = "";
+            Assert.Equal(4, lLoaded.Count);
         }
 
 

@@ -302,6 +302,13 @@ namespace Jam.Tests
             Assert.Equal(LogObjectBaseWindowsEventLog<DiskRecord>.GetEventSourceID("Disk"), lEntry.InstanceId);
             Assert.Equal("C:", lRead.Data.Drive);
             Assert.Equal(lMessage, lRead.EventMessage);
+
+            // An entry whose bytes another program wrote is read by its text.
+            string lForeign = "foreign " + Guid.NewGuid();
+            SimpleWindowsEventLog.WindowsEventLog.WriteEntry(lForeign, EventLogEntryType.Information, 0, 0, new byte[] { 1, 2, 3 });
+            var lOther = new LogObjectBaseWindowsEventLog<DiskRecord>(Entries(SimpleWindowsEventLog.WindowsEventLog.Log).Single(e => e.Message == lForeign));
+            Assert.Null(lOther.Data);
+            Assert.Equal(lForeign, lOther.EventMessage);
         }
 
         [Fact]

@@ -109,6 +109,13 @@ namespace Jam.Tests
             ErrorReport.HandleException(this, new InvalidOperationException("caught"));
 
             Assert.Equal("caught", Assert.Single(ErrorReport.SavedErrorReports).ExceptionInfo.ExceptionData.Message);
+
+            // Outside silent mode, with no report window given to InitErrorReporting, the report
+            // is saved the same way.
+            ErrorReport.Silent = false;
+            ErrorReport.HandleException(this, new InvalidOperationException("no window"));
+
+            Assert.Contains(ErrorReport.SavedErrorReports, e => e.ExceptionInfo.ExceptionData.Message == "no window");
         }
 
         // The saved reports go zipped to the web service at URL_API, and their files are deleted.

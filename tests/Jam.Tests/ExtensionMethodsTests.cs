@@ -37,6 +37,11 @@ namespace Jam.Tests
             Assert.Equal("ab", "abc".Truncate(2));
             Assert.Equal("\"a\\\"b\"", "a\"b".ToLiteral());
             Assert.Equal("geheim", "geheim".ToSecureString().ConvertToUnsecureString());
+            // The line break is this system's, whatever its length.
+            var lLines = new System.Text.StringBuilder("ab" + Environment.NewLine + "cd");
+            int lLineNo = 0;
+            Assert.Equal("ab", lLines.GetNextLine(ref lLineNo));
+            Assert.Equal("cd", lLines.GetNextLine(ref lLineNo));
         }
 
         [Fact]
@@ -78,6 +83,10 @@ namespace Jam.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, lSrv.GetBase64ByteArrayValueFromMandatoryChildElement("key"));
             var lMissing = Assert.Throws<XmlSchemaException>(() => lSrv.GetValueFromMandatoryAttribute<int>("missing"));
             Assert.Contains("missing", lMissing.Message);
+            // An enum whose values are bytes is read as well.
+            var lAce = XElement.Parse("<a f=\"1\"><g>1</g></a>");
+            Assert.Equal(System.Security.AccessControl.AceFlags.ObjectInherit, lAce.GetEnumValueFromMandatoryAttribute<System.Security.AccessControl.AceFlags>("f"));
+            Assert.Equal(System.Security.AccessControl.AceFlags.ObjectInherit, lAce.GetEnumValueFromMandatoryChildElement<System.Security.AccessControl.AceFlags>("g"));
         }
 
         [Fact]

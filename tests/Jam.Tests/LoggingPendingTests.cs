@@ -85,6 +85,8 @@ namespace Jam.Tests
             var lLog = new GenericLog();
             lLog.AddAppender(new GenericFileAppender { FilePath = Path.Combine(_folder, "log.txt"), MessageFormat = "{$message$}", BackupMode = FileBackupMode.Size, MaxFileSize = 10, MaxBackupFiles = 2 }, LogLevel.Debug);
             lLog.AddAppender(new GenericFileAppender { FilePath = Path.Combine(_folder, "trim.txt"), MessageFormat = "{$message$}", BackupMode = FileBackupMode.None, MaxFileSize = 12 }, LogLevel.Debug);
+            // With no backups kept, each rotation still replaces the one copy.
+            lLog.AddAppender(new GenericFileAppender { FilePath = Path.Combine(_folder, "zero.txt"), MessageFormat = "{$message$}", BackupMode = FileBackupMode.Size, MaxFileSize = 4, MaxBackupFiles = 0 }, LogLevel.Debug);
             foreach (string lLine in new[] { "one", "two", "three", "four" })
             {
                 lLog.Write(LogLevel.Info, lLine + "000");
@@ -96,6 +98,8 @@ namespace Jam.Tests
             string lTrim = File.ReadAllText(Path.Combine(_folder, "trim.txt"));
             Assert.DoesNotContain("three", lTrim);
             Assert.EndsWith("four000" + Environment.NewLine, lTrim);
+            Assert.Equal("four000" + Environment.NewLine, File.ReadAllText(Path.Combine(_folder, "zero.txt")));
+            Assert.StartsWith("three000", File.ReadAllText(Path.Combine(_folder, "zero.txt.1")));
         }
 
         [Fact]

@@ -83,6 +83,7 @@ namespace Jam.Tests
                     using (new LogSection("SEC", "setup"))
                     {
                         Log.LogWarning("msg");
+                        Log.LogWarning("see {$x$}");
                         Log.LogError("bad");
                         Log.LogDebug("below the appender's level");
                     }
@@ -90,6 +91,8 @@ namespace Jam.Tests
                 });
                 Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d,\d{3} \[SEC \] INFO      - Starting -+ setup\r?$", lText.Out.Split('\n')[0]);
                 Assert.Matches(@"\d\d:\d\d:\d\d,\d{3} \[SEC \] WARNING   msg", lText.Out);
+                // A field marker in the message is text, not a field.
+                Assert.Contains("[SEC ] WARNING   see {$x$}", lText.Out);
                 Assert.Contains("[SEC ] INFO      - Finishing", lText.Out);
                 Assert.Contains("[    ] INFO      after", lText.Out);
                 Assert.Contains("[SEC ] ERROR     bad", lText.Error);
@@ -112,9 +115,11 @@ namespace Jam.Tests
                 lAppender.Write("e", LogLevel.Error, "category", null);
                 lAppender.MessageFormat = "{$Level.Upper$}|{$8.SECTION$}|{$Message$}";
                 lAppender.Write("i", LogLevel.Info, "ab", null);
+                lAppender.Write("{$x$}", LogLevel.Info, "ab", null);
             });
             Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d,\d{3} \[cat \] Warning   w\r?$", lText.Out.Split('\n')[0]);
             Assert.Contains("INFO|      ab|i", lText.Out);
+            Assert.Contains("INFO|      ab|{$x$}", lText.Out);
             Assert.Contains("[category] Error     e", lText.Error);
             Assert.DoesNotContain(" e", lText.Out);
         }
@@ -130,10 +135,15 @@ namespace Jam.Tests
                 lSource.TraceEvent(TraceEventType.Warning, 1, "warn {0}", 7);
                 lSource.TraceData(TraceEventType.Error, 2, "a", "b");
                 lSource.TraceEvent(TraceEventType.Information, 3, "info hidden");
+                lSource.TraceEvent(TraceEventType.Warning, 5, "literal {x}");
+                lSource.TraceData(TraceEventType.Warning, 6, "data {y}");
             });
             Assert.Contains("WARNING trace [warn 7]", lText);
             Assert.Contains("ERROR trace [a", lText);
             Assert.DoesNotContain("info hidden", lText);
+            // Braces in a plain message or in data are text, not a format.
+            Assert.Contains("WARNING trace [literal {x}]", lText);
+            Assert.Contains("WARNING trace [data {y}]", lText);
             Assert.Throws<ArgumentException>(() => lSource.TraceEvent(TraceEventType.Start, 4, "start"));
         }
 

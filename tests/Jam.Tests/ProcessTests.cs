@@ -121,7 +121,7 @@ namespace Jam.Tests
         [Fact]
         public void ConsoleControllerReportsAnUnexpectedExitWithTheLastErrorLines()
         {
-            // The program exits once the test has seen its last error line (the exit ends the reading).
+            // The program exits once the test has seen its last error line.
             var script = Script("for i in 01 02 03 04 05 06 07 08 09 10 11 12; do echo line$i >&2; done\nwhile [ ! -e go ]; do sleep 0.1; done\nexit 3");
             using (var controller = ConsoleController(script, null))
             {
@@ -236,6 +236,15 @@ namespace Jam.Tests
                 Assert.True(pool.StopAndWaitForExit());
                 Assert.Empty(pool.Ids);
             }
+
+            // A program that cannot start is tried up to the failure threshold, and the pool still
+            // stops.
+            using (var broken = new Pool(Path.Combine(_folder, "missing"), new MultiProcessControllerConfiguration { KeepAtLeastOneProcessRunning = true, WaitTimeout = TimeSpan.FromSeconds(5) }))
+            {
+                Assert.True(broken.Start());
+                Assert.True(TestEnvironment.WaitUntil(() => { broken.Poke(); return broken.UnexpectedProcessExitCount == 5; }));
+                Assert.True(broken.StopAndWaitForExit());
+            }
         }
 
         [Fact]
@@ -268,6 +277,8 @@ namespace Jam.Tests
 
             public bool Enqueue(Action pAction, string pName) => EnqueueCommand(new QueuedCommandAction(pAction, pName));
 
+            public bool EnqueueAsync(Func<System.Threading.Tasks.Task> pAction, string pName) => EnqueueCommand(new QueuedCommandAsync(pAction, pName));
+
             protected override bool InitializeBeforeStart() => true;
             protected override void PreHandleCommand() { }
             protected override void CleanUpBeforeStop(bool pWaitTillFinished) { }
@@ -295,6 +306,17 @@ namespace Jam.Tests
                 Assert.Equal("Broken", handlingException.CommandName);
                 Assert.IsType<FormatException>(handlingException.InnerException);
                 Assert.True(error.IsStopping);
+            }
+
+            // An asynchronous command's error after its first await is reported the same way.
+            using (var worker = new Worker("async"))
+            {
+                CommandWorkerExceptionOccured error = null;
+                worker.OnCommandWorkerExceptionOccured += (s, e) => error = e;
+                Assert.True(worker.Start());
+                worker.EnqueueAsync(async () => { await System.Threading.Tasks.Task.Delay(50); throw new FormatException("late"); }, "Late");
+                Assert.True(TestEnvironment.WaitUntil(() => error != null));
+                Assert.IsType<FormatException>(error.Exception.InnerException);
             }
         }
 
@@ -335,11 +357,20 @@ namespace Jam.Tests
             pool.AbortTasks();
             for (var i = 0; i < 5; i++)
                 pool.QueueTask(r => Interlocked.Increment(ref count));
-            // Dispose joins only the idle workers, so the results are awaited first.
             Assert.True(TestEnvironment.WaitUntil(() => sawCancel && count == 5, 5000));
             Thread.Sleep(100);
             pool.Dispose();
             Assert.Equal(5, count);
+
+            // A task that throws leaves its worker running, and Dispose waits for a busy worker.
+            var single = new CustomizableThreadPool(1);
+            var busy = new ManualResetEventSlim();
+            var done = 0;
+            single.QueueTask(r => { throw new InvalidOperationException(); });
+            single.QueueTask(r => { busy.Set(); Thread.Sleep(200); Interlocked.Increment(ref done); });
+            Assert.True(busy.Wait(5000));
+            single.Dispose();
+            Assert.Equal(1, done);
         }
     }
 }

@@ -140,6 +140,8 @@ namespace Jam.Tests
 
             Assert.Equal("com", lResources.GetString("DomainSuffix"));
             Assert.NotNull(lResources.GetImage("CYSAREN_Logo_150"));
+            // A text under the name is no image.
+            Assert.Null(lResources.GetImage("DomainSuffix"));
             Assert.Equal("Bright red", lResources.GetEnumTranslation(typeof(Color), "Red"));
             Assert.Equal("Green", lResources.GetEnumTranslation(typeof(Color), "Green"));
         }

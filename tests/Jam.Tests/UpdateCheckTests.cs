@@ -337,6 +337,10 @@ namespace Jam.Tests
 
             lReply = null;
             Assert.Equal(new object[] { "The check for updates could not be completed. Please try again later.", false }, InNewDomain(ShowXPFallbackInDomain, "Text", "YesVisible"));
+
+            // A version without a minor part is a failed check too.
+            lReply = "3";
+            Assert.Equal(new object[] { "The check for updates could not be completed. Please try again later.", false }, InNewDomain(ShowXPFallbackInDomain, "Text", "YesVisible"));
         }
 
         // Before Vista, and so on Linux, ShowDialog shows the XP-fallback dialog with the check result (the
