@@ -11,7 +11,7 @@ namespace Jam.Logging
 	public abstract class AbstractLogger : ILog
 	{
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private IFormatProvider p = CultureInfo.InvariantCulture;
+		private IFormatProvider formatProvider = CultureInfo.InvariantCulture;
 
 		public abstract bool IsDebugEnabled { get; }
 		public abstract bool IsErrorEnabled { get; }
@@ -25,8 +25,8 @@ namespace Jam.Logging
 		/// </summary>
 		public IFormatProvider FormatProvider
 		{
-			get => this.p;
-			set => this.p = value;
+			get => this.formatProvider;
+			set => this.formatProvider = value;
 		}
 
 		public void Debug(object pMessage, Exception pException = null)

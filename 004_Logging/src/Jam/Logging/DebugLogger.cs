@@ -10,9 +10,9 @@ namespace Jam.Logging
 		public class DebugLogger : AbstractLogger
 		{
 			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			private static LogLevel t = LogLevel.Warning;
+			private static LogLevel logLevel = LogLevel.Warning;
 
-			private readonly string s;
+			private readonly string loggerName;
 
 			/// <summary>
 			/// Relies on LogLevel values rising with severity; with the default Warning, Warn,
@@ -26,13 +26,13 @@ namespace Jam.Logging
 
 			public static LogLevel LogLevel
 			{
-				get => t;
-				set => t = value;
+				get => logLevel;
+				set => logLevel = value;
 			}
 
 			public DebugLogger(string pLoggerName)
 			{
-				s = pLoggerName;
+				loggerName = pLoggerName;
 			}
 
 			protected override void Write(LogLevel pLogLevel, object pMessage, Exception pException)
@@ -51,7 +51,7 @@ namespace Jam.Logging
 						DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ffff", CultureInfo.InvariantCulture),
 						Thread.CurrentThread.ManagedThreadId,
 						pLogLevel.ToString().ToUpperInvariant(),
-						s,
+						loggerName,
 						pMessage,
 						newLine,
 						exceptionMessage

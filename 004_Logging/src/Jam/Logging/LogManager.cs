@@ -8,18 +8,18 @@ namespace Jam.Logging
 	public static class LogManager
 	{
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private static ILoggerFactory q = new DebugLoggerFactory();
+		private static ILoggerFactory loggerFactory = new DebugLoggerFactory();
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private static readonly ILog r = GetLogger(nameof(LogManager));
+		private static readonly ILog defaultLogger = GetLogger(nameof(LogManager));
 
 		public static ILoggerFactory LoggerFactory
 		{
-			get => q;
-			set => q = value;
+			get => loggerFactory;
+			set => loggerFactory = value;
 		}
 
-		public static ILog DefaultLogger => r;
+		public static ILog DefaultLogger => defaultLogger;
 
 		public static ILog GetLogger<T>()
 		{
