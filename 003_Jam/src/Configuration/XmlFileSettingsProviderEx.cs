@@ -114,12 +114,12 @@ namespace Jam.Configuration
 				EventHandler<FileSystemEventArgs> handler = this._fileChangedHandler;
 				while (true)
 				{
-					EventHandler<FileSystemEventArgs> obj2 = handler;
-					EventHandler<FileSystemEventArgs> newHandler = (EventHandler<FileSystemEventArgs>)Delegate.Combine(obj2, value);
-					handler = System.Threading.Interlocked.CompareExchange<EventHandler<FileSystemEventArgs>>(ref this._fileChangedHandler, newHandler, obj2);
+					EventHandler<FileSystemEventArgs> snapshot = handler;
+					EventHandler<FileSystemEventArgs> newHandler = (EventHandler<FileSystemEventArgs>)Delegate.Combine(snapshot, value);
+					handler = System.Threading.Interlocked.CompareExchange<EventHandler<FileSystemEventArgs>>(ref this._fileChangedHandler, newHandler, snapshot);
 					// Reference comparison of the delegates is what decides success, since
 					// CompareExchange returns the value it found.
-					if ((object)handler == (object)obj2) return;
+					if ((object)handler == (object)snapshot) return;
 				}
 			}
 			remove
@@ -128,11 +128,11 @@ namespace Jam.Configuration
 				EventHandler<FileSystemEventArgs> handler = this._fileChangedHandler;
 				while (true)
 				{
-					EventHandler<FileSystemEventArgs> obj = handler;
+					EventHandler<FileSystemEventArgs> snapshot = handler;
 					EventHandler<FileSystemEventArgs> newHandler =
-						(EventHandler<FileSystemEventArgs>)Delegate.Remove(obj, value);
-					handler = System.Threading.Interlocked.CompareExchange<EventHandler<FileSystemEventArgs>>(ref this._fileChangedHandler, newHandler, obj);
-					if ((object)handler == (object)obj) return;
+						(EventHandler<FileSystemEventArgs>)Delegate.Remove(snapshot, value);
+					handler = System.Threading.Interlocked.CompareExchange<EventHandler<FileSystemEventArgs>>(ref this._fileChangedHandler, newHandler, snapshot);
+					if ((object)handler == (object)snapshot) return;
 				}
 			}
 		}	// end event: FileChanged

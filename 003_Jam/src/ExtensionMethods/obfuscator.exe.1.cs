@@ -15,8 +15,8 @@ namespace Jam.ExtensionMethods {
         /// <returns>The decrypted string</returns>
         public static string DecryptDES(this string value, string pPassword) {
             using (DESCryptoServiceProvider cryptoProvider = new DESCryptoServiceProvider()) {
-                byte[] val1 = Convert.FromBase64String(value);
-                using (MemoryStream memStream = new MemoryStream(val1))
+                byte[] encryptedBytes = Convert.FromBase64String(value);
+                using (MemoryStream memStream = new MemoryStream(encryptedBytes))
                 using (CryptoStream crStream = new CryptoStream(memStream, cryptoProvider.CreateDecryptor(Encoding.ASCII.GetBytes(pPassword), IVDES), CryptoStreamMode.Read))
                 using (StreamReader srReader = new StreamReader(crStream)) {
                     return srReader.ReadToEnd();
@@ -57,8 +57,8 @@ namespace Jam.ExtensionMethods {
         /// <returns>The decrypted string</returns>
         public static string DecryptTripleDES(this string value, byte[] pPassword) {
             using (SymmetricAlgorithm cryptoProvider = new TripleDESCryptoServiceProvider()) {
-                byte[] val1 = Convert.FromBase64String(value);
-                using (MemoryStream memStream = new MemoryStream(val1))
+                byte[] encryptedBytes = Convert.FromBase64String(value);
+                using (MemoryStream memStream = new MemoryStream(encryptedBytes))
                 using (CryptoStream crStream = new CryptoStream(memStream, cryptoProvider.CreateDecryptor(pPassword, IVTripleDES), CryptoStreamMode.Read))
                 using (StreamReader srReader = new StreamReader(crStream)) {
                     return srReader.ReadToEnd();

@@ -16,12 +16,12 @@ namespace Jam.Net
         public EventHandler AfterEnumerating { get; set; }
         public EventHandler BeforeEnumerating { get; set; }
 
-        private List<FinishedEnumeratingDelegate> pFinishedEnumeratingDelegates()
+        private List<FinishedEnumeratingDelegate> GetFinishedEnumeratingDelegates()
         {
             return mFinishedEnumeratingDelegates;
         }
 
-        private void pFinishedEnumeratingDelegates(List<FinishedEnumeratingDelegate> e)
+        private void SetFinishedEnumeratingDelegates(List<FinishedEnumeratingDelegate> e)
         {
             mFinishedEnumeratingDelegates = e;
         }
@@ -37,7 +37,7 @@ namespace Jam.Net
                     // Must run before the Add below, because it replaces the callback list with a new
                     // empty one.
                     InitializeThread();
-                    pFinishedEnumeratingDelegates().Add(pFinishDelegate);
+                    GetFinishedEnumeratingDelegates().Add(pFinishDelegate);
 
                     ParameterizedThreadStart pEnumerating = NetworkBrowser.EnumerateNetworkComputers;
                     ThreadParameter tp = new ThreadParameter();
@@ -49,7 +49,7 @@ namespace Jam.Net
                     mEnumeratingThread.Start(tp);
                 }
                 else
-                    pFinishedEnumeratingDelegates().Add(pFinishDelegate);
+                    GetFinishedEnumeratingDelegates().Add(pFinishDelegate);
             }
         }
 
@@ -58,7 +58,7 @@ namespace Jam.Net
             mThreadAlive = true;
             BeforeEnumerating?.Invoke(this, null);
 
-            pFinishedEnumeratingDelegates(new List<FinishedEnumeratingDelegate>());
+            SetFinishedEnumeratingDelegates(new List<FinishedEnumeratingDelegate>());
         }
 
         private void TaskFinished(SortableBindingList<string> paths)
@@ -68,14 +68,14 @@ namespace Jam.Net
                 List<FinishedEnumeratingDelegate> pending;
                 lock (mSyncRoot)
                 {
-                    pending = pFinishedEnumeratingDelegates() != null
-                        ? new List<FinishedEnumeratingDelegate>(pFinishedEnumeratingDelegates())
+                    pending = GetFinishedEnumeratingDelegates() != null
+                        ? new List<FinishedEnumeratingDelegate>(GetFinishedEnumeratingDelegates())
                         : new List<FinishedEnumeratingDelegate>();
 
                     // Each batch is taken and cleared under the lock, so each queued caller gets
                     // the list exactly once.
-                    if (pFinishedEnumeratingDelegates() != null)
-                        pFinishedEnumeratingDelegates().Clear();
+                    if (GetFinishedEnumeratingDelegates() != null)
+                        GetFinishedEnumeratingDelegates().Clear();
 
                     if (pending.Count == 0)
                     {

@@ -21,12 +21,12 @@ namespace Jam.Utils {
         /// Apartment state of the worker threads</param>
         public CustomizableThreadPool(int pThreadCount, ApartmentState pApartmentState) {
             m_workers = new LinkedList<Thread>();
-            for (int a = 0; a < pThreadCount; a++) {
-                Thread c = new Thread(new ThreadStart(Worker)) { Name = "Worker " + a };
-                c.SetApartmentState(pApartmentState);
-                c.Start();
-                m_workers.AddLast(c);
-                m_allWorkers.Add(c);
+            for (int index = 0; index < pThreadCount; index++) {
+                Thread worker = new Thread(new ThreadStart(Worker)) { Name = "Worker " + index };
+                worker.SetApartmentState(pApartmentState);
+                worker.Start();
+                m_workers.AddLast(worker);
+                m_allWorkers.Add(worker);
             }
         }
 

@@ -162,13 +162,13 @@ namespace Jam.Utils
 			}
 
 			// Only the first manager of the executing assembly is tried.
-			using (IEnumerator<ResourceManager> enumerator2 =
+			using (IEnumerator<ResourceManager> enumerator =
 			       GetResourceManagers(Assembly.GetExecutingAssembly()).GetEnumerator())
 			{
-				if (enumerator2.MoveNext())
+				if (enumerator.MoveNext())
 				{
-					ResourceManager current2 = enumerator2.Current;
-					return current2.GetObject(pResourceValue, CultureInfo.CurrentUICulture)
+					ResourceManager current = enumerator.Current;
+					return current.GetObject(pResourceValue, CultureInfo.CurrentUICulture)
 						as Bitmap;
 				}
 			}
@@ -196,13 +196,13 @@ namespace Jam.Utils
 					{
 						// ChangeType of a null lookup result to string yields null, which then
 						// fails the empty check.
-						T val = (T) Convert.ChangeType(
+						T cachedText = (T) Convert.ChangeType(
 							resourceHandlers[pAssembly].LastUsedResourceManager.GetString(pResourceValue,
 								CultureInfo.CurrentUICulture), typeof(T),
 							CultureInfo.CurrentCulture);
-						if (!string.IsNullOrEmpty(val as string))
+						if (!string.IsNullOrEmpty(cachedText as string))
 						{
-							return val;
+							return cachedText;
 						}
 					}
 				}
@@ -212,13 +212,13 @@ namespace Jam.Utils
 					while (enumerator.MoveNext())
 					{
 						ResourceManager current = enumerator.Current;
-						T val2 = (T) Convert.ChangeType(
+						T text = (T) Convert.ChangeType(
 							current.GetString(pResourceValue, CultureInfo.CurrentUICulture),
 							typeof(T), CultureInfo.CurrentCulture);
-						if (!string.IsNullOrEmpty(val2 as string))
+						if (!string.IsNullOrEmpty(text as string))
 						{
 							resourceHandlers[pAssembly].LastUsedResourceManager = current;
-							return val2;
+							return text;
 						}
 					}
 				}
@@ -232,26 +232,26 @@ namespace Jam.Utils
 				{
 					if (resourceHandlers[pAssembly].LastUsedResourceManager != null)
 					{
-						T val3 = resourceHandlers[pAssembly].LastUsedResourceManager.GetObject(pResourceValue,
+						T cachedImage = resourceHandlers[pAssembly].LastUsedResourceManager.GetObject(pResourceValue,
 								CultureInfo.CurrentUICulture) as T;
-						if (val3 is Bitmap)
+						if (cachedImage is Bitmap)
 						{
-							return val3;
+							return cachedImage;
 						}
 					}
 				}
 
-				using (IEnumerator<ResourceManager> enumerator3 =
+				using (IEnumerator<ResourceManager> enumerator =
 				       GetResourceManagers(pAssembly).GetEnumerator())
 				{
-					while (enumerator3.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						ResourceManager current2 = enumerator3.Current;
-						T val4 = current2.GetObject(pResourceValue, CultureInfo.CurrentUICulture) as T;
-						if (val4 is Bitmap)
+						ResourceManager current = enumerator.Current;
+						T image = current.GetObject(pResourceValue, CultureInfo.CurrentUICulture) as T;
+						if (image is Bitmap)
 						{
-							resourceHandlers[pAssembly].LastUsedResourceManager = current2;
-							return val4;
+							resourceHandlers[pAssembly].LastUsedResourceManager = current;
+							return image;
 						}
 					}
 				}
