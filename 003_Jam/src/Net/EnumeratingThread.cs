@@ -16,38 +16,41 @@ namespace Jam.Net
         public EventHandler AfterEnumerating { get; set; }
         public EventHandler BeforeEnumerating { get; set; }
 
-        private List<FinishedEnumeratingDelegate> pFinishedEnumeratingDelegates()
+        private List<FinishedEnumeratingDelegate> GetFinishedEnumeratingDelegates()
         {
             return mFinishedEnumeratingDelegates;
         }
 
-        private void pFinishedEnumeratingDelegates(List<FinishedEnumeratingDelegate> e)
+        private void SetFinishedEnumeratingDelegates(List<FinishedEnumeratingDelegate> e)
         {
             mFinishedEnumeratingDelegates = e;
         }
 
         public void SpawnThread(FinishedEnumeratingDelegate pFinishDelegate)
         {
-            // A new search starts only when no search is flagged running and no earlier thread is
-            // still alive; otherwise the caller is just queued.
-            if (mThreadAlive == false && (mEnumeratingThread == null || mEnumeratingThread.IsAlive == false))
+            lock (mSyncRoot)
             {
-                // Must run before the Add below, because it replaces the callback list with a new
-                // empty one.
-                InitializeThread();
-                pFinishedEnumeratingDelegates().Add(pFinishDelegate);
+                // A new search starts only when no search is flagged running; otherwise the caller is
+                // just queued.
+                if (mThreadAlive == false)
+                {
+                    // Must run before the Add below, because it replaces the callback list with a new
+                    // empty one.
+                    InitializeThread();
+                    GetFinishedEnumeratingDelegates().Add(pFinishDelegate);
 
-                ParameterizedThreadStart pEnumerating = NetworkBrowser.EnumerateNetworkComputers;
-                ThreadParameter tp = new ThreadParameter();
-                // The thread reports to TaskFinished, which fans the list out to every queued
-                // caller.
-                tp.FinishedEnumeratingDelegate = new FinishedEnumeratingDelegate(TaskFinished);
+                    ParameterizedThreadStart pEnumerating = NetworkBrowser.EnumerateNetworkComputers;
+                    ThreadParameter tp = new ThreadParameter();
+                    // The thread reports to TaskFinished, which fans the list out to every queued
+                    // caller.
+                    tp.FinishedEnumeratingDelegate = new FinishedEnumeratingDelegate(TaskFinished);
 
-                mEnumeratingThread = new Thread(pEnumerating);
-                mEnumeratingThread.Start(tp);
+                    mEnumeratingThread = new Thread(pEnumerating);
+                    mEnumeratingThread.Start(tp);
+                }
+                else
+                    GetFinishedEnumeratingDelegates().Add(pFinishDelegate);
             }
-            else
-                pFinishedEnumeratingDelegates().Add(pFinishDelegate);
         }
 
         private void InitializeThread()
@@ -55,22 +58,36 @@ namespace Jam.Net
             mThreadAlive = true;
             BeforeEnumerating?.Invoke(this, null);
 
-            pFinishedEnumeratingDelegates(new List<FinishedEnumeratingDelegate>());
+            SetFinishedEnumeratingDelegates(new List<FinishedEnumeratingDelegate>());
         }
 
         private void TaskFinished(SortableBindingList<string> paths)
         {
-            if (pFinishedEnumeratingDelegates() != null)
+            while (true)
             {
-                foreach (FinishedEnumeratingDelegate d in pFinishedEnumeratingDelegates())
+                List<FinishedEnumeratingDelegate> pending;
+                lock (mSyncRoot)
+                {
+                    pending = GetFinishedEnumeratingDelegates() != null
+                        ? new List<FinishedEnumeratingDelegate>(GetFinishedEnumeratingDelegates())
+                        : new List<FinishedEnumeratingDelegate>();
+
+                    // Each batch is taken and cleared under the lock, so each queued caller gets
+                    // the list exactly once.
+                    if (GetFinishedEnumeratingDelegates() != null)
+                        GetFinishedEnumeratingDelegates().Clear();
+
+                    if (pending.Count == 0)
+                    {
+                        // Reset before AfterEnumerating so a handler there can start a new search.
+                        mThreadAlive = false;
+                        break;
+                    }
+                }
+
+                foreach (FinishedEnumeratingDelegate d in pending)
                     d(paths);
             }
-
-            // Clearing happens after all callbacks run, so each queued caller gets the list
-            // exactly once.
-            pFinishedEnumeratingDelegates().Clear();
-            // Reset before AfterEnumerating so a handler there can start a new search.
-            mThreadAlive = false;
 
             AfterEnumerating?.Invoke(this, null);
         }
@@ -80,6 +97,7 @@ namespace Jam.Net
         private Thread mEnumeratingThread;
         private bool mThreadAlive;
         private List<FinishedEnumeratingDelegate> mFinishedEnumeratingDelegates;
+        private readonly object mSyncRoot = new object();
 
         #endregion // Private members
     }

@@ -21,11 +21,12 @@ namespace Jam.Utils {
         /// Apartment state of the worker threads</param>
         public CustomizableThreadPool(int pThreadCount, ApartmentState pApartmentState) {
             m_workers = new LinkedList<Thread>();
-            for (int a = 0; a < pThreadCount; a++) {
-                Thread c = new Thread(new ThreadStart(Worker)) { Name = "Worker " + a };
-                c.SetApartmentState(pApartmentState);
-                c.Start();
-                m_workers.AddLast(c);
+            for (int index = 0; index < pThreadCount; index++) {
+                Thread worker = new Thread(new ThreadStart(Worker)) { Name = "Worker " + index };
+                worker.SetApartmentState(pApartmentState);
+                worker.Start();
+                m_workers.AddLast(worker);
+                m_allWorkers.Add(worker);
             }
         }
 
@@ -67,7 +68,7 @@ namespace Jam.Utils {
                 if (lockTaken) { Monitor.Exit(m_tasks); }
             }
             if (!lockWorkTaken) { return; }
-            foreach (Thread a in m_workers) { a.Join(); }
+            foreach (Thread a in m_allWorkers) { a.Join(); }
         }
 
         /// <summary>
@@ -97,6 +98,7 @@ namespace Jam.Utils {
         private readonly List<CancellableActionWrapper> m_RunningTasks = new List<CancellableActionWrapper>();
         private readonly LinkedList<CancellableActionWrapper> m_tasks = new LinkedList<CancellableActionWrapper>();
         private readonly LinkedList<Thread> m_workers;
+        private readonly List<Thread> m_allWorkers = new List<Thread>();
         private bool m_disallowAdd;
         private bool m_disposed;
 
@@ -118,7 +120,8 @@ namespace Jam.Utils {
                     if (lockTaken) { Monitor.Exit(m_tasks); }
                 }
                 while (true) {
-                    task.Action(task.CancelRequestObject);
+                    try { task.Action(task.CancelRequestObject); }
+                    catch (Exception) { }
                     lock (m_tasks) { m_RunningTasks.Remove(task); }
                     break;
                 }
