@@ -1133,11 +1133,7 @@ namespace Jam.ServiceProcess
                     stopped = SimpleStopService(serviceSourceName);
                 }
             }
-            catch (InvalidOperationException ex)
-            {
-                LogMessage(Resources.ServiceExceptionOccured + ex);
-            }
-            catch (System.ServiceProcess.TimeoutException ex)
+            catch (Exception ex) when (ex is InvalidOperationException || ex is System.ServiceProcess.TimeoutException)
             {
                 LogMessage(Resources.ServiceExceptionOccured + ex);
             }
@@ -1164,11 +1160,7 @@ namespace Jam.ServiceProcess
                         Environment.Exit(0);
                     }
                 }
-                catch (InvalidOperationException ex)
-                {
-                    LogMessage(Resources.ServiceExceptionOccured + ex);
-                }
-                catch (System.ServiceProcess.TimeoutException ex)
+                catch (Exception ex) when (ex is InvalidOperationException || ex is System.ServiceProcess.TimeoutException)
                 {
                     LogMessage(Resources.ServiceExceptionOccured + ex);
                 }

@@ -118,28 +118,12 @@ namespace Jam.Forms.CheckForUpdate
 																   int.Parse( lCharMinorDigit.ToString(), System.Globalization.CultureInfo.InvariantCulture ), 
 																   int.Parse( lMinorDigitBuild.Substring( 1 ), System.Globalization.CultureInfo.InvariantCulture ));
 					}
-					catch( FormatException lEx )
+					catch( Exception lEx ) when ( lEx is FormatException || lEx is IndexOutOfRangeException || lEx is OverflowException )
 					{
 						this.m_LatestVersion = null;
 						
-						Trace.WriteLine( "Version number could not be parsed! System.FormatException : {0}", lEx.Message );
+						Trace.WriteLine( "Version number could not be parsed! " + lEx.GetType() + " : {0}", lEx.Message );
 												
-						return false;
-					}
-					catch( IndexOutOfRangeException lEx )
-					{
-						this.m_LatestVersion = null;
-						
-						Trace.WriteLine( "Version number could not be parsed! System.IndexOutOfRangeException : {0}", lEx.Message );
-						
-						return false;
-					}
-					catch( OverflowException lEx )
-					{
-						this.m_LatestVersion = null;
-						
-						Trace.WriteLine( "Version number could not be parsed! System.OverflowException : {0}", lEx.Message );
-						
 						return false;
 					}
 					catch

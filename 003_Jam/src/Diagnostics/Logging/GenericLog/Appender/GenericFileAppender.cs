@@ -119,8 +119,9 @@ namespace Jam.Diagnostics.Logging.GenericLog.Appender {
                                 // None mode keeps a single file: once the next entry would push it
                                 // past MaxFileSize, the same number of bytes as the new entry is
                                 // cut from the start.
-                                if (vInfo.Length + Encoding.GetByteCount(pMessage + Environment.NewLine) > MaxFileSize) {
-                                    PerformBackupCopyTruncate(Encoding.GetByteCount(pMessage + Environment.NewLine));
+                                int vEntryLength = Encoding.GetByteCount(pMessage + Environment.NewLine);
+                                if (vInfo.Length + vEntryLength > MaxFileSize) {
+                                    PerformBackupCopyTruncate(vEntryLength);
                                 }
 
                                 break;
