@@ -57,6 +57,12 @@ namespace Jam.Tests
             Assert.Equal(1, lResets);
             string lPath = TempFile("rows.xml");
             lDeep.SaveAsXML(lPath);
+            // A row that loading has cleared away no longer reaches the collection.
+            Row lCleared = lDeep[0];
+            lDeep.LoadFromXML(lPath);
+            lResets = 0;
+            lCleared.Name = "gone";
+            Assert.Equal(0, lResets);
             var lLoaded = new DeepObservableCollection<Row>();
             lLoaded.LoadFromXML(lPath);
             Assert.Equal(new[] { "x2", "y" }, lLoaded.Select(r => r.Name));
@@ -74,10 +80,11 @@ namespace Jam.Tests
             lDictionary.Add("a", 1);
             lDictionary["a"] = 1;
             lDictionary["a"] = 2;
+            lDictionary["b"] = 3;
             lDictionary.Remove("missing");
             lDictionary.Remove("a");
             lDictionary.Clear();
-            Assert.Equal("Add,Replace,Remove", string.Join(",", lActions));
+            Assert.Equal("Add,Replace,Add,Remove,Reset", string.Join(",", lActions));
 
             var lRange = new ObservableCollectionEx<int>();
             var lEvents = new List<NotifyCollectionChangedEventArgs>();
@@ -184,6 +191,25 @@ namespace Jam.Tests
             }
             Assert.True(lWriter.Join(5000));
             Assert.Equal(2, lDictionary["b"]);
+
+            // Writing it as XML holds the lock too: a key added meanwhile waits and does not break the write.
+            var lProbes = new ThreadSafeDictionary<string, WriterProbe>();
+            lProbes.Add("a", new WriterProbe { Target = lProbes });
+            var lXml = new StringWriter();
+            new XmlSerializer(lProbes.GetType()).Serialize(lXml, lProbes);
+            Assert.Equal(1, lXml.ToString().Split(new[] { "<element>" }, StringSplitOptions.None).Length - 1);
+            Assert.True(TestEnvironment.WaitUntil(() => lProbes.Count == 2));
+        }
+
+        // Its value is read while the dictionary is written as XML; it then adds a key from another thread.
+        public class WriterProbe
+        {
+            [XmlIgnore] public ThreadSafeDictionary<string, WriterProbe> Target;
+            public int Number
+            {
+                get { var lAdder = new Thread(() => Target["late"] = new WriterProbe()); lAdder.Start(); lAdder.Join(300); return 1; }
+                set { }
+            }
         }
 
         // Sort, filter, find and XML save/load of the binding list.
@@ -196,6 +222,7 @@ namespace Jam.Tests
             ((IBindingList)lList).ApplySort(lName, ListSortDirection.Ascending);
             Assert.Equal(new[] { "abc", "mm", "zz" }, lList.Select(r => r.Name));
             Assert.Equal(2, ((IBindingList)lList).Find(lName, "Z"));
+            Assert.Equal(1, ((IBindingList)lList).Find(lName, "M"));
             Assert.Same(lList[1], lList.IndexDictionary["mm"]);
 
             string lPath = TempFile("list.xml");
@@ -265,6 +292,30 @@ namespace Jam.Tests
             {
                 Assert.True(TestEnvironment.WaitUntil(() => Directory.GetFiles(lFolder, "*.qob").Length == 0));
                 lock (QueuedJob.Performed) Assert.Equal(new[] { "first", "second" }, QueuedJob.Performed.OrderBy(s => s));
+            }
+            finally { MessageQueue<QueuedJob>.Instance.Timer.Dispose(); }
+        }
+
+        // A queue file that cannot be written is told in Message; an unreadable one in the folder
+        // is passed over, not thrown from the timer, and the files beside it are still retried.
+        [Fact]
+        public void MessageQueueTellsAFailedWriteAndPassesOverAnUnreadableFile()
+        {
+            QueuedJob.Fail = true;
+            var lUnwritable = new MessageQueue<QueuedJob> { QueuePath = Path.Combine(Path.GetDirectoryName(TempFile("x")), "missing"), Timer = new Timer(_ => { }) };
+            QueueObject<QueuedJob> lLost = lUnwritable.QueueObject(new QueuedJob { Id = "lost" });
+            Assert.True(TestEnvironment.WaitUntil(() => lLost.Message == Jam.Properties.Resources.MsgQueueObjCouldNotBeQueued));
+            lUnwritable.Timer.Dispose();
+
+            string lFolder = QueueToFile(new QueuedJob { Id = "beside" }, () =>
+            {
+                QueuedJob.Fail = false;
+                File.WriteAllText(Path.Combine(MessageQueue<QueuedJob>.Instance.QueuePath, "0.qob"), "");
+            }, new QueuedJob { Id = "after" });
+            try
+            {
+                Assert.True(TestEnvironment.WaitUntil(() => Directory.GetFiles(lFolder, "*.qob").Length == 1));
+                lock (QueuedJob.Performed) Assert.Contains("beside", QueuedJob.Performed);
             }
             finally { MessageQueue<QueuedJob>.Instance.Timer.Dispose(); }
         }

@@ -198,6 +198,9 @@ namespace Jam.Tests
                     Assert.Equal("1", Latin1.GetString(lServer.Form["a"]));
                     Assert.Equal(lContent, lServer.Form["file"]);
                 }
+
+                // A missing file fails the submit with its own error, not with that of another request.
+                Assert.Throws<FileNotFoundException>(() => new HttpForm(new Uri("http://127.0.0.1:9/report/")).AttachFile("file", lFile + ".missing").Submit());
             }
             finally
             {

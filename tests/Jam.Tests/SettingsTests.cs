@@ -98,6 +98,11 @@ namespace Jam.Tests
                 Assert.Equal(lFile, lProvider.SettingsFile);
                 Assert.Equal("42", new XmlDocument { InnerXml = File.ReadAllText(lFile) }.SelectSingleNode("/Settings/Count").InnerText);
                 Assert.Equal(42, new CountSettings().Count);
+
+                // Reset brings the default back, in this instance and in the file.
+                lSettings.Reset();
+                Assert.Equal(0, lSettings.Count);
+                Assert.Equal(0, new CountSettings().Count);
             }
             finally
             {

@@ -106,6 +106,18 @@ namespace Jam.Tests
 
             Assert.True(ReflectionUtils.SetOnObject(lNode, "Name", "m"));
             Assert.Equal("m", ReflectionUtils.GetFromObject(lNode, "Name"));
+            // A method takes the value as its last argument.
+            Assert.True(ReflectionUtils.SetOnObject(lNode.Items, "Add", "b"));
+            Assert.Equal(new[] { "a", "b" }, lNode.Items);
+
+            // A type cloned first alone is cloned later with the extra types it is given.
+            ReflectionUtils.Clone(new Holder { Value = "s" }, (Type[])null);
+            Assert.Equal("n", ((Node)ReflectionUtils.Clone(new Holder { Value = new Node { Name = "n" } }, new[] { typeof(Node) }).Value).Name);
+        }
+
+        public class Holder
+        {
+            public object Value { get; set; }
         }
 
         // mscorlib is an assembly; a native ELF file and a file too short for the PE offsets

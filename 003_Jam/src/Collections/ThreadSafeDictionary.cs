@@ -511,19 +511,19 @@ namespace Jam.Collections
 			TKey lKey;
 
 			// No wrapper element is written here, because XmlSerializer writes the outer element
-			// itself.
-			using( IEnumerator<TKey> lEnum = Keys.GetEnumerator() )
+			// itself. The entries are enumerated under the dictionary's read lock, held until the
+			// enumerator is disposed, so writers wait until the whole dictionary is written.
+			using( IEnumerator<KeyValuePair<TKey, TValue>> lEnum = ( (IEnumerable<KeyValuePair<TKey, TValue>>)this ).GetEnumerator() )
 			{
 				while( lEnum.MoveNext() )
 				{
-					lKey = lEnum.Current;
+					lKey = lEnum.Current.Key;
 					pWriter.WriteStartElement( "element" );
 
 					lKeySerializer = ReflectionUtils.GetXmlSerializer( typeof( TKey ) );
 					lValueSerializer = ReflectionUtils.GetXmlSerializer( typeof( TValue ) );
 					lKeySerializer.Serialize( pWriter, lKey );
-					// The indexer takes its own read lock for each key.
-					lValueSerializer.Serialize( pWriter, this[lKey] );
+					lValueSerializer.Serialize( pWriter, lEnum.Current.Value );
 					pWriter.WriteEndElement();
 				}
 			}

@@ -479,8 +479,8 @@ namespace Jam.ComponentModel
     protected override int FindCore(PropertyDescriptor pProperty, object pKey)
     {
       // The search resumes one past the last hit, so repeated calls with the same key step through
-      // matches; -1 starts at row 0.
-      var idx = m_SearchFromAndResultIndex + 1;
+      // matches; -1, another key or another property starts at row 0.
+      var idx = Equals(pProperty, m_SearchedProperty) && pKey?.ToString() == m_LastSearchKey ? m_SearchFromAndResultIndex + 1 : 0;
       object value = null;
       while (idx < this.Count)
       {
@@ -521,8 +521,8 @@ namespace Jam.ComponentModel
         idx++;
       }
 
-      // A miss leaves m_SearchFromAndResultIndex at the last hit, so the next search restarts
-      // after it and not at row 0.
+      // After a miss the next search starts at row 0.
+      m_SearchFromAndResultIndex = -1;
       m_LastSearchKey = string.Empty;
       return -1;
     }

@@ -335,7 +335,7 @@ namespace Jam.Configuration
 						{
 							_settingsXML = new XmlDocument();
 							// The document is loaded only once; later reads return the cached copy
-							// until Reset clears it.
+							// until Reset replaces it with an empty one.
 							_settingsXML.Load(this.SettingsFile);
 							_lastModificationTime = DateTime.Now;
 						}
@@ -458,9 +458,9 @@ namespace Jam.Configuration
 		{
 			lock (m_syncObject)
 			{
-				// Only drops the cached document; the next access reloads the file from disk,
-				// nothing is written.
-				_settingsXML = null;
+				// An empty document is written, so every setting reads its default value again.
+				_settingsXML = SettingsXMLFile_Create();
+				Save();
 			}
 		}	// end method: Reset
 

@@ -160,7 +160,7 @@ namespace Jam.Net
                     }
                 }
 
-                return ( HttpWebResponse ) request.GetResponse();
+                throw;
             }
         }
 

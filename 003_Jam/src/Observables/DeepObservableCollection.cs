@@ -145,6 +145,23 @@ namespace Jam.Observables
 			}
 		}
 
+		/// <summary>
+		/// Items are unhooked before clearing, since the Reset event that follows lists no old
+		/// items.
+		/// </summary>
+		protected override void ClearItems()
+		{
+			foreach (INotifyPropertyChanged item in Items)
+			{
+				if (item != null)
+				{
+					item.PropertyChanged -= OnPropertyChanged;
+				}
+			}
+
+			base.ClearItems();
+		}
+
 		private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));

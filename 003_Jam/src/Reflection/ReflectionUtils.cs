@@ -169,7 +169,7 @@ namespace Jam.Reflection
 
         public static object DeserializeFromXMLWithOverrides(string pItem, System.Type pType, List<System.Type> pExtraTypes, XmlAttributeOverrides pOverrides, Encoding pEncoding)
         {
-            var ln_Key = nm_GetKeyFromTypeForSerializer(pType);
+            var ln_Key = nm_GetKeyFromTypeForSerializer(pType, pExtraTypes?.ToArray());
             var ln_Serializer = (XmlSerializer)m_CloneSerializers[ln_Key];
             using (MemoryStream ms_Mem = new MemoryStream(pEncoding.GetBytes(pItem)))
             {
@@ -323,7 +323,7 @@ namespace Jam.Reflection
 
             lock (s_syncObj)
             {
-                var key = nm_GetKeyFromTypeForSerializer(pType);
+                var key = nm_GetKeyFromTypeForSerializer(pType, pExtraTypes);
                 xmlSerializer = (XmlSerializer)m_CloneSerializers[key];
                 if (xmlSerializer == null)
                 {
@@ -377,7 +377,7 @@ namespace Jam.Reflection
 
         public static string SerializeAsXMLWithOverrides(object pItem, System.Type pType, List<System.Type> pExtraTypes, XmlAttributeOverrides pOverrides)
         {
-            var key = nm_GetKeyFromTypeForSerializer(pItem.GetType());
+            var key = nm_GetKeyFromTypeForSerializer(pItem.GetType(), pExtraTypes?.ToArray());
             var serializer = (XmlSerializer)m_CloneSerializers[key];
             using (MemoryStream ms_Mem = new MemoryStream())
             {
@@ -453,7 +453,8 @@ namespace Jam.Reflection
                     continue;
                 if (!nm_MethodOwnInfoMatchesParameters(pValueOrReturnValue, p_Parameters, methodInfo.GetParameters()))
                     continue;
-                methodInfo.Invoke(p_Value, p_Parameters);
+                // The value goes in the last parameter, as the match above expects it.
+                methodInfo.Invoke(p_Value, pValueOrReturnValue != null ? (p_Parameters ?? new object[0]).Concat(new[] { pValueOrReturnValue }).ToArray() : p_Parameters);
                 return true;
             }
 
@@ -492,9 +493,14 @@ namespace Jam.Reflection
             return true;
         }
 
-        private static object nm_GetKeyFromTypeForSerializer(System.Type pType)
+        /// <summary>
+        /// A serializer made with extra types is kept apart from the one for the type alone.
+        /// </summary>
+        private static object nm_GetKeyFromTypeForSerializer(System.Type pType, System.Type[] pExtraTypes = null)
         {
-            return pType.FullName;
+            if (pExtraTypes == null || pExtraTypes.Length == 0)
+                return pType.FullName;
+            return pType.FullName + "|" + string.Join("|", pExtraTypes.Select(t => t.FullName));
         }
 
         /// <summary>

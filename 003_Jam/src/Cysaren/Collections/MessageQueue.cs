@@ -151,10 +151,11 @@ namespace Jam.Collections
                                                      }
 
                                                      // Tick-based names keep files in the order they were
-                                                     // queued; on a collision the counter digits are
-                                                     // appended to the name, up to 1000 tries.
+                                                     // queued; on a collision with a saved ".qob" file the
+                                                     // counter digits are appended to the name, up to 1000
+                                                     // tries.
                                                      lFileName = Path.Combine(QueuePath, DateTime.Now.Ticks.ToString(CultureInfo.CurrentCulture));
-                                                     while (File.Exists(lFileName))
+                                                     while (File.Exists(lFileName + ".qob"))
                                                      {
                                                          if (counter > 1000)
                                                          {
@@ -168,13 +169,13 @@ namespace Jam.Collections
 
                                                      try
                                                      {
-                                                         // Failures to write are swallowed, so Message says
-                                                         // the object is queued even when no file was
-                                                         // written.
                                                          File.WriteAllText(lFileName + ".qob", ReflectionUtils.SerializeAsXML(queueObject));
                                                      }
                                                      catch (Exception)
                                                      {
+                                                         // No file was written, so the object is not queued.
+                                                         queueObject.Message = Resources.MsgQueueObjCouldNotBeQueued;
+                                                         return;
                                                      }
 
                                                      queueObject.Message = Resources.MsgQueueObjIsQueued;
@@ -204,12 +205,21 @@ namespace Jam.Collections
             foreach (String lQueueObject in lQueueObjects)
             {
                 string lFileName = lQueueObject;
-                QueueObject<T> lqT = ReflectionUtils.DeserializeFromXML<QueueObject<T>>(File.ReadAllText(lFileName), new List<Type>());
+                QueueObject<T> lqT;
+                try
+                {
+                    lqT = ReflectionUtils.DeserializeFromXML<QueueObject<T>>(File.ReadAllText(lFileName), new List<Type>());
+                }
+                catch (InvalidOperationException)
+                {
+                    // The file holds no readable queued object.
+                    lqT = null;
+                }
                 if (lqT == null)
                 {
-                    // One unreadable file throws out of the timer callback and stops the files
-                    // after it from being processed in that tick.
-                    throw new QueueFailedException("Could not load object from filesystem");
+                    // An unreadable file is left where it is and passed over: a throw here would end
+                    // the process from the timer thread, and the files after it are still processed.
+                    continue;
                 }
 
                 if (lqT.CurrentAttempt < MaxAttempsToPerformOperation)

@@ -65,9 +65,8 @@ namespace Jam.IO
             // The object is requested as IDispatch, with no aggregation.
             foo.CreateInstance(null, ref rrefiid, out var bogus);
 
-            // Both references point to the same RCW, so this releases the factory twice.
+            // Both references point to the same RCW, so the factory is released once.
             Marshal.ReleaseComObject(classFactoryAsObject);
-            Marshal.ReleaseComObject(foo);
 
             return (TInterface)bogus;
         }

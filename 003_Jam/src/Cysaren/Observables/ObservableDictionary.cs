@@ -31,9 +31,12 @@ namespace Jam.Observables
       }
       set
       {
-        // The key must already exist. Reading the old value throws KeyNotFoundException otherwise,
-        // so new keys enter only through Add.
-        var lOldItem = itsContainer[pKey];
+        // A new key is added as through Add, with an Add event.
+        if (!itsContainer.TryGetValue(pKey, out var lOldItem))
+        {
+          Add(pKey, value);
+          return;
+        }
 
         // An equal value is not stored and raises no Replace event.
         if (Equals(value, lOldItem))

@@ -372,7 +372,7 @@ namespace Jam.Forms.CheckForUpdate
                 oInnerModel.webClient.DownloadFileCompleted +=
                     oAsyncCompletedEventHandlerOrNull ?? (oAsyncCompletedEventHandlerOrNull = (pSender, pArgs) =>
                                                                   {
-                                                                      if (pArgs.Error != null || new FileInfo(oModel.filePath).Length == 5)
+                                                                      if (!pArgs.Cancelled && (pArgs.Error != null || new FileInfo(oModel.filePath).Length == 5))
                                                                       {
                                                                           oCancelDialog.Close(TaskDialogResult.Close);
                                                                           CreateAndShowDownloadFailedDialog(oModel.pHandle);

@@ -273,9 +273,12 @@ namespace Jam.Net.Mail
                 catch (Exception)
                 {
                     // Reset the SMTP transaction after a failed send and wait 9 s before trying
-                    // again on the same session.
+                    // again on the same session. The reset also drops the sender and recipients,
+                    // so they are registered again.
                     pClient.Rset();
                     System.Threading.Thread.Sleep(9000);
+                    pClient.MailFrom(pMailInfo.Sender, -1);
+                    ProofRecipients(pMailInfo, pClient);
                 }
 
                 status = DateTime.Now;
