@@ -282,7 +282,9 @@ namespace Jam.Tests
             protected override bool InitializeBeforeStart() => true;
             protected override void PreHandleCommand() { }
             protected override void CleanUpBeforeStop(bool pWaitTillFinished) { }
-            protected override void CleanUpAfterStop(bool pWaitTillFinished) { }
+            protected override void CleanUpAfterStop(bool pWaitTillFinished) => AfterStop?.Invoke();
+
+            public Action AfterStop;
         }
 
         [Fact]
@@ -306,6 +308,28 @@ namespace Jam.Tests
                 Assert.Equal("Broken", handlingException.CommandName);
                 Assert.IsType<FormatException>(handlingException.InnerException);
                 Assert.True(error.IsStopping);
+
+                // The error stopped the worker, so it starts again.
+                Assert.True(TestEnvironment.WaitUntil(() => !worker.IsWorkerRunning));
+                Assert.True(worker.Start());
+                Assert.True(worker.Enqueue(() => done.Enqueue("again"), "Work"));
+                Assert.True(TestEnvironment.WaitUntil(() => done.Contains("again")));
+            }
+
+            // A Start right after a Stop that did not wait lets that stop's cleanup end first, so
+            // the cleanup cannot clear the new threads or mark the worker stopped.
+            using (var worker = new Worker("restart"))
+            {
+                var cleaned = false;
+                var ran = false;
+                worker.AfterStop = () => { Thread.Sleep(300); cleaned = true; };
+                Assert.True(worker.Start());
+                worker.Stop();
+                Assert.True(worker.Start());
+                Assert.True(cleaned);
+                Assert.True(worker.IsWorkerRunning);
+                Assert.True(worker.Enqueue(() => ran = true, "Work"));
+                Assert.True(TestEnvironment.WaitUntil(() => ran));
             }
 
             // An asynchronous command's error after its first await is reported the same way.

@@ -113,6 +113,15 @@ namespace Jam.Tests
             // A type cloned first alone is cloned later with the extra types it is given.
             ReflectionUtils.Clone(new Holder { Value = "s" }, (Type[])null);
             Assert.Equal("n", ((Node)ReflectionUtils.Clone(new Holder { Value = new Node { Name = "n" } }, new[] { typeof(Node) }).Value).Name);
+
+            // An object held under its base type is duplicated with the fields of its own type.
+            Node lDerived = new TaggedNode { Name = "d", Tag = "t" };
+            Assert.Equal("t", ((TaggedNode)ReflectionUtils.DuplicateObject(lDerived)).Tag);
+        }
+
+        public class TaggedNode : Node
+        {
+            public string Tag { get; set; }
         }
 
         public class Holder

@@ -562,7 +562,8 @@ namespace Jam.Reflection
             }
 
             var types = new System.Collections.Generic.List<MemberInfo[]>();
-            var currenttype = t;
+            // Objects of one run-time type are copied by that type, so fields of a derived type are copied too.
+            var currenttype = from.GetType() == to.GetType() ? to.GetType() : t;
             do
             {
                 types.Add(currenttype.GetFields(flags));

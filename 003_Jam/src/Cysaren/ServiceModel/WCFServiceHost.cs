@@ -369,7 +369,7 @@ using InvalidArgumentException = Jam.InvalidArgumentException;
             String args = default(String);
             if (Environment.OSVersion.Version.Major >= 6)
             {
-                args = "http add urlacl URL=http://+:{0}/ USER=\\{1}".FormatString(this.Port, RemoveQuotes(pUser));
+                args = "http add urlacl URL=http://+:{0}/ USER={1}".FormatString(this.Port, RemoveQuotes(pUser));
             }
             else
             {

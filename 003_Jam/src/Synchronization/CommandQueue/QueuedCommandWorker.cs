@@ -31,6 +31,7 @@ namespace Jam.Synchronization.CommandQueue
 		private int _myNumberOfThreads = 1;
 		private readonly string _myQueuedCommandWorkerId;
 		private bool _myIsWorkerRunning;
+		private Task _myStopTask;
 		public event EventHandler<CommandWorkerExceptionOccured> OnCommandWorkerExceptionOccured
 		{
             // Lock-free subscribe. It retries until no other thread replaced the delegate between
@@ -138,6 +139,9 @@ namespace Jam.Synchronization.CommandQueue
                 return true;
             }
 
+			// A stop that did not wait finishes first, so its cleanup leaves the new threads alone.
+			_myStopTask?.Wait();
+
 			if (!InitializeBeforeStart())
 			{
 				SimpleWindowsEventLog.Write(string.Format(CultureInfo.CurrentCulture, Resources.QueuedCommandWorker_InitializeOnStartFailedShuttingDown, QueuedCommandWorkerId), EventLogEntryType.Error);
@@ -194,8 +198,8 @@ namespace Jam.Synchronization.CommandQueue
 			else
 			{
 				// Without waiting, the join and CleanUpAfterStop run on the thread pool. Stop then
-				// returns while a command may still be executing.
-				Task.Run(() => StopAndLeanUp());
+				// returns while a command may still be executing; the next Start waits for it.
+				_myStopTask = Task.Run(() => StopAndLeanUp());
 			}
 
 			IsWorkerRunning = false;
@@ -373,11 +377,16 @@ namespace Jam.Synchronization.CommandQueue
 				catch (Exception e)
 				{
 					// When stopping on errors, ReportException cancels the token, which ends the
-					// other threads too.
+					// other threads too; the first failing thread stops the worker as Stop does, so
+					// Start can run it again.
 					ReportException(e);
 
 					if (_myStopOnUnhandledException)
 					{
+						if (IsWorkerRunning)
+						{
+							Stop();
+						}
 						break;
 					}
 				}
